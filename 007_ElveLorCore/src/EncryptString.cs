@@ -1,0 +1,152 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Security.Cryptography;
+using Tracing;
+
+namespace ElveLor.Core
+{
+    class EncryptString
+    {
+        public static string EncryptDESString(string originalText)
+        {
+            if (string.IsNullOrEmpty(originalText))
+            {
+                return originalText;
+            }
+
+            return EncryptDES(originalText, "CRYPTO_KEY_PLACEHOLDER");
+
+        }
+        public static string DecryptDESString(string ciphertext)
+        {
+            if (string.IsNullOrEmpty(ciphertext))
+            {
+                return ciphertext;
+            }
+
+            return DecryptDES(ciphertext, "CRYPTO_KEY_PLACEHOLDER");
+        }
+        /// <summary>
+        /// 获得文件的MD5
+        /// </summary>
+        public static string GetFileMD5(string fileName)
+        {
+            if (!File.Exists(fileName))
+            {
+                return string.Empty;
+            }
+            try
+            {
+                using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    HashAlgorithm algorithm = System.Security.Cryptography.MD5.Create();
+                    return BitConverter.ToString(algorithm.ComputeHash(fs)).Replace("-", "").ToLower();
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.Warning("Failed to get MD5 hash for file {0}, {1}", fileName, ex.Message);
+                return string.Empty;
+            }
+        }
+        public static string GetFileMD5(string fileName, out bool isUnAuhorized)
+        {
+            isUnAuhorized = false;
+            if (!File.Exists(fileName))
+            {
+                return string.Empty;
+            }
+            try
+            {
+                using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    HashAlgorithm algorithm = System.Security.Cryptography.MD5.Create();
+                    return BitConverter.ToString(algorithm.ComputeHash(fs)).Replace("-", "").ToLower();
+                }
+            }
+            catch (UnauthorizedAccessException ex)
+            {
+                isUnAuhorized = true;
+                Trace.Warning("Failed to get MD5 hash for file {0}, {1}", fileName, ex.Message);
+                return string.Empty;
+            }
+            catch (Exception ex)
+            {
+                Trace.Warning("Failed to get MD5 hash for file {0}, {1}", fileName, ex.Message);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// 获得字符串的MD5码
+        /// </summary>
+        public static string GetStringMD5(string str)
+        {
+            UnicodeEncoding ue = new UnicodeEncoding();
+            byte[] hashBytes = ue.GetBytes(str);
+            System.Security.Cryptography.MD5 md5 = new MD5CryptoServiceProvider();
+            byte[] retVal = md5.ComputeHash(hashBytes);
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < retVal.Length; i++)
+            {
+                sb.AppendFormat("{0:x2}", retVal[i]);
+            }
+            return sb.ToString().ToLower();
+        }
+        #region 私有方法
+        /// <summary>
+        /// Des 加密
+        /// </summary>
+        /// <param name="encryptString">加密串</param>
+        /// <param name="encryptKey">加密密钥,取前8位</param>
+        private static string EncryptDES(string encryptString, string encryptKey)
+        {
+            try
+            {
+                byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey.Substring(0, 8));
+                byte[] rgbIV = Keys;
+                byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
+                DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
+                MemoryStream mStream = new MemoryStream();
+                CryptoStream cStream = new CryptoStream(mStream, dCSP.CreateEncryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+                cStream.Write(inputByteArray, 0, inputByteArray.Length);
+                cStream.FlushFinalBlock();
+                return Convert.ToBase64String(mStream.ToArray());
+            }
+            catch
+            {
+                return encryptString;
+            }
+        }
+
+        /// <summary>
+        /// Des 解密
+        /// </summary>
+        /// <param name="decryptString">解密串</param>
+        /// <param name="decryptKey">解密密钥,取前8位</param>
+        private static string DecryptDES(string decryptString, string decryptKey)
+        {
+            try
+            {
+                byte[] rgbKey = Encoding.UTF8.GetBytes(decryptKey.Substring(0, 8));
+                byte[] rgbIV = Keys;
+                byte[] inputByteArray = Convert.FromBase64String(decryptString);
+                DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
+                MemoryStream mStream = new MemoryStream();
+                CryptoStream cStream = new CryptoStream(mStream, DCSP.CreateDecryptor(rgbKey, rgbIV), CryptoStreamMode.Write);
+                cStream.Write(inputByteArray, 0, inputByteArray.Length);
+                cStream.FlushFinalBlock();
+                return Encoding.UTF8.GetString(mStream.ToArray());
+            }
+            catch
+            {
+                return decryptString;
+            }
+        }
+
+        private static byte[] Keys = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+
+        #endregion
+    }
+}

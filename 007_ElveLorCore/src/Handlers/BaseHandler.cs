@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.IO;
+
+using ElveLor.Core.Hierachy;
+using ElveLor.Core.Controllers;
+using ElveLor.Core;
+
+using Tracing;
+
+using ElveLor.WebEngine;
+using ElveLor.WebEngine.Operations;
+
+using ElveLor.WebEngine.Response;
+
+namespace ElveLor.Core.Handlers
+{
+    /// <summary>
+    /// Default handler: Do reports success without acting, and HandlerType stays No unless a
+    /// subclass sets m_type in its constructor.
+    /// </summary>
+    internal class BaseHandler : IHandler
+    {
+        #region variable
+        protected SyncNodeAdapter m_nodeAdapter;
+        protected List<IController> m_controllers;
+        protected HandlerType m_type;
+        #endregion
+
+        #region constructor
+        public BaseHandler()
+        {
+            this.m_type = HandlerType.No;
+        }
+        #endregion
+
+        #region IHandler Members
+
+        public virtual HandlerErrorCode Do(FileChange fc, params object[] additional)
+        {
+            return HandlerErrorCode.Success;
+        }
+
+        public HandlerType HandlerType
+        {
+            get { return this.m_type; }
+        }
+
+        public SyncNodeAdapter Adapter
+        {
+            get
+            {
+                return m_nodeAdapter;
+            }
+            set
+            {
+                m_nodeAdapter = value;
+            }
+        }
+
+        public List<IController> Controllers
+        {
+            get
+            {
+                return m_controllers;
+            }
+
+            set
+            {
+                m_controllers = value;
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// True when the path names either a directory or a file; the directory check runs first,
+        /// so a folder path never reaches File.Exists.
+        /// </summary>
+        protected bool IsFileOrFolderExists(string fullPath)
+        {
+            if (Directory.Exists(fullPath))
+            {
+                return true;
+            }
+
+            if (File.Exists(fullPath))
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Hands the change to the first controller whose IsActionSupported accepts the action, so
+        /// list order decides which one wins when several match. With a null list it returns
+        /// silently; with no match it only traces a warning.
+        /// </summary>
+        protected void RaiseSyncActionDetectedEvent(SyncFileInfo info, SyncAction action, params object[] additional)
+        {
+            if (m_controllers == null)
+            {
+                return;
+            }
+
+            bool added = false;
+            foreach (IController controller in m_controllers)
+            {
+                if (controller.IsActionSupported(action))
+                {
+                    controller.Add(info, action, additional);
+                    added = true;
+                    // Stop after the first match so the same change is never queued on two
+                    // controllers.
+                    break;
+                }
+            }
+
+            if (!added)
+            {
+                Trace.Warning("Can't find c for a {0} type {1}", action, m_type);
+            }
+        }
+    }
+}
