@@ -164,7 +164,7 @@ namespace CloudSettingWizard
             // sets its type.
             if (radioButton_Manual.Checked)
             {
-                ElveLor.Settings.UserSettings.CurrentSettingInfo.Proxy = ElveLor.Settings.SettingInfo.ProxyType.MANUAL;
+                ElveLor.Settings.UserSettings.CurrentSettingInfo.Proxy = ElveLor.Settings.SettingInfo.ProxyType.Manual;
             }
         }
 
@@ -421,7 +421,7 @@ namespace CloudSettingWizard
                 // This retries once with the system proxy. The SYSTEMSETTING choice stays in the
                 // settings whether the retry succeeds or not, and the radio buttons do not show
                 // it.
-                ElveLor.Settings.UserSettings.CurrentSettingInfo.Proxy = ElveLor.Settings.SettingInfo.ProxyType.SYSTEMSETTING;
+                ElveLor.Settings.UserSettings.CurrentSettingInfo.Proxy = ElveLor.Settings.SettingInfo.ProxyType.SystemSetting;
                 maxFileSize = StorageOwner.Current.GetUploadItemFileSizeMax();
                 if (maxFileSize == 0)
                 {
@@ -862,13 +862,13 @@ namespace CloudSettingWizard
         private void radioButton_AutoDetect_CheckedChanged(object sender, EventArgs e)
         {
             if (radioButton_AutoDetect.Checked)
-                ElveLor.Settings.UserSettings.CurrentSettingInfo.Proxy = ElveLor.Settings.SettingInfo.ProxyType.SYSTEMSETTING;
+                ElveLor.Settings.UserSettings.CurrentSettingInfo.Proxy = ElveLor.Settings.SettingInfo.ProxyType.SystemSetting;
         }
 
         private void radioButton_NoProxy_CheckedChanged(object sender, EventArgs e)
         {
             if (radioButton_NoProxy.Checked)
-                ElveLor.Settings.UserSettings.CurrentSettingInfo.Proxy = ElveLor.Settings.SettingInfo.ProxyType.NOPROXY;
+                ElveLor.Settings.UserSettings.CurrentSettingInfo.Proxy = ElveLor.Settings.SettingInfo.ProxyType.NoProxy;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using ElveLor.Core.WebAccess;
 using ElveLor.Core.Hierachy;
 using ElveLor.Core;
 

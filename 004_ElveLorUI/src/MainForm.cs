@@ -254,7 +254,7 @@ namespace ElveLor.UI
             {
                 // Only a missing virtual drive is fatal. Any other error code is ignored and
                 // startup continues.
-                if (pex.ErrorCode == IXBEFENErrorCode.SYNC_VD_NotFound)
+                if (pex.ErrorCode == IXBEFENErrorCode.FailedToCreateVirtualDrive)
                 {
                     SELRENEXMessageBox.Show(this, Strings.MSG_CreateVDFail);
                     Tracing.Trace.Information("Failed to create virtual drive.Exit application.");
@@ -299,7 +299,7 @@ namespace ElveLor.UI
                 case SoftwareUpdateState.DownloadFailed:
                     Tracing.Trace.Error("Software update download failed.", ex);
                     break;
-                case SoftwareUpdateState.Downloaded:
+                case SoftwareUpdateState.FoundInLocal:
                     Tracing.Trace.Information("Software update found in local.");
                     if (softUpdate.IsForceUpgrade)
                     {
@@ -328,18 +328,18 @@ namespace ElveLor.UI
                         }
                     }
                     break;
-                case SoftwareUpdateState.Downloading:
+                case SoftwareUpdateState.FoundOnWeb:
                     Tracing.Trace.Information("Software update found in web.");
                     softUpdate = sender as SoftwareUpdate;
                     softUpdate.DownloadSoftwareUpdate();
                     // The client starts normally while the update downloads.
                     InitEverythingAfterSoftwareUpgrade();
                     break;
-                case SoftwareUpdateState.NoInternetConnection:
+                case SoftwareUpdateState.NoInternet:
                     Tracing.Trace.Information("No internet connection found.");
                     InitEverythingAfterSoftwareUpgrade();
                     break;
-                case SoftwareUpdateState.NoUpdateFound:
+                case SoftwareUpdateState.NoUpdate:
                     Tracing.Trace.Information("No software update found.");
                     InitEverythingAfterSoftwareUpgrade();
                     break;
@@ -512,7 +512,7 @@ namespace ElveLor.UI
                 StopLoginTimer();
 
                 IXBEFENErrorCode errorCode = pex.ErrorCode;
-                if (errorCode == IXBEFENErrorCode.SYNC_UserLogin)
+                if (errorCode == IXBEFENErrorCode.OperationFail)
                 {
                     SELRENEXMessageBox.ShowError(this, Strings.MSG_LoginFail);
                     Application.Exit();
@@ -653,7 +653,7 @@ namespace ElveLor.UI
                 case LanguageType.English:
                     Strings.Culture = new CultureInfo("en-US");
                     break;
-                case LanguageType.TraditionalChinese:
+                case LanguageType.Chinese:
                     Strings.Culture = new CultureInfo("zh-HK");
                     break;
                 // Any other language leaves Strings.Culture unchanged.
@@ -689,7 +689,7 @@ namespace ElveLor.UI
             catch (IXBEFENException pex)
             {
                 IXBEFENErrorCode errorCode = pex.ErrorCode;
-                if (errorCode == IXBEFENErrorCode.SYNC_VD_NotFound)
+                if (errorCode == IXBEFENErrorCode.FailedToCreateVirtualDrive)
                 {
                     SELRENEXMessageBox.Show(this, Strings.MSG_CreateVDFail);
                     Tracing.Trace.Information("Failed to create virtual drive.Exit application.");
@@ -720,7 +720,7 @@ namespace ElveLor.UI
             string message;
             switch (notification.Code)
             {
-                case NotificationCode.COMPUTER_NAME_REPEATED:
+                case NotificationCode.DeviceIDNotExistsDuringSyncCheck:
                     if (this.InvokeRequired)
                     {
                         this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
@@ -730,13 +730,13 @@ namespace ElveLor.UI
                         }));
                     }
                     break;
-                case NotificationCode.LocalDriveIsFull:
+                case NotificationCode.SyncDiskFreeSpaceNotEnough:
                     if (m_trayIcon != null)
                     {
                         m_trayIcon.UpdateTrayIcon(NotifyIconStatus.DiskFull, true);
                     }
                     break;
-                case NotificationCode.Network:
+                case NotificationCode.ServerConnectionLost:
                     // BoolValue true means the connection was lost, and false means it came back.
                     if (notification.BoolValue)
                     {
@@ -755,7 +755,7 @@ namespace ElveLor.UI
                         }
                     }
                     break;
-                case NotificationCode.SESSION_NOT_FOUND:
+                case NotificationCode.SessionNotFound:
                     Tracing.Trace.Information("MainForm: Session not found, relogin.");
                     if (m_manager != null)
                     {
@@ -769,11 +769,11 @@ namespace ElveLor.UI
                         m_followSyncAction = FollowActions.None;
                     }
                     break;
-                case NotificationCode.FileSizeTooLarge:
+                case NotificationCode.FileSizeExcceedMaxServerLimit:
                     message = String.Format(Strings.MSG_MaxFileUploadEachFile, FileSizeConverter.GetStorageWithUnit(StorageOwner.Current.UploadItemFileSizeMax, false));
                     SELRENEXMessageBox.ShowError(this, message);
                     break;
-                case NotificationCode.TOTAL_FILE_EXCEED_QUOTA:
+                case NotificationCode.TotalFileExceedQuota:
                     message = Strings.MSG_TotalFileExceedQuota;
                     SELRENEXMessageBox.ShowError(this, message);
                     break;

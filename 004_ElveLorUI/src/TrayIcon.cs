@@ -93,7 +93,7 @@ namespace ElveLor.UI
                 if (Directory.Exists(driveLetter))
                 {
                     // Starting a folder path opens it in the shell's file browser.
-                    System.Diagnostics.Process.Start(driveLetter);
+                    Configuration.Shell.Open(driveLetter);
                 }
             }
             catch (Exception exc)

@@ -30,6 +30,14 @@ namespace ElveLor.WebEngine
         }
 
         /// <summary>
+        /// Prefix of the queries sent to the action page, the same endpoint as QUERY_CHANNEL.
+        /// </summary>
+        public static string ACTIONPAGE_CHANNEL
+        {
+            get { return QUERY_CHANNEL; }
+        }
+
+        /// <summary>
         /// True means the connection is lost. It is raised only when IsConnectionLost changes
         /// value.
         /// </summary>
@@ -174,12 +182,37 @@ namespace ElveLor.WebEngine
         {
             return GetResponseXml(query, cookieContainer);
         }
+
+        public string SendRequest(string query)
+        {
+            return GetResponseXml(query, null);
+        }
+
+        /// <summary>
+        /// Sends the body with a POST.
+        /// </summary>
+        public string SendRequest(string query, CookieContainer cookieContainer, string body, string contentType)
+        {
+            return GetResponseXml(query, cookieContainer, body, contentType, "POST");
+        }
+
+        /// <summary>
+        /// Saves the reply to destFile, replacing it or appending to it.
+        /// </summary>
+        public void DownloadFile(string query, CookieContainer cookieContainer, string body, string method, bool append, string destFile)
+        {
+            string content = GetResponseXml(query, cookieContainer, body, null, method);
+            if (append)
+                File.AppendAllText(destFile, content);
+            else
+                File.WriteAllText(destFile, content);
+        }
         
         /// <summary>
         /// Any WebException marks the connection as lost, including HTTP error statuses that
         /// GetResponse throws for. The error is then rethrown.
         /// </summary>
-        private string GetResponseXml(string query, CookieContainer cookieContainer)
+        private string GetResponseXml(string query, CookieContainer cookieContainer, string body = null, string contentType = null, string method = "GET")
         {
             UriBuilder builder = CreateUriBuilder();
             builder.Query = query;
@@ -196,6 +229,14 @@ namespace ElveLor.WebEngine
                 // not kept.
                 if (IsCookieSupported && cookieContainer != null)
                     request.CookieContainer = cookieContainer;
+                request.Method = method;
+                if (body != null)
+                {
+                    byte[] bodyBytes = System.Text.Encoding.UTF8.GetBytes(body);
+                    request.ContentType = contentType;
+                    using (Stream requestStream = request.GetRequestStream())
+                        requestStream.Write(bodyBytes, 0, bodyBytes.Length);
+                }
 
                 response = request.GetResponse() as HttpWebResponse;
                 // Cleared as soon as the response headers arrive, before the body is read.

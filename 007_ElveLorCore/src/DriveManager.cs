@@ -8,6 +8,7 @@ using ElveLor.Configuration;
 using ElveLor.VirtualDriveEngine;
 
 using Tracing;
+using Trace = Tracing.Trace;
 using System.IO;
 
 namespace ElveLor.Core
@@ -56,7 +57,7 @@ namespace ElveLor.Core
                 m_drive.FreeSpace = StorageOwner.Current.TotalStorage - StorageOwner.Current.UsedStorage;
                 m_drive.TotalSpace = StorageOwner.Current.TotalStorage;
                 m_drive.Create(localFolder, letter);
-                Process.Start(letter + Path.DirectorySeparatorChar);
+                Shell.Open(letter + Path.DirectorySeparatorChar);
 
                 // Subscribed only after Create succeeds, so a failed mount leaves no handler
                 // behind; m_drive stays set, though, so a retry returns early.

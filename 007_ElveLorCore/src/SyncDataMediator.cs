@@ -2,16 +2,13 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 
-using ElveLor.Management;
 using ElveLor.Core.Hierachy;
 using ElveLor.Core.Controllers;
 using ElveLor.Configuration;
 using ElveLor.Core.Handlers;
-using ElveLor.Core.Web;
 using ElveLor.Core;
 
 using Tracing;
-using Settings;
 using System.Security;
 
 namespace ElveLor.Core
@@ -82,7 +79,9 @@ namespace ElveLor.Core
 
             DriveAlreadyExist,
 
-            FailedToGetUpdateDueToNetWorkError
+            FailedToGetUpdateDueToNetWorkError,
+
+            OperationFail
         }
 
         /// <summary>
@@ -121,7 +120,9 @@ namespace ElveLor.Core
 
             CreateServerFolder,
 
-            CreateServerFile
+            CreateServerFile,
+
+            Initialize
         }
 
         /// <summary>

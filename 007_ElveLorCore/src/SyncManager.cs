@@ -114,6 +114,14 @@ namespace ElveLor.Core
             handler.Controllers = controllers;
             handlers.Add(handler);
 
+            controllers = new List<IController>();
+            handler = new FileRenamedHandler();
+            controllers.Add(m_serverController);
+            controllers.Add(m_uploadController);
+            controllers.Add(m_downloadController);
+            handler.Controllers = controllers;
+            handlers.Add(handler);
+
             m_syncTree.Handlers = handlers;
         }
 
@@ -169,6 +177,8 @@ namespace ElveLor.Core
             {
                 controller.Start();
             }
+            // The server controller then checks what changed on the server while sync was off.
+            m_serverController.Initialize();
         }
 
         /// <summary>

@@ -461,7 +461,7 @@ namespace ElveLor.Update
                     return;
                 }
 
-                Process.Start(newFilePath);
+                Shell.Open(newFilePath);
             }
             catch
             {

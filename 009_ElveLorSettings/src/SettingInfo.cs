@@ -90,6 +90,9 @@ namespace ElveLor.Settings
         //TotalStorageOnServer reprresents total storage subscribed from server.
         public long TotalStorageOnServer { get; set; }
 
+        //LastSynchTime is the time of the last change check (checkchange) that was applied in full.
+        public string LastSynchTime { get; set; }
+
         // ProxyType that has been select on Option form.
         public enum ProxyType
         {

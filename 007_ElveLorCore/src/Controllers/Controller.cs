@@ -2,16 +2,11 @@ using System;
 using System.Security;
 
 using Tracing;
-using ElveLor.Management;
-using ElveLor.Controllers;
 using ElveLor.Core;
-using ElveLor.Core.Web;
-using ElveLor.DriveEngine.Virtual;
 using ElveLor.Core.Handlers;
 using ElveLor.Core.Hierachy;
 using ElveLor.Configuration;
 
-using Web;
 
 namespace ElveLor.Core.Controllers
 {
@@ -22,7 +17,11 @@ namespace ElveLor.Core.Controllers
     {
         Stopped,
 
-        Started
+        Started,
+
+        Completed,
+
+        Error
     }
 
     public delegate void ControllerStateChangedHandler(Object sender);

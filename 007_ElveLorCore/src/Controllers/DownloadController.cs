@@ -7,7 +7,7 @@ namespace ElveLor.Core.Controllers
     using System.Security.Principal;
     using System.Text;
     using System.Threading;
-    using System.Web;
+    using HttpUtility = System.Web.HttpUtility;
     using System.Net;
     using System.Runtime.InteropServices;
     using System.Collections.Generic;
@@ -365,6 +365,14 @@ namespace ElveLor.Core.Controllers
                 Trace.Warning("download ex", ex);
                 TaskChangedFeedback(item, TaskState.Failed, ex.Message,true);
             }
+            finally
+            {
+                // An open response keeps its connection, and the host's few connections run out.
+                if (webResponse != null)
+                {
+                    webResponse.Close();
+                }
+            }
         }
 
         private void TaskChangedFeedback(SyncFileInfo item, TaskState state, string errorString, bool isRemoveItem)
@@ -448,7 +456,7 @@ namespace ElveLor.Core.Controllers
             string DownloadTempPath = ElveLor.Settings.UserSettings.TempFolderPath;
             string DownloadFilePath = Path.Combine(DownloadTempPath, EncryptString.GetStringMD5(item.LogicalPath));
 
-            string logicalPath = Utils.GetVirtualPathFromLogicalPath(item.LogicalPath);
+            string logicalPath = Utils.GetLocalFullPathFromLogicalPath(item.LogicalPath);
             Trace.Information("MoveDownloadedFile, get virtual path: {0}", logicalPath);
 
             if (item.downloadTimes < 10)

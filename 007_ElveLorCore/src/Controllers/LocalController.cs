@@ -4,7 +4,6 @@ using System.IO;
 using System.Web;
 using System.Threading;
 using Tracing;
-using Settings;
 
 namespace ElveLor.Core.Controllers
 {

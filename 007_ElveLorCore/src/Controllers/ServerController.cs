@@ -6,8 +6,6 @@ using System.Web;
 using ElveLor.WebEngine;
 using ElveLor.Core;
 using System.Threading;
-using TE.VirtualDriveEngine;
-using System.IO.TMTransaction;
 using Tracing;
 using ElveLor.Settings;
 using System.Runtime.InteropServices;
@@ -70,17 +68,16 @@ namespace ElveLor.Core.Controllers
             switch (workItem.Action)
             {
                 case SyncAction.DeleteServer:
-                    SendTaskStarted(workItem.Action);
+                    SendTaskStarted(workItem.Action, (object[])workItem.Args);
                     break;
                 case SyncAction.CreateServerFolder:
-                    SendTaskStarted(SyncAction.CreateServerFolder);
+                    SendTaskStarted(SyncAction.CreateServerFolder, (object[])workItem.Args);
                     break;
                 case SyncAction.RenameServer:
-                    RenameArgs renameArgs = workItem.Args as RenameArgs;
-                    SendTaskStarted(SyncAction.RenameServer, renameArgs);
+                    SendTaskStarted(SyncAction.RenameServer, (object[])workItem.Args);
                     break;
                 case SyncAction.CreateServerFile:
-                    SendTaskStarted(workItem.Action);
+                    SendTaskStarted(workItem.Action, (object[])workItem.Args);
                     break;
                 default:
                     msg = "ServerController, unsupport action";
@@ -133,18 +130,19 @@ namespace ElveLor.Core.Controllers
         }
     
         /// <summary>
-        /// paramObjs[0] must be the SyncFileInfo of the item. The whole operation is skipped when
-        /// the server already reports the path as existing.
+        /// paramObjs[0] must be the SyncFileInfo of the item. A creation is skipped, and reported
+        /// done, when the server already reports the path as existing.
         /// </summary>
         private void SendTaskStarted(SyncAction action, params object[] paramObjs)
         {
             SyncFileInfo data = paramObjs[0] as SyncFileInfo;
             string serverPath = data.LogicalPath;
 
-            if (ElveLor.Core.ServerUtil.IsServerFileExists(serverPath))
+            if ((action == SyncAction.CreateServerFolder || action == SyncAction.CreateServerFile) && ElveLor.Core.ServerUtil.IsServerFileExists(serverPath))
             {
                 string message = string.Format("ServerController, file existed on server {0}, state", serverPath);
                 Trace.Warning(message);
+                SendTaskSuccessfully(action);
                 return;
                 
             }
@@ -168,7 +166,7 @@ namespace ElveLor.Core.Controllers
                     string responseContent;
                     try
                     {
-                        responseContent = msgSender.SendRequest(strRequest, CookiesUtil.DefaultUtil.CookieContainer, body, "text/plain");
+                        responseContent = msgSender.SendRequest(strRequest, StorageOwner.Current.Cookies, body, "text/plain");
                         // Deleting a folder triggers a new change calculation, because its
                         // contents change too. A file delete is queued and reported as succeeded.
                         if (data.MediaType == MediaType.Folder)
@@ -193,7 +191,7 @@ namespace ElveLor.Core.Controllers
                             if (statusCode >= 500)
                             {
                                 AddToProcessingList(SyncAction.DeleteServer, paramObjs);
-                                SendTaskFailed(action, wex.ToString(), TaskState.Error_OtherNetworkError);
+                                SendTaskFailed(action, wex.ToString(), TaskState.Error_InternetError);
                             }
                             else
                             {
@@ -203,14 +201,14 @@ namespace ElveLor.Core.Controllers
                         else
                         {
                             AddToProcessingList(SyncAction.DeleteServer, paramObjs);
-                            SendTaskFailed(action, wex.ToString(), TaskState.Error_OtherNetworkError);
+                            SendTaskFailed(action, wex.ToString(), TaskState.Error_InternetError);
                         }
                     }
                     catch (Exception ex)
                     {
                         AddToProcessingList(SyncAction.DeleteServer, paramObjs);
                         Trace.Warning("ServerController, delete file error: ", ex);
-                        SendTaskFailed(action, ex.ToString(), TaskState.Error_OtherNetworkError);
+                        SendTaskFailed(action, ex.ToString(), TaskState.Error_InternetError);
                     }
                     break;
                 case SyncAction.RenameServer:
@@ -250,7 +248,7 @@ namespace ElveLor.Core.Controllers
                         if (wex.Response == null)
                         {
                             AddToProcessingList(SyncAction.RenameServer, paramObjs);
-                            SendTaskFailed(action, wex.ToString(), TaskState.Error_OtherNetworkError);
+                            SendTaskFailed(action, wex.ToString(), TaskState.Error_InternetError);
                         }
                         else
                         {
@@ -258,7 +256,7 @@ namespace ElveLor.Core.Controllers
                             if (statusCode >= 500)
                             {
                                 AddToProcessingList(SyncAction.RenameServer, paramObjs);
-                                SendTaskFailed(action, wex.ToString(), TaskState.Error_OtherNetworkError);
+                                SendTaskFailed(action, wex.ToString(), TaskState.Error_InternetError);
                             }
                             else
                             {
@@ -270,7 +268,7 @@ namespace ElveLor.Core.Controllers
                     {
                         AddToProcessingList(SyncAction.RenameServer, paramObjs);
                         Trace.Warning("ServerController, rename file error: ", ex);
-                        SendTaskFailed(action, ex.ToString(), TaskState.Error_OtherNetworkError);
+                        SendTaskFailed(action, ex.ToString(), TaskState.Error_InternetError);
                     }
                     break;
                 case SyncAction.CreateServerFolder:
@@ -294,7 +292,7 @@ namespace ElveLor.Core.Controllers
                         if (wex.Response == null)
                         {
                             AddToProcessingList(SyncAction.CreateServerFolder, paramObjs);
-                            SendTaskFailed(action, wex.ToString(), TaskState.Error_OtherNetworkError);
+                            SendTaskFailed(action, wex.ToString(), TaskState.Error_InternetError);
                         }
                         else
                         {
@@ -302,7 +300,7 @@ namespace ElveLor.Core.Controllers
                             if (statusCode >= 500)
                             {
                                 AddToProcessingList(action, paramObjs);
-                                SendTaskFailed(action, wex.ToString(), TaskState.Error_OtherNetworkError);
+                                SendTaskFailed(action, wex.ToString(), TaskState.Error_InternetError);
                             }
                             else if (statusCode == 400)
                             {
@@ -332,7 +330,7 @@ namespace ElveLor.Core.Controllers
                     }
 
                     // The file's MD5 goes into the query string without URL encoding.
-                    query = "act=mkfile&path=" + HttpUtility.UrlEncode(serverPath) + "&md5=" + data.FileMD5Hash;
+                    query = "act=mkfile&path=" + HttpUtility.UrlEncode(serverPath) + "&md5=" + data.NewMD5Hash;
                     strRequest = SELRENEXRequest.ACTIONPAGE_CHANNEL + "&" + query + "&sid=" + StorageOwner.Current.SessionID;
                     msgSender = new SELRENEXRequest();
                     try
@@ -348,7 +346,7 @@ namespace ElveLor.Core.Controllers
                         if (wex.Response == null)
                         {
                             AddToProcessingList(SyncAction.CreateServerFile, paramObjs);
-                            SendTaskFailed(action, wex.ToString(), TaskState.Error_OtherNetworkError);
+                            SendTaskFailed(action, wex.ToString(), TaskState.Error_InternetError);
                         }
                         else
                         {
@@ -356,7 +354,7 @@ namespace ElveLor.Core.Controllers
                             if (statusCode >= 500)
                             {
                                 AddToProcessingList(SyncAction.CreateServerFile, paramObjs);
-                                SendTaskFailed(action, wex.ToString(), TaskState.Error_OtherNetworkError);
+                                SendTaskFailed(action, wex.ToString(), TaskState.Error_InternetError);
                             }
                             else
                             {
@@ -548,7 +546,7 @@ namespace ElveLor.Core.Controllers
                             // failed.
                             if (!bErrorOccurred)
                             {                              
-                                DataAccessLayer.Instance.SetStoreStructureOperation(LocalControllerData.CurrentUserID, workItems, processedCount);
+                                DataAccessLayer.Instance.SetStoreStructureOperation(StorageOwner.Current.AccountName, workItems, processedCount);
                             }
                         }
                     }
@@ -613,7 +611,7 @@ namespace ElveLor.Core.Controllers
                                 {
                                     // The server version is keyed as an MD5 of "path|md5". Stage
                                     // records are compared against that key.
-                                    string serverMD5Hash = StringHelper.GetMD5FromString(logicalPath + "|" + md5);
+                                    string serverMD5Hash = EncryptString.GetStringMD5(logicalPath + "|" + md5);
                                     bool hasSameStageRecord = false;
                                     string md5FromStage = StageRecordHelper.Instance.GetStageMD5FromExistingStageRecord(logicalPath, false, ref hasSameStageRecord);
                                     
@@ -645,7 +643,7 @@ namespace ElveLor.Core.Controllers
                                         if ((File.Exists(localFullPath)) &&
                                            	//因为分段上传使得所存储的md5与服务器的不一样，因此对于临时文件不做比较并确认是否为服务端的下载
                                            	!LocalFileUtil.IsLocalFileChangedByMD5(logicalPath, false) &&
-                                           	!LocalFileUtil.IsTemporaryFilePath(localFullPath))
+                                           	!LocalFileUtil.IsTemporaryFile(localFullPath))
                                         {
                                             Trace.Information("haven't been modified during Stop Sync. Status is forced to Synchronized" + logicalPath);
                                             SendTaskSuccessfully(SyncAction.Download, logicalPath, localFullPath); 
@@ -710,7 +708,7 @@ namespace ElveLor.Core.Controllers
                         {
                             if (!bErrorOccurred)
                             {
-                                DataAccessLayer.Instance.SetStoreStructureOperation(LocalControllerData.CurrentUserID, workItems, processedCount);
+                                DataAccessLayer.Instance.SetStoreStructureOperation(StorageOwner.Current.AccountName, workItems, processedCount);
                             }
                         }
                     }
@@ -772,7 +770,7 @@ namespace ElveLor.Core.Controllers
             SELRENEXRequest msgSender = new SELRENEXRequest();
             try
             {
-                msgSender.DownloadFile(strRequest, CookiesUtil.DefaultUtil.CookieContainer,null, "GET", false, filename);
+                msgSender.DownloadFile(strRequest, StorageOwner.Current.Cookies,null, "GET", false, filename);
             }
             catch (WebException ex)
             {

@@ -8,9 +8,7 @@ using ElveLor.Core;
 using Tracing;
 
 using ElveLor.WebEngine;
-using ElveLor.WebEngine.Operations;
 
-using ElveLor.WebEngine.Response;
 
 namespace ElveLor.Core.Handlers
 {
@@ -89,6 +87,62 @@ namespace ElveLor.Core.Handlers
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// Uploads the local file when it is not the version last synced. A node whose download
+        /// is putting the file in place is left to it; a pending upload is replaced.
+        /// </summary>
+        protected HandlerErrorCode UploadIfChanged(string fullPath, string logicalPath, SyncNode node)
+        {
+            if (node != null && node.Action == SyncAction.Download && node.State != TaskState.SyncCompleted)
+            {
+                return HandlerErrorCode.Success;
+            }
+
+            // An empty hash means the file could not be read, for instance while it is written.
+            string md5 = EncryptString.GetFileMD5(fullPath);
+            if (string.IsNullOrEmpty(md5))
+            {
+                return HandlerErrorCode.Unknown;
+            }
+            string lastMD5 = node != null && node.LastSyncVersion != null ? node.LastSyncVersion.HashValue : null;
+            if (md5 == lastMD5)
+            {
+                return HandlerErrorCode.Success;
+            }
+
+            SyncFileInfo info = CreateInfo(fullPath, logicalPath, MediaType.File);
+            info.FileTotalLength = new FileInfo(fullPath).Length;
+            info.MD5Hash = lastMD5;
+            info.NewMD5Hash = md5;
+            info.NewModifiedDateTime = System.DateTime.Now.ToString("yyyyMMddHHmmssfff");
+            if (node == null)
+            {
+                m_nodeAdapter.AddNode(info, SyncAction.Upload);
+            }
+            else
+            {
+                if (node.Action == SyncAction.Upload && node.State != TaskState.SyncCompleted)
+                {
+                    RaiseSyncActionDetectedEvent(info, SyncAction.CancelUpload);
+                }
+                node.Action = SyncAction.Upload;
+                node.State = TaskState.NotStarted;
+                m_nodeAdapter.AddNode(node);
+            }
+            RaiseSyncActionDetectedEvent(info, SyncAction.Upload);
+            return HandlerErrorCode.Success;
+        }
+
+        protected static SyncFileInfo CreateInfo(string fullPath, string logicalPath, MediaType mediaType)
+        {
+            SyncFileInfo info = new SyncFileInfo();
+            info.Name = Path.GetFileName(fullPath.TrimEnd(Path.DirectorySeparatorChar));
+            info.LogicalPath = logicalPath;
+            info.LocalFullPath = fullPath;
+            info.MediaType = mediaType;
+            return info;
         }
 
         /// <summary>

@@ -6,9 +6,7 @@ using ElveLor.Core.Controllers;
 using Tracing;
 
 using ElveLor.WebEngine;
-using ElveLor.WebEngine.Operations;
 
-using ElveLor.WebEngine.Response;
 
 namespace ElveLor.Core.Handlers
 {

@@ -18,11 +18,31 @@ namespace ElveLor.Core.Handlers
             m_type = HandlerType.LocalFileRenamed;
         }
 
+        /// <summary>
+        /// Only a rename within one folder is a rename on the server. A move, or an item the tree
+        /// does not know or has not synced, gives NeedCreate: the caller handles it as created
+        /// at the new name and deleted at the old one.
+        /// </summary>
         public override HandlerErrorCode Do(FileChange fc, params object[] additional)
         {
-            // Callers must not dispatch a rename to this handler yet, because Do throws instead of
-            // returning an error code.
-            throw new NotImplementedException("Do in FileRenamedHandler is not implemented yet");
+            string logicalPath = Utils.GetLogicalPathFromLocalFullPath(fc.OldName);
+            SyncNode node = logicalPath != null ? m_nodeAdapter.GetNode(logicalPath) : null;
+            if (node == null || Utils.GetLogicalPathFromLocalFullPath(fc.NewName) == null
+                || System.IO.Path.GetDirectoryName(fc.OldName) != System.IO.Path.GetDirectoryName(fc.NewName))
+            {
+                return HandlerErrorCode.NeedCreate;
+            }
+
+            if (node.IsFile)
+            {
+                return HandleFileRenamedAtFile(node, fc.OldName, fc.NewName);
+            }
+            if (node.State == TaskState.SyncCompleted)
+            {
+                RaiseRename(logicalPath, fc.OldName, fc.NewName);
+                return HandlerErrorCode.Success;
+            }
+            return HandlerErrorCode.NeedCreate;
         }
 
         /// <summary>
@@ -139,7 +159,7 @@ namespace ElveLor.Core.Handlers
             info.LogicalPath = logicalPath;
             // newFullPath travels as the additional argument, and the rename controller receives
             // it through ctrl.Add.
-            RaiseSyncActionDetectedEvent(info, SyncAction.Rename, newFullPath);
+            RaiseSyncActionDetectedEvent(info, SyncAction.RenameServer, newFullPath);
         }
     }  
 }

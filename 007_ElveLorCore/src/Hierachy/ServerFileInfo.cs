@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ElveLor.WebEngine;
-using TE.VirtualDriveEngine;
 using ElveLor.Core;
 using Tracing;
 

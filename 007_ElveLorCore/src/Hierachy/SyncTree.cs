@@ -8,7 +8,6 @@ using Tracing;
 
 using ElveLor.Core.Handlers;
 using ElveLor.Core.Controllers;
-using ElveLor.Storage.DataEntity;
 using System.Net;
 
 namespace ElveLor.Core.Hierachy
@@ -482,7 +481,8 @@ namespace ElveLor.Core.Hierachy
         }
 
         /// <summary>
-        /// Handles a rename as a file created at the new name and deleted at the old name
+        /// Handles a rename through the renamed-file handler; what it does not take is handled as
+        /// a file created at the new name and deleted at the old name
         /// </summary>
         private void HandleFileRenamed(FileChange fc)
         {
@@ -492,6 +492,12 @@ namespace ElveLor.Core.Hierachy
 
             try
             {
+                IHandler renamedHandler = GetHandler(HandlerType.LocalFileRenamed);
+                if (renamedHandler != null && renamedHandler.Do(fc) == HandlerErrorCode.Success)
+                {
+                    return;
+                }
+
                 //creating
                 FileChange newfc = new FileChange(fc.ChangeType, fc.NewName,
                                                   string.Empty, fc.OccuredTime);

@@ -8,7 +8,6 @@ using System.Xml.XPath;
 using System.Threading;
 
 using Tracing;
-using ElveLor.Controllers;
 
 namespace ElveLor.Core.Hierachy
 {
@@ -196,7 +195,7 @@ namespace ElveLor.Core.Hierachy
 
         private void NotifyChange(string logicalPath)
         {
-            string localFullPath = Utils.GetLocalFullPathInDriveFromLogicalPath(logicalPath);
+            string localFullPath = Utils.GetLocalFullPathFromLogicalPath(logicalPath);
             Win32Util.NotifyChange(localFullPath);
         }
 
@@ -591,7 +590,7 @@ namespace ElveLor.Core.Hierachy
                         rootNode = doc.CreateNode(XmlNodeType.Element, "S", string.Empty);
 
                         XmlAttribute attr = doc.CreateAttribute("F");
-                        attr.Value = Utils.GetLocalFullPathInDriveFromLogicalPath(logicalPath);
+                        attr.Value = Utils.GetLocalFullPathFromLogicalPath(logicalPath);
                         rootNode.Attributes.Append(attr);
 
                         attr = doc.CreateAttribute("S");

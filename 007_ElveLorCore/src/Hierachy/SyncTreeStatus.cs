@@ -1,6 +1,5 @@
 using Tracing;
 using ElveLor.Core.Controllers;
-using ElveLor.Core.Web;
 using ElveLor.Core.Hierachy;
 
 namespace ElveLor.Core.Hierachy
