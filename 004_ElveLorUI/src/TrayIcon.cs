@@ -486,8 +486,12 @@ namespace ElveLor.UI
             // GetMethod returns null if they are renamed.
             t.GetField("text", hidden).SetValue(ni, text);
             // "added" is true only once the icon is registered with the shell. Until then the
-            // stored text is picked up when the icon is added, so no refresh is needed.
-            if ((bool)t.GetField("added", hidden).GetValue(ni))
+            // stored text is picked up when the icon is added, so no refresh is needed. Mono's
+            // NotifyIcon has no such field; its private "Recalculate" shows the stored text.
+            FieldInfo added = t.GetField("added", hidden);
+            if (added == null)
+                t.GetMethod("Recalculate", hidden).Invoke(ni, null);
+            else if ((bool)added.GetValue(ni))
                 t.GetMethod("UpdateIcon", hidden).Invoke(ni, new object[] { true });
         }
 

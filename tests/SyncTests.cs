@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using ElveLor.Configuration;
+using ElveLor.Core;
+using ElveLor.Settings;
+using Xunit;
+
+namespace CloudStorage.Tests
+{
+    /// <summary>
+    /// Sync as MainForm starts it: the drive, then a SyncManager.
+    /// </summary>
+    sealed class RunningSync : IDisposable
+    {
+        public readonly DriveManager Drive = new DriveManager();
+        public readonly SyncManager Manager = new SyncManager(2);
+        public int Completed;
+        public bool Stopped;
+        public readonly System.Collections.Generic.List<string> Tasks = new System.Collections.Generic.List<string>();
+
+        public RunningSync()
+        {
+            Drive.CreateDrive();
+            Manager.SyncCompleted += args => Completed++;
+            Manager.SyncStopped += args => Stopped = true;
+            Manager.TaskCompleted += args => { lock (Tasks) Tasks.Add(args.LogicalPath); };
+            Manager.Sync();
+        }
+
+        public static string Local(string relative)
+        {
+            return Path.Combine(Folders.GetWorkingDirectory(UserSettings.CurrentSettingInfo.LocalDrivePath), relative);
+        }
+
+        public void Dispose()
+        {
+            Manager.Stop();
+            Standin.WaitFor(() => Stopped, 30);
+            Drive.Quit();
+        }
+    }
+
+    [Collection("settings")]
+    public class SyncTests
+    {
+        static bool HasText(string path, string text)
+        {
+            try { return File.Exists(path) && File.ReadAllText(path) == text; }
+            catch (IOException) { return false; }
+        }
+
+        [Fact]
+        public void ServerFilesComeDown()
+        {
+            string server = Standin.Files(Standin.LinkNewAccount());
+            Directory.CreateDirectory(Path.Combine(server, "docs", "empty"));
+            File.WriteAllText(Path.Combine(server, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(server, "docs", "b.txt"), "beta");
+
+            using (RunningSync sync = new RunningSync())
+            {
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("a.txt"), "alpha") && HasText(RunningSync.Local("docs/b.txt"), "beta")
+                    && Directory.Exists(RunningSync.Local("docs/empty"))));
+                Assert.True(Standin.WaitFor(() => sync.Completed > 0));
+                Assert.Contains("/SPACE/CLOUD/docs/b.txt", sync.Tasks);
+            }
+        }
+
+        [Fact]
+        public void LocalFilesGoUp()
+        {
+            string server = Standin.Files(Standin.LinkNewAccount());
+            Directory.CreateDirectory(RunningSync.Local("before"));
+            File.WriteAllText(RunningSync.Local("before/old.txt"), "written while stopped");
+
+            using (RunningSync sync = new RunningSync())
+            {
+                Assert.True(Standin.WaitFor(() => sync.Completed > 0));
+                Directory.CreateDirectory(RunningSync.Local("new"));
+                File.WriteAllText(RunningSync.Local("new/x.txt"), "x");
+                File.WriteAllText(RunningSync.Local("y.txt"), "y");
+
+                Assert.True(Standin.WaitFor(() => HasText(Path.Combine(server, "before", "old.txt"), "written while stopped")
+                    && HasText(Path.Combine(server, "new", "x.txt"), "x") && HasText(Path.Combine(server, "y.txt"), "y")));
+            }
+        }
+
+        [Fact]
+        public void ChangesFollowOnBothSides()
+        {
+            string server = Standin.Files(Standin.LinkNewAccount());
+            foreach (string name in new[] { "s1.txt", "s2.txt", "l1.txt", "l2.txt", "l3.txt" })
+                File.WriteAllText(Path.Combine(server, name), name);
+
+            using (RunningSync sync = new RunningSync())
+            {
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("l3.txt"), "l3.txt") && sync.Completed > 0));
+
+                File.WriteAllText(Path.Combine(server, "s1.txt"), "changed on the server");
+                File.Delete(Path.Combine(server, "s2.txt"));
+                File.WriteAllText(RunningSync.Local("l1.txt"), "changed here");
+                File.Move(RunningSync.Local("l2.txt"), RunningSync.Local("l2-renamed.txt"));
+                File.Delete(RunningSync.Local("l3.txt"));
+
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("s1.txt"), "changed on the server") && !File.Exists(RunningSync.Local("s2.txt"))
+                    && HasText(Path.Combine(server, "l1.txt"), "changed here") && HasText(Path.Combine(server, "l2-renamed.txt"), "l2.txt")
+                    && !File.Exists(Path.Combine(server, "l2.txt")) && !File.Exists(Path.Combine(server, "l3.txt"))));
+                Assert.Contains("/SPACE/CLOUD/l2.txt", sync.Tasks);
+            }
+        }
+    }
+}
