@@ -46,6 +46,8 @@ namespace ElveLor.UI
             this.label_CloudStorage.BackColor = Color.Transparent;
             this.label_CloudStorage.Location = new Point(66, 50);
             this.label_CloudStorage.Text = Strings.AboutBox_CloudStorage;
+            // The text holds an "&", which is not an access key here.
+            this.label_CloudStorage.UseMnemonic = false;
 
             // The version is the one of this program's assembly.
             this.label_Version.AutoSize = true;
