@@ -55,6 +55,11 @@ namespace ElveLor.UI
 
         private TrayIcon m_trayIcon;
 
+        /// <summary>
+        /// The path the program was started with, shared once logged in.
+        /// </summary>
+        private string m_fileToShare;
+
         #region User interface...
         /// <summary>
         /// Clean up any resources being used.
@@ -109,6 +114,7 @@ namespace ElveLor.UI
         public MainForm(string arg)
         {
             InitializeComponent();
+            m_fileToShare = arg;
             // The form is never meant to be seen. Starting minimized, ShowInTaskbar false and the
             // Hide in OnActivated leave only the tray icon visible.
             this.WindowState = FormWindowState.Minimized;
@@ -198,6 +204,7 @@ namespace ElveLor.UI
                     // the wizard left StorageOwner logged in.
                     InitTray(true);
                     CreateDrive();
+                    ShowSharedForm();
                     if (UserSettings.CurrentSettingInfo.IsFileSynchronization)
                     {
                         if (StorageOwner.Current.IsLogined)
@@ -375,6 +382,7 @@ namespace ElveLor.UI
 
             item = contextMenuStrip.Items.Add(string.Empty, null, new EventHandler(ContextMenuRecentChangedFileClicked));
             item.Tag = ContextMenuType.RecentChangedFiles;
+            ((ToolStripMenuItem)item).DropDownItemClicked += (sender, e) => ContextMenuRecentChangedFileClicked(e.ClickedItem, e);
 
             item = contextMenuStrip.Items.Add(string.Empty, null, new EventHandler(ContextMenuCloudConsoleClicked));
             item.Tag = ContextMenuType.CloudConsole;
@@ -523,9 +531,26 @@ namespace ElveLor.UI
             if (loginSucceed)
             {
                 EnableContextMenuItem(ContextMenuType.LaunchWebUI, true);
+                ShowSharedForm();
             }
 
             return loginSucceed;
+        }
+
+        /// <summary>
+        /// Opens the share window for the path the program was started with, once.
+        /// </summary>
+        private void ShowSharedForm()
+        {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new NoArgumentDelegate(ShowSharedForm));
+            }
+            else if (!string.IsNullOrEmpty(m_fileToShare))
+            {
+                new CloudShareForm.SharedForm(m_fileToShare).Show();
+                m_fileToShare = null;
+            }
         }
 
         /// <summary>
@@ -812,7 +837,9 @@ namespace ElveLor.UI
                     {
                         m_manager.Quit();
                     }
-                    Application.Exit();
+                    // Stopped arrives on a controller's thread; Mono ends the application only
+                    // when Exit runs on the form's own thread.
+                    this.Invoke(new NoArgumentDelegate(CloseApp));
                     break;
                 case FollowActions.QuitForUnlink:
                     UnlinkUser();
@@ -1091,7 +1118,12 @@ namespace ElveLor.UI
         }
         private void ContextMenuRecentChangedFileClicked(object sender, EventArgs args)
         {
-
+            // A recent file's item holds its logical path; the item above them holds its type.
+            string logicalPath = ((ToolStripItem)sender).Tag as string;
+            if (logicalPath != null)
+            {
+                Shell.Open(Utils.GetLocalFullPathFromLogicalPath(logicalPath));
+            }
         }
 
         private void ContextMenuCurrentEventLogClicked(object sender, EventArgs args)

@@ -13,9 +13,10 @@ namespace ElveLor.UI
         /// The main entry point for the application.
         /// </summary>
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
-            string fileToReceive = string.Empty;
+            // A path in the cloud drive, when given, gets its share window once logged in.
+            string fileToReceive = args.Length > 0 ? args[0] : string.Empty;
             Tracing.Trace.RemoveRedundantLogs();
             Tracing.Trace.Information("Application starts...");
             // Visual styles and text rendering must be set before any window is created, so these

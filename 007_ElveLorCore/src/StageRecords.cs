@@ -7,9 +7,9 @@ using ElveLor.Core.Controllers;
 namespace ElveLor.Core
 {
     /// <summary>
-    /// Stores, per account, the stage record of each item the change check has brought in: a key
-    /// made of its logical path and server MD5. It lives in stage.txt in the account's settings
-    /// folder, one "path TAB key" line an item.
+    /// Stores, per account, the stage record of each file: a key made of its logical path and the
+    /// MD5 of the version this computer holds, as the change check or the sync tree last settled
+    /// it. It lives in stage.txt in the account's settings folder, one "path TAB key" line a file.
     /// </summary>
     internal class DataAccessLayer
     {
@@ -45,8 +45,23 @@ namespace ElveLor.Core
                         }
                     }
                 }
-                File.WriteAllLines(FilePath(userID), records.Select(r => r.Key + "\t" + r.Value));
+                Write(userID, records);
             }
+        }
+
+        public void SetStageRecord(string userID, string logicalPath, string md5)
+        {
+            lock (m_lock)
+            {
+                Dictionary<string, string> records = Read(userID);
+                records[logicalPath] = StageRecordHelper.GetStageMD5(logicalPath, md5);
+                Write(userID, records);
+            }
+        }
+
+        private static void Write(string userID, Dictionary<string, string> records)
+        {
+            File.WriteAllLines(FilePath(userID), records.Select(r => r.Key + "\t" + r.Value));
         }
 
         internal string GetRecord(string userID, string logicalPath)

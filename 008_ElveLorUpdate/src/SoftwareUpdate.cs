@@ -262,17 +262,21 @@ namespace ElveLor.Update
                             // the more updated version file exists, and it is downloaded already.
                             if (localFileLength == m_updateWebFileLength)
                             {
-                                // check MD5
+                                // check MD5; a file that does not match is downloaded again.
                                 string md5 = this.GetFileMD5(newFilePath);
-                                if (0 == string.Compare(md5, m_myResponse.MD5Hash) && softwareUpdateEvent != null)
+                                if (softwareUpdateEvent != null)
                                 {
-                                    softwareUpdateEvent(this, SoftwareUpdateState.FoundInLocal, null);
+                                    softwareUpdateEvent(this, 0 == string.Compare(md5, m_myResponse.MD5Hash) ? SoftwareUpdateState.FoundInLocal : SoftwareUpdateState.FoundOnWeb, null);
                                 }
                             }
                             else if (softwareUpdateEvent != null)
                             {
                                 softwareUpdateEvent(this, SoftwareUpdateState.FoundOnWeb, null);
                             }
+                        }
+                        else if (softwareUpdateEvent != null)
+                        {
+                            softwareUpdateEvent(this, SoftwareUpdateState.NoUpdate, null);
                         }
 
                         return;
@@ -337,7 +341,7 @@ namespace ElveLor.Update
                     }
                 }
             }
-            catch (WebException webex)
+            catch (Exception webex)
             {
                 Tracing.Trace.Error("Error when check software update 2..", webex);
                 if (this.softwareUpdateEvent != null)

@@ -262,6 +262,10 @@ namespace ElveLor.Core.Hierachy
             node.LastSyncVersion = version;
             node.NextVersion = null;
             adapter.Update(node, TaskState.SyncCompleted, SyncAction.Unknown);
+            if (node.IsFile)
+            {
+                DataAccessLayer.Instance.SetStageRecord(StorageOwner.Current.AccountName, info.LogicalPath, version.HashValue);
+            }
         }
 
         /// <summary>

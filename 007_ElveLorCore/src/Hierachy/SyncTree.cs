@@ -668,6 +668,7 @@ namespace ElveLor.Core.Hierachy
                     node.LastSyncVersion = new SyncVersion(version.HashValue,
                         version.ModifiedDateTime);
                     node.NextVersion = null;                  
+                    DataAccessLayer.Instance.SetStageRecord(StorageOwner.Current.AccountName, logicalPath, version.HashValue);
                 }
                 else
                 {
@@ -752,6 +753,7 @@ namespace ElveLor.Core.Hierachy
                     node.LastSyncVersion = new SyncVersion(data.NewMD5Hash,
                         data.NewModifiedDateTime);
                     node.NextVersion = null;
+                    DataAccessLayer.Instance.SetStageRecord(StorageOwner.Current.AccountName, data.LogicalPath, data.NewMD5Hash);
                 }
                 else
                 {
