@@ -18,7 +18,7 @@ namespace CloudStorage.Tests
             Assert.False(UserSettings.IsSettingsFileExists(dir));
             SettingInfo info = new SettingInfo { ComputerName = "pc", DriveLetter = "E:\\", LocalDrivePath = "/tmp/x", Proxy = SettingInfo.ProxyType.Manual, Port = 3128, IsStartup = false };
             UserSettings.Save(info);
-            UserSettings.CurrentSettingInfo = null;
+            Standin.NoSettings();
 
             Assert.True(UserSettings.IsSettingsFileExists(dir));
             SettingInfo loaded = UserSettings.Load();
@@ -41,7 +41,7 @@ namespace CloudStorage.Tests
             Assert.Equal(5000, request.Timeout);
             Assert.Equal(SELRENEXRequest.USER_AGENT, request.UserAgent);
 
-            UserSettings.CurrentSettingInfo = null;
+            Standin.NoSettings();
         }
     }
 }

@@ -32,7 +32,30 @@ namespace CloudStorage.Tests
         /// </summary>
         public static string Files(string account)
         {
-            return Path.Combine(Data, "accounts", account, "files");
+            return Directory.CreateDirectory(Path.Combine(Data, "accounts", account, "files")).FullName;
+        }
+
+        /// <summary>
+        /// Stops the stand-in (stubs/setup stop) for the action, then starts it again.
+        /// </summary>
+        public static void Offline(Action action)
+        {
+            Setup("stop");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Setup(string.Empty);
+            }
+        }
+
+        private static void Setup(string verb)
+        {
+            string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "setup");
+            using (System.Diagnostics.Process setup = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "'" + script + "' " + verb) { UseShellExecute = false }))
+                setup.WaitForExit();
         }
 
         public static bool WaitFor(Func<bool> condition, int seconds = 40)
@@ -67,12 +90,23 @@ namespace CloudStorage.Tests
                 DeviceID = StorageOwner.Current.CreateDeviceID("pc", out code),
                 ComputerName = "pc",
                 LocalDrivePath = Path.Combine(home, "local"),
+                LocalDrivePathNew = Path.Combine(home, "local"),
                 DriveLetter = ResourceCulture.LogicalDrives[0],
+                DriveLetterNew = ResourceCulture.LogicalDrives[0],
                 IsFileSynchronization = true,
             };
             UserSettings.IsSettingsFileExists(StorageOwner.Current.ApplicationSettingsDirectory);
             UserSettings.Save(UserSettings.CurrentSettingInfo);
             return account;
+        }
+
+        /// <summary>
+        /// Settings as before a first start. The drive stays set: a sync of an earlier test may
+        /// still be writing its last changes.
+        /// </summary>
+        public static void NoSettings()
+        {
+            UserSettings.CurrentSettingInfo = new SettingInfo { DriveLetter = ResourceCulture.LogicalDrives[0] };
         }
 
         private static void Assert(string expected, string actual)

@@ -177,8 +177,6 @@ namespace ElveLor.Core
             {
                 controller.Start();
             }
-            // The server controller then checks what changed on the server while sync was off.
-            m_serverController.Initialize();
         }
 
         /// <summary>
