@@ -72,6 +72,17 @@ namespace CloudStorage.Tests
                     }));
                     Assert.True(Standin.WaitFor(() => ProgramTests.TrayStatus(ui) == "SyncPaused"));
                     Assert.False(Saved().IsFileSynchronization);
+
+                    Assert.True(Standin.WaitFor(() => !ui.Do(() => console.Visible)));
+                    // Back to English while paused, whose tray text is longer than a plain tooltip takes.
+                    ui.Post(() => ProgramTests.Menu(ui)[3].PerformClick());
+                    Assert.True(Standin.WaitFor(() => Ui.Open("ConsoleForm") != null && Ui.Open("ConsoleForm").Visible));
+                    console.Invoke(new Action(() =>
+                    {
+                        Control<ComboBox>(console, "comboBox_Language").SelectedIndex = 1;
+                        Control<Button>(console, "button_OK").PerformClick();
+                    }));
+                    Assert.Equal(MainText.ResourceManager.GetString("CM_Exit", new CultureInfo("en-US")), ui.Do(() => ProgramTests.Menu(ui)[5].Text));
                 }
             }
             finally

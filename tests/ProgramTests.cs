@@ -32,7 +32,8 @@ namespace CloudStorage.Tests
 
         internal static string TrayStatus(Ui ui)
         {
-            return Ui.Get<object>(Ui.Get<object>(ui.Form, "m_trayIcon"), "m_notifyIconStatus").ToString();
+            object tray = Ui.Get<object>(ui.Form, "m_trayIcon");
+            return tray == null ? null : Ui.Get<object>(tray, "m_notifyIconStatus").ToString();
         }
 
         [Fact]

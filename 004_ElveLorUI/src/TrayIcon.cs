@@ -410,7 +410,8 @@ namespace ElveLor.UI
                 string text = GetNotifcationText(m_notifyIconStatus);
                 if (!string.IsNullOrEmpty(text))
                 {
-                    m_notifyIcon.Text = text;
+                    // Texts run past the 63 characters that the public setter takes.
+                    SetNotifyIconText(m_notifyIcon, text);
                 }
             }
         }
