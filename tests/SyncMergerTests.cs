@@ -107,5 +107,16 @@ namespace CloudStorage.Tests
             Assert.Equal(SyncAction.DeleteServer, actions["gone-here.txt"]);
             Assert.Equal(SyncAction.Upload, actions["changed-here.txt"]);
         }
+
+        [Fact]
+        public void OnlyAWholeServerListTellsWhatIsGone()
+        {
+            string kept = Local("kept.txt", "kept");
+            Synced("kept.txt", kept);
+            ServerFileInfo root = new ServerFileInfo { LogicalPath = "/SPACE/CLOUD/", MediaType = MediaType.Folder };
+
+            Assert.Empty(Merge(new List<ServerFileInfo> { null }, null));
+            Assert.Equal(SyncAction.DeleteLocal, Merge(new List<ServerFileInfo> { root }, null)["kept.txt"]);
+        }
     }
 }

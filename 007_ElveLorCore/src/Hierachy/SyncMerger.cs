@@ -53,8 +53,10 @@ namespace ElveLor.Core.Hierachy
             }
 
             // Without a deleted list the server sent everything it has, so what it did not send
-            // is gone from it.
-            bool fullList = su.DeletedFiles == null;
+            // is gone from it. Such a list starts with the root; without it the server did not
+            // answer (an expired session, say), and nothing counts as gone.
+            bool fullList = su.DeletedFiles == null && su.UpdatedFiles != null
+                && su.UpdatedFiles.Any(f => f != null && IsRoot(f.LogicalPath));
             Dictionary<string, ServerFileInfo> server = new Dictionary<string, ServerFileInfo>();
             foreach (ServerFileInfo info in su.UpdatedFiles ?? new List<ServerFileInfo>())
             {

@@ -309,8 +309,9 @@ namespace ElveLor.Core.Hierachy
             }
 
             // The sync time advances only after the actions have been dispatched. If a fetch
-            // throws, it is not advanced and the next check asks again from the same point.
-            if (su != null)
+            // throws, it is not advanced and the next check asks again from the same point. A
+            // reply without a time ("no change", or a refused check) keeps it too.
+            if (su != null && !string.IsNullOrEmpty(su.CheckDateTime))
             {
                 m_nodeAdapter.LastSyncDateTime = su.CheckDateTime;
             }
@@ -365,7 +366,7 @@ namespace ElveLor.Core.Hierachy
                 }
             }           
 
-            if (su != null)
+            if (su != null && !string.IsNullOrEmpty(su.CheckDateTime))
             {
                 m_nodeAdapter.LastSyncDateTime = su.CheckDateTime;
             }
