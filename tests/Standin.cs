@@ -74,9 +74,9 @@ namespace CloudStorage.Tests
         /// A new account, logged in and linked, with settings for a fresh local folder, and the
         /// working directory in a fresh folder where the drive stand-in puts its drive.
         /// </summary>
-        public static string LinkNewAccount()
+        public static string LinkNewAccount(long quota = 1L << 30)
         {
-            string account = AddAccount();
+            string account = AddAccount(quota);
             string home = Path.Combine(Path.GetTempPath(), "cloud-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(home, "local"));
             Directory.SetCurrentDirectory(home);

@@ -86,6 +86,33 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void UploadsPastTheLimitsAreReported()
+        {
+            string limit = Path.Combine(Standin.Data, "uploadlimit.txt");
+            File.WriteAllText(limit, "100");
+            System.Collections.Generic.List<NotificationCode> notices = new System.Collections.Generic.List<NotificationCode>();
+            NotificationCenter.NotificationHandler handler = n => { lock (notices) notices.Add(n.Code); };
+            NotificationCenter.DefaultCenter.NotificationReceived += handler;
+            try
+            {
+                Standin.LinkNewAccount(150);
+                using (RunningSync sync = new RunningSync())
+                {
+                    Assert.True(Standin.WaitFor(() => sync.Completed > 0));
+                    File.WriteAllText(RunningSync.Local("big.bin"), new string('x', 120));
+                    File.WriteAllText(RunningSync.Local("a.bin"), new string('x', 90));
+                    File.WriteAllText(RunningSync.Local("b.bin"), new string('x', 90));
+                    Assert.True(Standin.WaitFor(() => { lock (notices) return notices.Contains(NotificationCode.FileSizeExcceedMaxServerLimit) && notices.Contains(NotificationCode.TotalFileExceedQuota); }));
+                }
+            }
+            finally
+            {
+                NotificationCenter.DefaultCenter.NotificationReceived -= handler;
+                File.Delete(limit);
+            }
+        }
+
+        [Fact]
         public void ChangesFollowOnBothSides()
         {
             string server = Standin.Files(Standin.LinkNewAccount());

@@ -842,7 +842,8 @@ namespace ElveLor.UI
                     this.Invoke(new NoArgumentDelegate(CloseApp));
                     break;
                 case FollowActions.QuitForUnlink:
-                    UnlinkUser();
+                    // The tray icon can only be taken down on the form's thread under Mono.
+                    this.Invoke(new NoArgumentDelegate(UnlinkUser));
                     break;
                 // Used for proxy changes and lost sessions. The client logs in again, then either
                 // starts a new manager or resumes the existing one. A failed login leaves sync
