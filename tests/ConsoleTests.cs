@@ -194,7 +194,7 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
-        public void NewStoragePathIsMovedToAtTheNextStart()
+        public void NewStoragePathAndDriveApplyAtTheNextStart()
         {
             string account = Standin.LinkNewAccount();
             File.WriteAllText(Path.Combine(Standin.Files(account), "kept.txt"), "kept");
@@ -203,6 +203,8 @@ namespace CloudStorage.Tests
             Directory.CreateDirectory(Folders.GetWorkingDirectory(old));
             File.WriteAllText(Path.Combine(Folders.GetWorkingDirectory(old), "mine.txt"), "mine");
             UserSettings.CurrentSettingInfo.LocalDrivePathNew = moved;
+            string letter = ResourceCulture.LogicalDrives[1];
+            UserSettings.CurrentSettingInfo.DriveLetterNew = letter;
             UserSettings.Save(UserSettings.CurrentSettingInfo);
 
             using (Ui ui = ProgramTests.StartProgram())
@@ -211,6 +213,8 @@ namespace CloudStorage.Tests
                 Assert.Equal("mine", File.ReadAllText(Path.Combine(moved, Folders.FOLDER, "mine.txt")));
                 Assert.False(Directory.Exists(Path.Combine(old, Folders.FOLDER)));
                 Assert.Equal(moved, Saved().LocalDrivePath);
+                Assert.Equal(letter, Saved().DriveLetter);
+                Assert.True(File.Exists(Path.Combine(Folders.RemoveDirSeperator(letter), "mine.txt")));
             }
         }
     }

@@ -122,6 +122,15 @@ namespace CloudStorage.Tests
                 Ui.Answer = DialogResult.Yes;
                 Next(wizard);
                 Assert.True(Standin.WaitFor(() => Page(wizard) == "tabPage_MappedFolderPath"));
+
+                string folder = Path.Combine(Directory.GetCurrentDirectory(), "chosen");
+                File.WriteAllText(Path.Combine(folder, "already.txt"), "x");
+                Fill(wizard, "textBox_MappedFolderPath", folder);
+                Ui.Answer = DialogResult.No;
+                Next(wizard);
+                Assert.True(Standin.WaitFor(() => Ui.Said(folder)));
+                Assert.Equal("tabPage_MappedFolderPath", Page(wizard));
+                Ui.Answer = DialogResult.Yes;
                 ui.Do(() => wizard.Close());
             }
             Standin.NoSettings();
