@@ -136,7 +136,6 @@ namespace ElveLor.Core.Controllers
     abstract class BaseController : IController
     {
         private static readonly TimeSpan RetryWait = TimeSpan.FromSeconds(30);
-        private static readonly TimeSpan LongRetryWait = TimeSpan.FromMinutes(5);
 
         private class PendingTask : IWorkItem
         {
@@ -221,8 +220,7 @@ namespace ElveLor.Core.Controllers
         }
 
         /// <summary>
-        /// Lists a failed task for its next try. The change check (Initialize) is listed while it
-        /// runs, and becomes due only if it fails.
+        /// Lists a failed task for its next try.
         /// </summary>
         protected void AddToProcessingList(SyncAction action, params object[] args)
         {
@@ -232,7 +230,7 @@ namespace ElveLor.Core.Controllers
             }
             lock (m_pending)
             {
-                m_pending.Add(new PendingTask { Action = action, Args = args, Due = action == SyncAction.Initialize ? DateTime.MaxValue : DateTime.Now + RetryWait });
+                m_pending.Add(new PendingTask { Action = action, Args = args, Due = DateTime.Now + RetryWait });
             }
         }
 
@@ -268,14 +266,7 @@ namespace ElveLor.Core.Controllers
                 m_currentData = args != null && args.Length > 0 ? args[0] as SyncFileInfo : null;
                 try
                 {
-                    if (task.Action == SyncAction.Initialize)
-                    {
-                        Initialize();
-                    }
-                    else
-                    {
-                        RetryTask(task);
-                    }
+                    RetryTask(task);
                 }
                 catch (Exception ex)
                 {
@@ -294,10 +285,6 @@ namespace ElveLor.Core.Controllers
         {
             if (action == SyncAction.Initialize)
             {
-                lock (m_pending)
-                {
-                    m_pending.RemoveAll(t => t.Action == SyncAction.Initialize);
-                }
                 UserSettings.CurrentSettingInfo.LastSynchTime = DateTime.Now.ToString("yyyyMMddHHmmssfff");
                 UserSettings.Save(UserSettings.CurrentSettingInfo);
                 return;
@@ -321,21 +308,16 @@ namespace ElveLor.Core.Controllers
 
         /// <summary>
         /// args: the action, then either the error text and the state to report, or (for a
-        /// task to try again) whether it needs long waits, a retry count and a related path.
+        /// task to try again) whether it needs long waits, a retry count and a related path. A
+        /// failed change check (Initialize) has no item: its time stays, so the next check asks
+        /// again from there.
         /// </summary>
         protected void SendTaskFailed(params object[] args)
         {
             SyncAction action = (SyncAction)args[0];
             if (action == SyncAction.Initialize)
             {
-                bool longRetries = args.Length > 1 && args[TaskEventArgConstants.LONG_RETRIES_NEEDED_INDEX] is bool && (bool)args[TaskEventArgConstants.LONG_RETRIES_NEEDED_INDEX];
-                lock (m_pending)
-                {
-                    foreach (PendingTask check in m_pending.Where(t => t.Action == SyncAction.Initialize))
-                    {
-                        check.Due = DateTime.Now + (longRetries ? LongRetryWait : RetryWait);
-                    }
-                }
+                Trace.Warning("{0}, change check failed", GetType().Name);
                 return;
             }
 
