@@ -37,7 +37,7 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
-        public void ConsoleSavesLanguageStartupAndPause()
+        public void ConsoleSavesLanguageStartupPauseAndResume()
         {
             Standin.LinkNewAccount();
             try
@@ -80,9 +80,11 @@ namespace CloudStorage.Tests
                     console.Invoke(new Action(() =>
                     {
                         Control<ComboBox>(console, "comboBox_Language").SelectedIndex = 1;
+                        Control<RadioButton>(console, "radioButton_FileSync").Checked = true;
                         Control<Button>(console, "button_OK").PerformClick();
                     }));
                     Assert.Equal(MainText.ResourceManager.GetString("CM_Exit", new CultureInfo("en-US")), ui.Do(() => ProgramTests.Menu(ui)[5].Text));
+                    Assert.True(Standin.WaitFor(() => ProgramTests.TrayStatus(ui) == "AllFileSynchronized"));
                 }
             }
             finally
