@@ -16,6 +16,12 @@ namespace ElveLor.Core
         private static readonly DataAccessLayer instance = new DataAccessLayer();
         private readonly object m_lock = new object();
 
+        /// <summary>
+        /// The records of the last account asked for, read from its file once.
+        /// </summary>
+        private string m_userID;
+        private Dictionary<string, string> m_records;
+
         public static DataAccessLayer Instance
         {
             get { return instance; }
@@ -59,6 +65,16 @@ namespace ElveLor.Core
             }
         }
 
+        private Dictionary<string, string> Read(string userID)
+        {
+            if (m_records == null || m_userID != userID)
+            {
+                m_records = Load(userID);
+                m_userID = userID;
+            }
+            return m_records;
+        }
+
         private static void Write(string userID, Dictionary<string, string> records)
         {
             File.WriteAllLines(FilePath(userID), records.Select(r => r.Key + "\t" + r.Value));
@@ -73,7 +89,7 @@ namespace ElveLor.Core
             }
         }
 
-        private static Dictionary<string, string> Read(string userID)
+        private static Dictionary<string, string> Load(string userID)
         {
             string file = FilePath(userID);
             if (!File.Exists(file))

@@ -611,7 +611,7 @@ namespace ElveLor.Core.Controllers
                                 {
                                     // The server version is keyed as an MD5 of "path|md5". Stage
                                     // records are compared against that key.
-                                    string serverMD5Hash = EncryptString.GetStringMD5(logicalPath + "|" + md5);
+                                    string serverMD5Hash = StageRecordHelper.GetStageMD5(logicalPath, md5);
                                     bool hasSameStageRecord = false;
                                     string md5FromStage = StageRecordHelper.Instance.GetStageMD5FromExistingStageRecord(logicalPath, false, ref hasSameStageRecord);
                                     
