@@ -113,6 +113,26 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void FolderDeletedWhileRunningStaysDeleted()
+        {
+            string server = Standin.Files(Standin.LinkNewAccount());
+            Directory.CreateDirectory(Path.Combine(server, "gone"));
+            for (int n = 0; n < 12; n++)
+                File.WriteAllText(Path.Combine(server, "f" + n + ".txt"), "f" + n);
+
+            using (RunningSync sync = new RunningSync())
+            {
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("f11.txt"), "f11") && Directory.Exists(RunningSync.Local("gone")) && sync.Completed > 0));
+                Directory.Delete(RunningSync.Local("gone"));
+
+                // The change check that follows a folder delete saves its time once it ran through.
+                Assert.True(Standin.WaitFor(() => !string.IsNullOrEmpty(UserSettings.CurrentSettingInfo.LastSynchTime)));
+                Assert.False(Directory.Exists(Path.Combine(server, "gone")));
+                Assert.False(Directory.Exists(RunningSync.Local("gone")));
+            }
+        }
+
+        [Fact]
         public void ChangesFollowOnBothSides()
         {
             string server = Standin.Files(Standin.LinkNewAccount());

@@ -497,8 +497,7 @@ namespace ElveLor.Core.Controllers
                             else
                             {
                                 Trace.Warning("finish local change calculation as current stage is error or stopped ");
-                                // Forces the post-wait loop to look at all 10 slots. The unused
-                                // ones are null and skipped.
+                                // Makes the batch still wait for the work it already queued.
                                 processedCount = PROCESS_TOGETHER_COUNT;
                             }
                         } while (i < PROCESS_TOGETHER_COUNT && iterator.MoveNext());
@@ -517,9 +516,9 @@ namespace ElveLor.Core.Controllers
                         }
 
                         bool bErrorOccurred = false;
-                        // processedCount also counts skipped items, so this loop can look at
-                        // indexes past i. Those slots are null.
-                        for (int j = 0; j < processedCount; j++)
+                        // Only the first i slots hold queued work; processedCount also counts
+                        // skipped items.
+                        for (int j = 0; j < i; j++)
                         {
                             Trace.Debug(string.Format("ServerController, handling error"));
                             ResetEventWorkItem workItem = workItems[j] as ResetEventWorkItem;
@@ -678,17 +677,15 @@ namespace ElveLor.Core.Controllers
                         }
 
                         bool bErrorOccurred = false;
-                        for (int j = 0; j < processedCount; j++)
+                        for (int j = 0; j < i; j++)
                         {
                             Trace.Debug(string.Format("ServerController, handling error"));
                             ResetEventWorkItem workItem = workItems[j] as ResetEventWorkItem;
                             if (workItem != null)
                             {
-                                // Here the dictionary is checked with a lower-cased path, while
-                                // entries were added under the path as given.
-                                if (this.m_workItemDict.ContainsKey(workItem.LogicalPath.ToLower()))
+                                if (this.m_workItemDict.ContainsKey(workItem.LogicalPath))
                                 {
-                                    this.m_workItemDict.Remove(workItem.LogicalPath.ToLower());
+                                    this.m_workItemDict.Remove(workItem.LogicalPath);
                                 }
 
                                 if (!string.IsNullOrEmpty(workItem.Error))
