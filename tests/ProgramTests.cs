@@ -46,6 +46,11 @@ namespace CloudStorage.Tests
                     ui.Do(() => Menu(ui).Cast<ToolStripItem>().Select(i => i.Text).ToArray()));
                 Assert.True(ui.Do(() => Menu(ui)[1].Enabled));
                 Assert.True(Standin.WaitFor(() => TrayStatus(ui) == "AllFileSynchronized"));
+                Assert.Equal("Starting Cloud Storage synchronization...", ui.Do(() =>
+                {
+                    Ui.Call(ui.Form, "Manager_SyncStarted", new SyncEventArgs(false));
+                    return Ui.Get<NotifyIcon>(Ui.Get<object>(ui.Form, "m_trayIcon"), "m_notifyIcon").Text;
+                }));
                 Assert.Contains(Desktop.Opened, path => path.EndsWith(UserSettings.CurrentSettingInfo.DriveLetter));
             }
         }

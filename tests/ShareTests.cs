@@ -46,21 +46,21 @@ namespace CloudStorage.Tests
                 Assert.True(Standin.WaitFor(() => Ui.Open("SharedForm") != null && Listed(Ui.Open("SharedForm")).Length == 1));
                 Form shared = Ui.Open("SharedForm");
 
-                Share(shared, "a@example.com\nnot an address", true);
+                Share(shared, "erin+work@example.com\nnot an address", true);
                 Assert.NotNull(Ui.Open("SharedMessageForm"));
                 Ui.Open("SharedMessageForm").Invoke(new Action(Ui.Open("SharedMessageForm").Close));
                 Assert.True(Standin.WaitFor(() => Ui.Open("SharedMessageForm") == null));
 
-                Share(shared, "a@example.com", true);
+                Share(shared, "erin+work@example.com", true);
                 Assert.True(Standin.WaitFor(() => Listed(shared).Length == 2));
                 Share(shared, "b@example.com", false);
                 Assert.True(Standin.WaitFor(() => Listed(shared).Length == 3));
-                Assert.Equal(new[] { "a@example.com Read", "b@example.com Read/Write", "old@example.com Read" }, Listed(shared));
+                Assert.Equal(new[] { "b@example.com Read/Write", "erin+work@example.com Read", "old@example.com Read" }, Listed(shared));
 
                 shared.Invoke(new Action(() =>
                 {
                     ListView list = Ui.Get<ListView>(shared, "listView_SharedUser");
-                    list.Items.Cast<ListViewItem>().First(i => i.Text == "a@example.com").Selected = true;
+                    list.Items.Cast<ListViewItem>().First(i => i.Text == "erin+work@example.com").Selected = true;
                     Ui.Get<Button>(shared, "button_RemoveUser").PerformClick();
                 }));
                 Assert.True(Standin.WaitFor(() => Listed(shared).Length == 2));

@@ -112,6 +112,13 @@ namespace CloudStorage.Tests
                 Fill(wizard, "textBox_UserName", account);
                 Next(wizard);
                 Assert.True(Standin.WaitFor(() => Ui.Said(Strings.MSG_LoginFailAuthen)));
+                Standin.Offline(() =>
+                {
+                    Next(wizard);
+                    Assert.True(Standin.WaitFor(() => Ui.Said(Strings.MSG_LoginNetworkError)));
+                });
+                // After a network error the buttons come back for the next try.
+                Assert.True(Standin.WaitFor(() => ui.Do(() => Ui.Get<Button>(wizard, "button_Next").Enabled && Ui.Get<Button>(wizard, "button_Previous").Enabled)));
 
                 Fill(wizard, "textBox_Password", Standin.Password);
                 Fill(wizard, "textBox_ComputerName", "taken");

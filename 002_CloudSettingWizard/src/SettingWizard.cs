@@ -562,7 +562,8 @@ namespace CloudSettingWizard
             }
             finally
             {
-                // This runs on every path, so the login text boxes are always re-enabled.
+                // This runs on every path, so the login text boxes and the Previous and Next
+                // buttons are always re-enabled.
                 HideLoginConnectingLabel();
             }
         }
@@ -580,6 +581,7 @@ namespace CloudSettingWizard
             textBox_UserName.Enabled = true;
             textBox_Password.Enabled = true;
             textBox_ComputerName.Enabled = true;
+            button_Previous.Enabled = button_Next.Enabled = true;
         }
 
         private void GoHandleLoginResultCode(string resultCode)

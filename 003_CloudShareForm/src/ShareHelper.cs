@@ -81,13 +81,11 @@ namespace CloudShareForm
 
             foreach (ShareInfo info in shareInfoList)
             {
-                // Email and permission are inserted without escaping, so characters such as '&' in
-                // them alter the query.
                 string command = string.Format("{0}&sid={1}&act=addshare&itemid={2}&email={3}&permission={4}",
                                                 SELRENEXRequest.QUERY_CHANNEL,
                                                 StorageOwner.Current.SessionID,
                                                 itemID,
-                                                info.Email,
+                                                SELRENEXRequest.UrlEncode(info.Email),
                                                 info.Permission
                                                 );
 
@@ -140,7 +138,7 @@ namespace CloudShareForm
                                                 SELRENEXRequest.QUERY_CHANNEL,
                                                 StorageOwner.Current.SessionID,
                                                 itemID,
-                                                email
+                                                SELRENEXRequest.UrlEncode(email)
                                                 );
 
                 bool isNetworkError = false;

@@ -259,13 +259,13 @@ namespace ElveLor.UI
                     text = Langs.Strings.BLN_SyncDisabled;
                     break;
                 case NotifyIconStatus.SyncInitialized:
-                    text = Langs.Strings.BLN_SyncInitialized;
+                    text = string.Format(Langs.Strings.BLN_SyncInitialized, Configuration.Constants.MessageBoxTitle);
                     break;
                 case NotifyIconStatus.AllFileSynchronized:
                     text = Langs.Strings.BLN_AllFileSynchronized;
                     break;
                 case NotifyIconStatus.SyncStarted:
-                    text = Langs.Strings.BLN_SyncStarted;
+                    text = string.Format(Langs.Strings.BLN_SyncStarted, Configuration.Constants.MessageBoxTitle);
                     break;
                 case NotifyIconStatus.CheckUpdates:
                     text = Langs.Strings.BLN_SyncCheckingUpdates;
