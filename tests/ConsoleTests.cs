@@ -65,6 +65,8 @@ namespace CloudStorage.Tests
                     using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
                         Assert.NotNull(run.GetValue("CloudStorage"));
 
+                    bool stopped = false;
+                    ui.Do(() => Ui.Get<SyncManager>(ui.Form, "m_manager").SyncStopped += args => stopped = true);
                     console.Invoke(new Action(() =>
                     {
                         Control<RadioButton>(console, "radioButton_NoFileSync").Checked = true;
@@ -72,6 +74,8 @@ namespace CloudStorage.Tests
                     }));
                     Assert.True(Standin.WaitFor(() => ProgramTests.TrayStatus(ui) == "SyncPaused"));
                     Assert.False(Saved().IsFileSynchronization);
+                    // The resume below starts sync again once the pause has stopped it.
+                    Assert.True(Standin.WaitFor(() => stopped));
 
                     Assert.True(Standin.WaitFor(() => !ui.Do(() => console.Visible)));
                     // Back to English while paused, whose tray text is longer than a plain tooltip takes.

@@ -133,6 +133,25 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void StopDuringStopThenResumeLeavesOneSync()
+        {
+            string server = Standin.Files(Standin.LinkNewAccount());
+            File.WriteAllText(Path.Combine(server, "s.txt"), "first");
+            using (RunningSync sync = new RunningSync())
+            {
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("s.txt"), "first") && sync.Completed > 0));
+                sync.Manager.Stop();
+                sync.Manager.Stop();
+                Assert.True(Standin.WaitFor(() => sync.Stopped));
+                sync.Manager.Resume();
+                Assert.True(Standin.WaitFor(() => sync.Completed > 1));
+
+                File.WriteAllText(Path.Combine(server, "s.txt"), "second");
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("s.txt"), "second")));
+            }
+        }
+
+        [Fact]
         public void ChangesFollowOnBothSides()
         {
             string server = Standin.Files(Standin.LinkNewAccount());

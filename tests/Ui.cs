@@ -127,6 +127,9 @@ namespace CloudStorage.Tests
             {
                 bool stopped = false;
                 manager.SyncStopped += args => stopped = true;
+                // A follow-up left by the test (a resume after a lost session) would start sync again.
+                FieldInfo follow = Form.GetType().GetField("m_followSyncAction", BindingFlags.NonPublic | BindingFlags.Instance);
+                Do(() => follow.SetValue(Form, Enum.Parse(follow.FieldType, "None")));
                 manager.Stop();
                 Standin.WaitFor(() => stopped, 30);
             }

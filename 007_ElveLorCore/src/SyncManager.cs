@@ -240,7 +240,9 @@ namespace ElveLor.Core
                     {
                         // Subscribe before calling Stop. A controller that raises Stopped
                         // synchronously inside Stop, as ServerController does, would otherwise be
-                        // missed.
+                        // missed. A handler left by a stop still under way is taken off first, so
+                        // each controller reports once to the counters reset above.
+                        controller.Stopped -= new ControllerStateChangedHandler(Controller_Stopped);
                         controller.Stopped += new ControllerStateChangedHandler(Controller_Stopped);
                         controller.Stop();
                     }

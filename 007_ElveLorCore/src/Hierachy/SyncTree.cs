@@ -31,6 +31,14 @@ namespace ElveLor.Core.Hierachy
         /// </summary>
         private int m_checkInterval = 60;
 
+        static SyncTree()
+        {
+            // Mono closes its network-change socket when the last handler is removed (Release),
+            // and a handler added after that (Start) can crash the process. This one keeps the
+            // socket open.
+            System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += delegate { };
+        }
+
         public SyncTree(int checkInterval)
         {
             m_checkInterval = checkInterval;
