@@ -76,7 +76,14 @@ namespace CloudStorage.Tests
         /// </summary>
         public static string LinkNewAccount(long quota = 1L << 30)
         {
-            string account = AddAccount(quota);
+            return Link(AddAccount(quota));
+        }
+
+        /// <summary>
+        /// Links the account as LinkNewAccount does, with a fresh local folder.
+        /// </summary>
+        public static string Link(string account)
+        {
             string home = Path.Combine(Path.GetTempPath(), "cloud-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(home, "local"));
             Directory.SetCurrentDirectory(home);

@@ -152,6 +152,24 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void LinkedAgainAfterUnlinkEverythingComesDown()
+        {
+            string account = Standin.LinkNewAccount();
+            string server = Standin.Files(account);
+            Directory.CreateDirectory(Path.Combine(server, "docs"));
+            File.WriteAllText(Path.Combine(server, "a.txt"), "alpha");
+            File.WriteAllText(Path.Combine(server, "docs", "b.txt"), "beta");
+            using (RunningSync sync = new RunningSync())
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local(Path.Combine("docs", "b.txt")), "beta") && HasText(RunningSync.Local("a.txt"), "alpha")));
+            StorageOwner.Current.Unlink(false);
+
+            Standin.Link(account);
+            using (RunningSync sync = new RunningSync())
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local(Path.Combine("docs", "b.txt")), "beta") && HasText(RunningSync.Local("a.txt"), "alpha")));
+            Assert.True(File.Exists(Path.Combine(server, "a.txt")) && File.Exists(Path.Combine(server, "docs", "b.txt")));
+        }
+
+        [Fact]
         public void ChangesFollowOnBothSides()
         {
             string server = Standin.Files(Standin.LinkNewAccount());

@@ -65,6 +65,18 @@ namespace ElveLor.Core
             }
         }
 
+        /// <summary>
+        /// Drops every record of the account.
+        /// </summary>
+        public void DeleteRecords(string userID)
+        {
+            lock (m_lock)
+            {
+                File.Delete(FilePath(userID));
+                m_records = null;
+            }
+        }
+
         private Dictionary<string, string> Read(string userID)
         {
             if (m_records == null || m_userID != userID)

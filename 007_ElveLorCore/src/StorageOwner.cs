@@ -121,8 +121,9 @@ namespace ElveLor.Core
         }
 
         /// <summary>
-        /// Forgets the account, its session and the time of its last sync. With deleteDevice the
-        /// computer is also removed from the account on the server.
+        /// Forgets the account, its session, the time of its last sync and its sync records, so a
+        /// new link starts from the server's content. With deleteDevice the computer is also
+        /// removed from the account on the server.
         /// </summary>
         public void Unlink(bool deleteDevice)
         {
@@ -130,6 +131,8 @@ namespace ElveLor.Core
             {
                 DeleteDeviceID(UserSettings.CurrentSettingInfo.ComputerName);
             }
+            File.Delete(Path.Combine(ApplicationSettingsDirectory, "files.xml"));
+            DataAccessLayer.Instance.DeleteRecords(AccountName);
             Utils.SaveLocalSettingToRegistry(AccountValue, string.Empty);
             Utils.SaveLocalSettingToRegistry(PasswordValue, string.Empty);
             Utils.SaveLocalSettingToRegistry("LastSync", string.Empty);
