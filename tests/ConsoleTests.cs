@@ -46,7 +46,8 @@ namespace CloudStorage.Tests
                 {
                     Assert.True(Standin.WaitFor(() => ProgramTests.TrayStatus(ui) == "AllFileSynchronized"));
                     ui.Post(() => ProgramTests.Menu(ui)[3].PerformClick());
-                    Assert.True(Standin.WaitFor(() => Ui.Open("ConsoleForm") != null));
+                    // Changes enable Apply only once the console has loaded its values.
+                    Assert.True(Standin.WaitFor(() => Ui.Open("ConsoleForm") != null && ui.Do(() => Ui.Get<bool>(Ui.Open("ConsoleForm"), "isFormLoaded"))));
                     Form console = Ui.Open("ConsoleForm");
                     console.Invoke(new Action(() =>
                     {
@@ -177,7 +178,8 @@ namespace CloudStorage.Tests
                         edit.Invoke(new Action(edit.Close));
                     Assert.True(Standin.WaitFor(() => Ui.Open("ComputerNameEditForm") == null));
                 }
-                Assert.Equal("renamed", ui.Do(() => Control<TextBox>(console, "textBox_ComputerName").Text));
+                // The console shows the name once the dialog has returned.
+                Assert.True(Standin.WaitFor(() => ui.Do(() => Control<TextBox>(console, "textBox_ComputerName").Text) == "renamed"));
                 Assert.Equal("renamed", Saved().ComputerName);
                 Assert.True(StorageOwner.Current.DeleteDeviceID("renamed"));
             }

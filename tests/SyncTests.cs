@@ -25,6 +25,8 @@ namespace CloudStorage.Tests
             Manager.SyncStopped += args => Stopped = true;
             Manager.TaskCompleted += args => { lock (Tasks) Tasks.Add(args.LogicalPath); };
             Manager.Sync();
+            // The local folder is watched once the sync thread has built the tree.
+            Standin.WaitFor(() => !Ui.Get<System.Threading.Thread>(Manager, "m_syncThread").IsAlive);
         }
 
         public static string Local(string relative)
@@ -34,6 +36,7 @@ namespace CloudStorage.Tests
 
         public void Dispose()
         {
+            Stopped = false;
             Manager.Stop();
             Standin.WaitFor(() => Stopped, 30);
             Drive.Quit();

@@ -162,17 +162,18 @@ namespace CloudStorage.Tests
                 }
                 if (box == null || !box.IsHandleCreated)
                     continue;
-                // A box counts as seen once it is closed, so the window under it takes clicks again.
+                // A box counts as seen as it is closed, before the call that showed it returns; the
+                // window under it then takes clicks again.
                 string text = Get<string>(box, "msgbox_text");
                 try
                 {
-                    box.Invoke(new Action(() => { box.DialogResult = Answer; box.Close(); }));
+                    box.Invoke(new Action(() => { lock (Messages) Messages.Add(text); box.DialogResult = Answer; box.Close(); }));
                 }
                 catch (Exception)
                 {
+                    lock (Messages)
+                        Messages.Add(text);
                 }
-                lock (Messages)
-                    Messages.Add(text);
             }
         }
     }
