@@ -108,6 +108,59 @@ namespace CloudStorage.Tests
             Assert.Equal(SyncAction.Upload, actions["changed-here.txt"]);
         }
 
+        SyncNode Node(string name)
+        {
+            return adapter.GetNode("/SPACE/CLOUD/" + name);
+        }
+
+        SyncNode Pending(string name)
+        {
+            return adapter.AddNode(new SyncFileInfo { LogicalPath = "/SPACE/CLOUD/" + name, MediaType = MediaType.File }, SyncAction.Upload);
+        }
+
+        [Fact]
+        public void AFolderDeletedOnOneSideTakesAllItHolds()
+        {
+            foreach (string name in new[] { "there/s1/a.txt", "there/s2/b.txt", "here/s1/a.txt", "here/s2/b.txt" })
+                Synced(name, Old);
+            Directory.CreateDirectory(Path.Combine(drive, "there", "s1"));
+            Directory.CreateDirectory(Path.Combine(drive, "there", "s2"));
+
+            Merge(new List<ServerFileInfo>(), new List<ServerFileInfo> { new ServerFileInfo { LogicalPath = "/SPACE/CLOUD/there", Name = "there", MediaType = MediaType.Folder } });
+
+            foreach (string name in new[] { "there/s1", "there/s1/a.txt", "there/s2/b.txt" })
+                Assert.Equal(SyncAction.DeleteLocal, Node(name).Action);
+            foreach (string name in new[] { "here/s1", "here/s1/a.txt", "here/s2/b.txt" })
+                Assert.Equal(SyncAction.DeleteServer, Node(name).Action);
+        }
+
+        [Fact]
+        public void ARenameCarriesPendingWorkAndReplacesWhatWasThere()
+        {
+            Synced("r/done.txt", Old);
+            Pending("r/new.txt");
+            adapter.RenameNode("/SPACE/CLOUD/r", "/SPACE/CLOUD/q");
+            adapter.Update("/SPACE/CLOUD/q", TaskState.SyncCompleted, SyncAction.Unknown);
+            adapter.Update("/SPACE/CLOUD/q/new.txt", TaskState.SyncCompleted, SyncAction.Unknown);
+            Assert.True(adapter.AreAllCompleted);
+
+            Synced("t/a.txt", Old);
+            Synced("t/b.txt", Old);
+            adapter.RenameNode("/SPACE/CLOUD/t/a.txt", "/SPACE/CLOUD/t/b.txt");
+            Assert.Same(Node("t/b.txt"), Node("t").Children.Single());
+        }
+
+        [Fact]
+        public void AFolderWithWorkUnderWayIsNotFailed()
+        {
+            SyncNode failed = Pending("p/big.bin");
+            SyncNode done = Pending("p/done.txt");
+            Pending("p/waiting.txt");
+            adapter.Update(failed, TaskState.UploadSingleFileSize, SyncAction.Upload);
+            adapter.Update(done, TaskState.SyncCompleted, SyncAction.Unknown);
+            Assert.Equal(TaskState.Started, Node("p").State);
+        }
+
         [Fact]
         public void OnlyAWholeServerListTellsWhatIsGone()
         {

@@ -232,8 +232,9 @@ namespace ElveLor.Core.Hierachy
 
         /// <summary>
         /// Finds the deepest existing ancestor of info.LogicalPath, adds a folder node for each
-        /// missing path segment, then adds the item itself. For example, with only
-        /// "/SPACE/CLOUD/a/" present, "/SPACE/CLOUD/a/b/c.txt" adds the folder "/SPACE/CLOUD/a/b/"
+        /// missing path segment, then adds the item itself. Folders are keyed without a trailing
+        /// slash, as Utils gives their paths; only the root has one. For example, with only
+        /// "/SPACE/CLOUD/a" present, "/SPACE/CLOUD/a/b/c.txt" adds the folder "/SPACE/CLOUD/a/b"
         /// and then the file.
         /// </summary>
         internal SyncNode AddNode(SyncFileInfo info, SyncAction action)
@@ -505,21 +506,15 @@ namespace ElveLor.Core.Hierachy
                         {
                             allCompleted = false;
 
-                            // The scan stops at the first other unfinished child. If that child is
-                            // in error, allError can stay true even though later children are not
-                            // checked.
+                            // The scan goes on past children in error and stops at the first other
+                            // unfinished child that is not.
                             node.Parent.State = TaskState.Started;
 
-                            if (IsNodeError(item))
-                            {
-                                break;
-                            }
-                            else
+                            if (!IsNodeError(item))
                             {
                                 allError = false;
+                                break;
                             }
-
-                            break;
                         }
                     }
                 }
@@ -629,15 +624,16 @@ namespace ElveLor.Core.Hierachy
                 this.m_uncompletedCount += 1;
             }
 
-            // Only the last child at each level becomes the next objNode, so this marks all the
-            // node's children but only a single chain of deeper descendants.
-            while (objNode.Children != null && objNode.Children.Count > 0)
+            // Every descendant is marked, each folder's children in turn.
+            Queue<SyncNode> folders = new Queue<SyncNode>();
+            folders.Enqueue(objNode);
+            while (folders.Count > 0)
             {
-                foreach (SyncNode node in objNode.Children)
+                foreach (SyncNode node in folders.Dequeue().Children)
                 {
                     node.Action = SyncAction.DeleteServer;
                     node.State = TaskState.NotStarted;
-                    objNode = node;
+                    folders.Enqueue(node);
                     if (!this.m_uncompletedList.Contains(node.LogicalPath))
                     {
                         this.m_uncompletedList.Add(node.LogicalPath);
@@ -654,7 +650,7 @@ namespace ElveLor.Core.Hierachy
         }
 
         /// <summary>
-        /// Follows the same chain as PrepareDeleteServer but raises no event.
+        /// Marks the same descendants as PrepareDeleteServer but raises no event.
         /// </summary>
         internal void PrepareDeleteLocal(string logicalPath)
         {
@@ -675,9 +671,11 @@ namespace ElveLor.Core.Hierachy
                 this.m_uncompletedCount += 1;
             }
 
-            while (objNode.Children != null && objNode.Children.Count > 0)
+            Queue<SyncNode> folders = new Queue<SyncNode>();
+            folders.Enqueue(objNode);
+            while (folders.Count > 0)
             {
-                foreach (SyncNode node in objNode.Children)
+                foreach (SyncNode node in folders.Dequeue().Children)
                 {
                     node.Action = SyncAction.DeleteLocal;
                     node.State = TaskState.NotStarted;
@@ -688,7 +686,7 @@ namespace ElveLor.Core.Hierachy
                         this.m_uncompletedCount += 1;
                     }
 
-                    objNode = node;
+                    folders.Enqueue(node);
                 }
             }
         }
@@ -762,14 +760,26 @@ namespace ElveLor.Core.Hierachy
             localPath = localPath.Remove(0, logicalPath.Length);
             localPath = localPath.Insert(0, newLogicalPath);
 
+            // Another node already at the new path is replaced, as the rename replaced its item.
+            if (localPath != rawLogicalPath)
+            {
+                DeleteNode(localPath);
+            }
+
             node.Rename(localPath);
 
             this.m_dict.Remove(rawLogicalPath);
-            // If the new path is already taken, the node is left out of the dictionary but keeps
-            // its new path.
-            if (!this.m_dict.ContainsKey(localPath))
+            this.m_dict.Add(localPath, node);
+
+            // The counted lists follow the node to its new path.
+            if (this.m_uncompletedList.Remove(rawLogicalPath))
             {
-                this.m_dict.Add(localPath, node);
+                this.m_uncompletedList.Add(localPath);
+            }
+
+            if (this.m_errorList.Remove(rawLogicalPath))
+            {
+                this.m_errorList.Add(localPath);
             }
 
             if (this.NodeUpdated != null)
