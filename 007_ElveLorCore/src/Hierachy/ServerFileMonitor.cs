@@ -185,8 +185,15 @@ namespace ElveLor.Core.Hierachy
                                             }
                                         }
                                     }
+                                    catch (WebException)
+                                    {
+                                        throw;
+                                    }
                                     catch (Exception exp)
                                     {
+                                        // The folders after the failed one were not read, so the
+                                        // sync time is not advanced past them.
+                                        newlastSyncDate = string.Empty;
                                         Trace.Warning("ServerFileMonitor, Failed to get updated folders {0}", exp);
                                     }
                                     break;
@@ -533,6 +540,11 @@ namespace ElveLor.Core.Hierachy
                         }
                     }
                 }
+            }
+            catch (WebException)
+            {
+                // A failed listing of a nested folder reaches the caller, as at the top level.
+                throw;
             }
             catch (Exception ex)
             {
