@@ -507,17 +507,23 @@ namespace ElveLor.Core.Hierachy
                     return;
                 }
 
-                //creating
-                FileChange newfc = new FileChange(fc.ChangeType, fc.NewName,
+                //creating; a creation that fails is queued again, as the worker does
+                FileChange newfc = new FileChange(System.IO.WatcherChangeTypes.Created, fc.NewName,
                                                   string.Empty, fc.OccuredTime);
-                HandleFileCreated(newfc);
+                if (!HandleFileCreated(newfc))
+                {
+                    lock (m_locker)
+                    {
+                        m_changeList.Add(newfc);
+                    }
+                }
 
                 //deleting
                 HandleFileDeleted(fc);
             }
             catch (Exception ex)
             {
-                Tracing.Trace.Warning("HandleFileRenamed, error ", ex);
+                Tracing.Trace.Warning("HandleFileRenamed, error {0}", ex);
             }
         }
         #endregion
