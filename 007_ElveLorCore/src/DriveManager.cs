@@ -60,12 +60,14 @@ namespace ElveLor.Core
                 Shell.Open(letter + Path.DirectorySeparatorChar);
 
                 // Subscribed only after Create succeeds, so a failed mount leaves no handler
-                // behind; m_drive stays set, though, so a retry returns early.
+                // behind.
                 StorageOwner.Current.StorageChanged += new UserStorageChangedHandler(Current_StorageChanged);
             }
             catch (Exception ex)
             {
                 Trace.Warning("CreateDrive", ex);
+                // A failed mount leaves no drive, so a later call tries again.
+                m_drive = null;
                 throw new IXBEFENException("Failed to create drive", ex, IXBEFENErrorCode.FailedToCreateVirtualDrive);
             }
 
