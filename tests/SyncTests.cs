@@ -195,5 +195,51 @@ namespace CloudStorage.Tests
                 Assert.Contains("/SPACE/CLOUD/l2.txt", sync.Tasks);
             }
         }
+
+        // ---- the drive and the notices ----
+
+        [Fact]
+        public void DriveIsMadeOnceItsPlaceIsFree()
+        {
+            Standin.LinkNewAccount();
+            string link = Path.GetFullPath(Folders.RemoveDirSeperator(UserSettings.CurrentSettingInfo.DriveLetter).TrimEnd('/'));
+            File.WriteAllText(RunningSync.Local("seen.txt"), "seen");
+            DriveManager drive = new DriveManager();
+            Directory.CreateDirectory(link);
+            Assert.Throws<IXBEFENException>(() => drive.CreateDrive());
+
+            Directory.Delete(link);
+            drive.CreateDrive();
+            Assert.True(HasText(Path.Combine(link, "seen.txt"), "seen"));
+            drive.Quit();
+        }
+
+        [Fact]
+        public void EveryListenerHearsANotice()
+        {
+            string limit = Path.Combine(Standin.Data, "uploadlimit.txt");
+            File.WriteAllText(limit, "100");
+            int heard = 0;
+            NotificationCenter.NotificationHandler first = n => { if (n.Code == NotificationCode.FileSizeExcceedMaxServerLimit) System.Threading.Interlocked.Increment(ref heard); };
+            NotificationCenter.NotificationHandler second = n => first(n);
+            NotificationCenter.DefaultCenter.NotificationReceived += first;
+            NotificationCenter.DefaultCenter.NotificationReceived += second;
+            try
+            {
+                Standin.LinkNewAccount();
+                using (RunningSync sync = new RunningSync())
+                {
+                    Assert.True(Standin.WaitFor(() => sync.Completed > 0));
+                    File.WriteAllText(RunningSync.Local("big.bin"), new string('x', 120));
+                    Assert.True(Standin.WaitFor(() => heard == 2));
+                }
+            }
+            finally
+            {
+                NotificationCenter.DefaultCenter.NotificationReceived -= first;
+                NotificationCenter.DefaultCenter.NotificationReceived -= second;
+                File.Delete(limit);
+            }
+        }
     }
 }

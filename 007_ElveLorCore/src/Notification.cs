@@ -23,14 +23,13 @@ namespace ElveLor.Core
         #endregion
         #region Fields
 
-        private static NotificationCenter defaultCenter;
+        private static NotificationCenter defaultCenter = new NotificationCenter();
 
         #endregion
         #region Properties & Method
         
         /// <summary>
-        /// Created lazily with no lock, so two threads arriving at the same moment could each
-        /// create an instance.
+        /// Created with the class, so every thread gets the same instance.
         /// </summary>
         public static NotificationCenter DefaultCenter
         {
@@ -57,14 +56,13 @@ namespace ElveLor.Core
         }
 
         /// <summary>
-        /// Delegate.BeginInvoke only accepts a single target, so it throws when more than one
-        /// listener is subscribed. It needs .NET Framework.
+        /// Runs the listeners on a thread pool thread.
         /// </summary>
         public void RegisterAsync(Notification notification)
         {
             if (this.NotificationReceived != null)
             {
-                this.NotificationReceived.BeginInvoke(notification, null, null);
+                System.Threading.ThreadPool.QueueUserWorkItem(state => Register(notification));
             }
         }
 
