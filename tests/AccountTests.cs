@@ -38,6 +38,22 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void StoredPasswordDiffersEachTimeAndAnOlderOneStillLogsIn()
+        {
+            string account = Standin.AddAccount();
+            StorageOwner.Current.Link(account, Standin.Password, "pc");
+            string stored = Utils.GetLocalStringSettingFromRegistry("Password");
+            StorageOwner.Current.Link(account, Standin.Password, "pc");
+            Assert.NotEqual(stored, Utils.GetLocalStringSettingFromRegistry("Password"));
+            Assert.Equal("0", new StorageOwner().Login());
+
+            // "secret" as earlier versions stored it.
+            Utils.SaveLocalSettingToRegistry("Password", "rqNgsWzHaM8=");
+            Assert.Equal("0", new StorageOwner().Login());
+            StorageOwner.Current.Unlink(false);
+        }
+
+        [Fact]
         public void ComputerNamesAreOneADevice()
         {
             string account = Standin.AddAccount();

@@ -15,7 +15,7 @@ namespace ElveLor.Core
                 return originalText;
             }
 
-            return EncryptDES(originalText, "CRYPTO_KEY_PLACEHOLDER");
+            return AesPrefix + EncryptAES(originalText, "CRYPTO_KEY_PLACEHOLDER");
 
         }
         public static string DecryptDESString(string ciphertext)
@@ -23,6 +23,12 @@ namespace ElveLor.Core
             if (string.IsNullOrEmpty(ciphertext))
             {
                 return ciphertext;
+            }
+
+            // Values stored by earlier versions are single DES and carry no prefix.
+            if (ciphertext.StartsWith(AesPrefix, StringComparison.Ordinal))
+            {
+                return DecryptAES(ciphertext.Substring(AesPrefix.Length), "CRYPTO_KEY_PLACEHOLDER");
             }
 
             return DecryptDES(ciphertext, "CRYPTO_KEY_PLACEHOLDER");
@@ -146,6 +152,55 @@ namespace ElveLor.Core
         }
 
         private static byte[] Keys = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+
+        private const string AesPrefix = "AES:";
+
+        /// <summary>
+        /// AES with the SHA-256 of the key and a new random IV, which leads the result
+        /// </summary>
+        private static string EncryptAES(string encryptString, string encryptKey)
+        {
+            try
+            {
+                using (Aes aes = Aes.Create())
+                using (SHA256 sha = SHA256.Create())
+                {
+                    aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(encryptKey));
+                    aes.GenerateIV();
+                    byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
+                    byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(inputByteArray, 0, inputByteArray.Length);
+                    byte[] output = new byte[aes.IV.Length + cipher.Length];
+                    aes.IV.CopyTo(output, 0);
+                    cipher.CopyTo(output, aes.IV.Length);
+                    return Convert.ToBase64String(output);
+                }
+            }
+            catch
+            {
+                return encryptString;
+            }
+        }
+
+        private static string DecryptAES(string decryptString, string decryptKey)
+        {
+            try
+            {
+                using (Aes aes = Aes.Create())
+                using (SHA256 sha = SHA256.Create())
+                {
+                    byte[] inputByteArray = Convert.FromBase64String(decryptString);
+                    aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(decryptKey));
+                    byte[] iv = new byte[aes.BlockSize / 8];
+                    Array.Copy(inputByteArray, iv, iv.Length);
+                    aes.IV = iv;
+                    return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(inputByteArray, iv.Length, inputByteArray.Length - iv.Length));
+                }
+            }
+            catch
+            {
+                return decryptString;
+            }
+        }
 
         #endregion
     }
