@@ -214,8 +214,8 @@ namespace ElveLor.Core
                                 {
                                     info.MediaType = MediaType.File;
                                     // File size is parsed only for non-folders. A missing or
-                                    // non-numeric value throws, and that is swallowed by the catch
-                                    // below.
+                                    // non-numeric value throws, and the catch below then returns
+                                    // null.
                                     info.FileTotalLength = Convert.ToInt64(fileInfoPathNav.SelectSingleNode("filesize").Value);
                                 }
                             }
@@ -229,6 +229,7 @@ namespace ElveLor.Core
             catch (Exception ex)
             {       
                 Trace.Error("ServerUtil: Error getting item info", ex);
+                info = null;
             }
             return info;
         }

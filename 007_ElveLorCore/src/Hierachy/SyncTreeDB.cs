@@ -123,26 +123,29 @@ namespace ElveLor.Core.Hierachy
 
         /// <summary>
         /// Removing shell.xml leaves the shell with no status list; the worker thread is not joined
-        /// here.
+        /// here, but a flush under way ends before the file is removed, and none follows.
         /// </summary>
         internal void Stop()
         {
-            m_isworking = false;
+            lock (m_locker)
+            {
+                m_isworking = false;
 
-            try
-            {
-                File.Delete(GetShellXML());
-            }
-            catch (Exception ex)
-            {
-                Trace.Error("Error when deleting shell xml file.", ex);
+                try
+                {
+                    File.Delete(GetShellXML());
+                }
+                catch (Exception ex)
+                {
+                    Trace.Error("Error when deleting shell xml file.", ex);
+                }
             }
         }
 
         private bool m_ischanged = false;
         /// <summary>
-        /// Polls every 6 seconds and flushes only when an event has set m_ischanged; Stop takes
-        /// effect at the next poll, so up to one pending batch may still be written.
+        /// Polls every 6 seconds and flushes only when an event has set m_ischanged; a batch being
+        /// written when Stop is called is finished first, and none is written after it.
         /// </summary>
         private void Work()
         {
@@ -159,6 +162,9 @@ namespace ElveLor.Core.Hierachy
 
                 lock (m_locker)
                 {
+                    if (!m_isworking)
+                        break;
+
                     DateTime t1, t2;
                     t1 = DateTime.Now;
                     Trace.Warning("++++after write -- {0}", t1.ToString("hh:mm:ss.fff"));
