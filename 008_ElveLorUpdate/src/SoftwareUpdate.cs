@@ -266,7 +266,7 @@ namespace ElveLor.Update
                                 string md5 = this.GetFileMD5(newFilePath);
                                 if (softwareUpdateEvent != null)
                                 {
-                                    softwareUpdateEvent(this, 0 == string.Compare(md5, m_myResponse.MD5Hash) ? SoftwareUpdateState.FoundInLocal : SoftwareUpdateState.FoundOnWeb, null);
+                                    softwareUpdateEvent(this, 0 == string.Compare(md5, m_myResponse.MD5Hash, StringComparison.OrdinalIgnoreCase) ? SoftwareUpdateState.FoundInLocal : SoftwareUpdateState.FoundOnWeb, null);
                                 }
                             }
                             else if (softwareUpdateEvent != null)
@@ -322,7 +322,7 @@ namespace ElveLor.Update
                     else
                     {
                         m_checkInterval = m_myResponse.IntervalInSecond;
-                        m_updateWebFileLength = this.GetUpdateFileSize(m_myResponse.Url);
+                        m_updateWebFileLength = this.IsVersionNewer(m_myResponse.Version) ? this.GetUpdateFileSize(m_myResponse.Url) : 0;
 
                         // the file length length retrieved, begin to download.
                         if (m_updateWebFileLength > 0)
@@ -481,7 +481,9 @@ namespace ElveLor.Update
             DownloadParameter parameter = (DownloadParameter)responseObject;
             UpdateResponse UpdateResponse = parameter.Response;
             string filename = GetFilename(UpdateResponse.Url);
-            if (!string.IsNullOrEmpty(filename))
+
+            // the file is kept in the update folder: a name such as ".." would leave it.
+            if (!string.IsNullOrEmpty(filename) && Path.GetDirectoryName(Path.GetFullPath(Path.Combine(UpdatePath, filename))) == Path.GetFullPath(UpdatePath))
             {
                 newFilePath = Path.Combine(UpdatePath, filename);
 
@@ -499,6 +501,14 @@ namespace ElveLor.Update
 
                 // start the download file.
                 m_downloader.Start();
+            }
+            else
+            {
+                m_downloadState = DownloadState.Error;
+                if (this.softwareUpdateEvent != null)
+                {
+                    this.softwareUpdateEvent(this, SoftwareUpdateState.DownloadFailed, new WebException("No file name for the software update at " + UpdateResponse.Url));
+                }
             }
         }
 
@@ -531,8 +541,10 @@ namespace ElveLor.Update
 
                             int quoteIndex = fname.IndexOf('"');
                             int lastQuoteIndex = fname.LastIndexOf('"');
-                            fname = fname.Substring(quoteIndex + 1, lastQuoteIndex - quoteIndex - 1);
-                            filename = fname;
+                            fname = quoteIndex < lastQuoteIndex ? fname.Substring(quoteIndex + 1, lastQuoteIndex - quoteIndex - 1) : fname.Split(';')[0].Trim(' ', '=');
+
+                            // only the name: directory parts from the server are dropped.
+                            filename = Path.GetFileName(fname);
                         }
                     }
                 }
