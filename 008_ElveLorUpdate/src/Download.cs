@@ -111,7 +111,7 @@ namespace ElveLor.Update
         }
 
         /// <summary>
-        /// cleanup the receiving buffer and file stream only.
+        /// cleanup the web response, its stream and the file stream.
         /// </summary>
         /// <param name="requestState">State of the request.</param>
         private void CleanUp(RequestState requestState)
@@ -123,6 +123,11 @@ namespace ElveLor.Update
                     if (requestState.FromStream != null)
                     {
                         requestState.FromStream.Close();
+                    }
+
+                    if (requestState.WebResp != null)
+                    {
+                        requestState.WebResp.Close();
                     }
                 }
                 catch (Exception)
@@ -150,7 +155,10 @@ namespace ElveLor.Update
         private void RaiseDownloadError(RequestState requestState, Exception ex)
         {
             CleanUp(requestState);
-            if (this.downloadError != null && this.m_thread != null && this.m_thread.IsAlive)
+
+            // Stop may clear m_thread meanwhile, so it is read once.
+            Thread thread = this.m_thread;
+            if (this.downloadError != null && thread != null && thread.IsAlive)
             {
                 this.downloadError(this, ex);
             }
@@ -176,7 +184,7 @@ namespace ElveLor.Update
 
                 if (this.m_localFileSize > 0)
                 {
-                    httpRequest.AddRange(Convert.ToInt32(this.m_localFileSize));
+                    httpRequest.AddRange(this.m_localFileSize);
                 }
 
                 httpRequest.Timeout = 30 * 1000; // 30 seconds timeout
@@ -198,6 +206,8 @@ namespace ElveLor.Update
                 long contentLength = 0;
 
                 WebResponse webResponse = httpRequest.GetResponse();
+                requestState.WebResp = webResponse;
+                contentLength = webResponse.ContentLength;
                 while (webResponse.ContentLength < 0)
                 {
                     if (retryCount == 0)
@@ -205,7 +215,7 @@ namespace ElveLor.Update
                         break;
                     }
 
-                    webResponse = httpRequest.GetResponse();
+                    requestState.WebResp = webResponse = httpRequest.GetResponse();
                     contentLength = webResponse.ContentLength;
 
                     if (contentLength > 0)
@@ -330,14 +340,16 @@ namespace ElveLor.Update
             }
             catch (WebException ex)
             {
-                if (m_thread != null && m_thread.IsAlive)
+                Thread thread = m_thread;
+                if (thread != null && thread.IsAlive)
                 {
                     RaiseDownloadError(requestState, ex);
                 }
             }
             catch (Exception ex)
             {
-                if (m_thread != null && m_thread.IsAlive)
+                Thread thread = m_thread;
+                if (thread != null && thread.IsAlive)
                 {
                     RaiseDownloadError(requestState, ex);
                 }
