@@ -40,14 +40,20 @@ namespace ElveLor.Update
         private static string SendRequest(string url, int timeout, string username, string password)
         {
             HttpWebResponse response = SendHttpWebRequest(url, timeout, username, password);
-            Stream responseStream = response.GetResponseStream();
-            StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
+            string result;
 
-            string result = reader.ReadToEnd();
+            // the response is closed also when reading it fails, so its connection is let go.
+            using (response)
+            {
+                Stream responseStream = response.GetResponseStream();
+                StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
 
-            reader.Close();
-            responseStream.Close();
-            response.Close();
+                result = reader.ReadToEnd();
+
+                reader.Close();
+                responseStream.Close();
+                response.Close();
+            }
 
             result = HttpUtility.UrlDecode(result);
 
