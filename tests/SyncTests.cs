@@ -136,6 +136,40 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void LocalChangesSinceTheLastCheckAreKept()
+        {
+            string limit = Path.Combine(Standin.Data, "uploadlimit.txt");
+            File.WriteAllText(limit, "100");
+            try
+            {
+                string server = Standin.Files(Standin.LinkNewAccount());
+                File.WriteAllText(Path.Combine(server, "gone.txt"), "server");
+                File.WriteAllText(Path.Combine(server, "changed.txt"), "server");
+                using (RunningSync sync = new RunningSync())
+                {
+                    Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("gone.txt"), "server") && HasText(RunningSync.Local("changed.txt"), "server") && sync.Completed > 0));
+                    // The last check was a while ago; since then both files changed here (too large
+                    // to go up) and on the server.
+                    string checkedAt = UserSettings.CurrentSettingInfo.LastSynchTime = DateTime.Now.AddMinutes(-5).ToString("yyyyMMddHHmmssfff");
+                    string mine = new string('x', 120);
+                    File.WriteAllText(RunningSync.Local("gone.txt"), mine);
+                    File.WriteAllText(RunningSync.Local("changed.txt"), mine);
+                    File.Delete(Path.Combine(server, "gone.txt"));
+                    File.WriteAllText(Path.Combine(server, "changed.txt"), "changed on the server");
+
+                    // A new folder makes the server controller check the server's changes.
+                    Directory.CreateDirectory(RunningSync.Local("new"));
+                    Assert.True(Standin.WaitFor(() => UserSettings.CurrentSettingInfo.LastSynchTime != checkedAt));
+                    Assert.True(HasText(RunningSync.Local("gone.txt"), mine) && HasText(RunningSync.Local("changed.txt"), mine));
+                }
+            }
+            finally
+            {
+                File.Delete(limit);
+            }
+        }
+
+        [Fact]
         public void StopDuringStopThenResumeLeavesOneSync()
         {
             string server = Standin.Files(Standin.LinkNewAccount());

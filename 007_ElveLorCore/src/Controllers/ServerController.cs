@@ -12,6 +12,7 @@ using System.Runtime.InteropServices;
 using ElveLor.Configuration;
 using System.Xml;
 using System.Xml.XPath;
+using System.Globalization;
 
 namespace ElveLor.Core.Controllers
 {
@@ -410,7 +411,11 @@ namespace ElveLor.Core.Controllers
                string.Format("{1}_{0}.xml", Guid.NewGuid().ToString("N"), DateTime.Now.Ticks));
             try
             {
-                
+                // Local items written more than a minute after the last check were changed here
+                // since then; with no check yet, every local item counts as changed.
+                string lastCheck = UserSettings.CurrentSettingInfo.LastSynchTime;
+                DateTime lastCheckTime = string.IsNullOrEmpty(lastCheck) ? DateTime.MinValue
+                    : DateTime.ParseExact(lastCheck, "yyyyMMddHHmmssfff", CultureInfo.InvariantCulture).ToUniversalTime();
                 DownloadChangesXML(changesFilePath);
                 using (FileStream fs = new FileStream(changesFilePath, FileMode.Open, FileAccess.Read, FileShare.Read)) 
                 {
@@ -464,10 +469,8 @@ namespace ElveLor.Core.Controllers
                                     Trace.Information("LocalFileUtil.Get_LastWriteTime_UTC: " + localLastAccessTime.ToString() + "DateTime.UtcNow: " + DateTime.UtcNow.ToString());
                                     Trace.Information("the minute between:" + localLastAccessTime.Subtract(DateTime.UtcNow).TotalMinutes.ToString());
 
-                                    // A negative difference means the last write is in the past,
-                                    // so any file written up to now plus one minute passes this
-                                    // check.
-                                    if (localLastAccessTime.Subtract(DateTime.UtcNow).TotalMinutes <= 1)
+                                    // Deleted here only when not changed since the last check.
+                                    if (localLastAccessTime.Subtract(lastCheckTime).TotalMinutes <= 1)
                                     {
                                         Trace.Debug(string.Format("ServerController, delete local {0}",
                                             logicalPath));
@@ -618,10 +621,10 @@ namespace ElveLor.Core.Controllers
                                     Trace.Information("Local file write time:" + localLastAccessTime.ToString() + "current DateTime.UtcNow: " + DateTime.UtcNow.ToString());
                                     Trace.Information("the minute between : " + localLastAccessTime.Subtract(DateTime.UtcNow).TotalMinutes.ToString());
                                     // Download when the stage record differs from the server and
-                                    // the local file is missing or passes the write-time check.
+                                    // the local file is missing or not changed since the last check.
                                     if ((md5FromStage == null || md5FromStage != serverMD5Hash) && //this is a server side download
                                         (!File.Exists(localFullPath) 
-                                        || (localLastAccessTime.Subtract(DateTime.UtcNow).TotalMinutes <= 1) //this is a local modification made during stop
+                                        || (localLastAccessTime.Subtract(lastCheckTime).TotalMinutes <= 1) //no local modification made during stop
                                         ))
                                     {
                                         Trace.Information(string.Format("need download below server item: {0}", logicalPath));
@@ -650,7 +653,7 @@ namespace ElveLor.Core.Controllers
 
                                         processedCount++;
 
-										if(localLastAccessTime.Subtract(DateTime.UtcNow).TotalMinutes <= 1)
+										if(localLastAccessTime.Subtract(lastCheckTime).TotalMinutes > 1)
 											Trace.Warning("this file is modified when isStop = true, this change is ignored until restart sync");
                                         else
 											Trace.Warning("this file is not changed by MD5 or the server is the same as stage, this change is ignored until restart sync");
