@@ -170,6 +170,17 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void ServerFolderNamedLikeALocalFileHoldsUpNoOtherFolder()
+        {
+            string server = Standin.Files(Standin.LinkNewAccount());
+            Directory.CreateDirectory(Path.Combine(server, "same"));
+            Directory.CreateDirectory(Path.Combine(server, "zz"));
+            File.WriteAllText(RunningSync.Local("same"), "a file here");
+            using (RunningSync sync = new RunningSync())
+                Assert.True(Standin.WaitFor(() => Directory.Exists(RunningSync.Local("zz"))));
+        }
+
+        [Fact]
         public void StopDuringStopThenResumeLeavesOneSync()
         {
             string server = Standin.Files(Standin.LinkNewAccount());

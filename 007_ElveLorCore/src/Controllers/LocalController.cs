@@ -84,10 +84,9 @@ namespace ElveLor.Core.Controllers
 
         public void Stop()
         {
-            // Monitor sees the cleared flag only after its current sleep or drain ends.
+            // Monitor sees the cleared flag only after its current sleep or drain ends, and raises
+            // Stopped when it exits.
             m_isworking = false;
-            if (this.Stopped != null)
-                Stopped(this);
         }
 
         public ControllerState State
@@ -127,13 +126,12 @@ namespace ElveLor.Core.Controllers
                 else
                 {
                     SimpleLocalTask task;
-                    bool successful;
+                    bool successful = true;
                     lock (m_lock)
                     {
-                        // Runs under m_lock until the list is empty. A task that fails stays at
-                        // index 0 and is tried again at once, and Add waits on the lock for the
-                        // whole drain. m_isworking is not read here, so Stop takes effect only
-                        // once the queue is empty.
+                        // Runs under m_lock until the list is empty or a task fails. A task that
+                        // fails goes to the end of the list and is tried again after a wait, with
+                        // the lock let go, so Add and Stop are not held up.
                         while (m_tasks.Count > 0)
                         {
                             task = m_tasks[0];
@@ -152,12 +150,16 @@ namespace ElveLor.Core.Controllers
                                     successful = true;
                                     break;
                             }
-                            // Tasks leave the list only on success and in order, so a failing task
-                            // keeps every later task waiting behind it.
-                            if (successful)
-                                m_tasks.RemoveAt(0);
+                            m_tasks.RemoveAt(0);
+                            if (!successful)
+                            {
+                                m_tasks.Add(task);
+                                break;
+                            }
                         }
                     }
+                    if (!successful)
+                        Thread.Sleep(500);
                 }
             }
 
@@ -173,7 +175,7 @@ namespace ElveLor.Core.Controllers
             tevents.Action = SyncAction.CreateLocalFolder;
             tevents.Data = data;
             tevents.State = TaskState.Started;
-            TaskChanged(this, tevents);
+            OnTaskChanged(tevents);
             string localPath = data.LocalFullPath;
             try
             {
@@ -188,12 +190,12 @@ namespace ElveLor.Core.Controllers
                 Trace.Information("Create: created local at {0}", data.LogicalPath);   
                 result = true;
             }
-            catch (System.IO.IOException ex)
+            catch (Exception ex)
             {
                 tevents.State = TaskState.Failed;
                 Trace.Warning("Create: Failed at {0}, error {1}", data.LogicalPath, ex);
             }
-            TaskChanged(this, tevents);
+            OnTaskChanged(tevents);
             return result;
         }
 
