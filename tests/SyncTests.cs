@@ -181,6 +181,18 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void FileOverTwoGigabytesComesDownWithTheOthers()
+        {
+            string server = Standin.Files(Standin.LinkNewAccount(8L << 30));
+            using (FileStream big = File.Create(Path.Combine(server, "big.bin")))
+                big.SetLength(5L << 29);
+            File.WriteAllText(Path.Combine(server, "small.txt"), "small");
+            string part = Path.Combine(UserSettings.TempFolderPath, EncryptString.GetStringMD5("/SPACE/CLOUD/big.bin"));
+            using (RunningSync sync = new RunningSync())
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("small.txt"), "small") && File.Exists(part) && new FileInfo(part).Length > 0));
+        }
+
+        [Fact]
         public void StopDuringStopThenResumeLeavesOneSync()
         {
             string server = Standin.Files(Standin.LinkNewAccount());

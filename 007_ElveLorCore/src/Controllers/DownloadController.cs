@@ -99,6 +99,9 @@ namespace ElveLor.Core.Controllers
         //2:将ThreadWorker线程开始标志为真，并开始该线程运行
         public void Start()
         {
+            // Set here, not in the worker, so a Stop right after Start is kept and a worker still
+            // finishing after a Stop goes on.
+            this.isDownloadContinue = true;
             if (!ThreadWorker.IsBusy)
             {
                 ThreadWorker.RunWorkerAsync();
@@ -112,13 +115,16 @@ namespace ElveLor.Core.Controllers
 
         void download_timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (FailedList != null && FailedList.Count > 0)
+            lock (ItemList)
             {
-                foreach (SyncFileInfo failed in FailedList)
+                if (FailedList != null && FailedList.Count > 0)
                 {
-                    ItemList.Add(failed);
+                    foreach (SyncFileInfo failed in FailedList)
+                    {
+                        ItemList.Add(failed);
+                    }
+                    FailedList.Clear();
                 }
-                FailedList.Clear();
             }
         }
 
@@ -155,7 +161,6 @@ namespace ElveLor.Core.Controllers
                 Thread.CurrentThread.Name = "DownloadThread";
             }
 
-            isDownloadContinue = true;
             int index = 0;
 
             while (isDownloadContinue)
@@ -186,7 +191,12 @@ namespace ElveLor.Core.Controllers
                 else
                 {
                     //如果取消队列不为空
-                    TaskChangedFeedback(CancelQueue.Dequeue(), TaskState.Cancel, "Download was suspended from dowork!", true);
+                    SyncFileInfo cancelItem;
+                    lock (CancelQueue)
+                    {
+                        cancelItem = CancelQueue.Dequeue();
+                    }
+                    TaskChangedFeedback(cancelItem, TaskState.Cancel, "Download was suspended from dowork!", true);
                 }
                 index++;
             }
@@ -211,8 +221,14 @@ namespace ElveLor.Core.Controllers
             }
 
 
-            ItemList.Clear();
-            CancelQueue.Clear();
+            lock (ItemList)
+            {
+                ItemList.Clear();
+            }
+            lock (CancelQueue)
+            {
+                CancelQueue.Clear();
+            }
             DIDic.Clear();
             Trace.Information("DownloadController stopped.");
             this.m_state = ControllerState.Stopped;
@@ -263,8 +279,8 @@ namespace ElveLor.Core.Controllers
         private void DownloadStart(SyncFileInfo item)
         {
             int temlength = GetRangeLength(DIDic[item.LogicalPath].PatchSize);
-            int beginPos = (int)DIDic[item.LogicalPath].DownloadedLength;
-            int endPos = Math.Min(beginPos + temlength - 1, Convert.ToInt32(item.FileTotalLength));
+            long beginPos = DIDic[item.LogicalPath].DownloadedLength;
+            long endPos = Math.Min(beginPos + temlength - 1, item.FileTotalLength);
 
             if (beginPos >= item.FileTotalLength)//通过比较文件已经下载的长度和总长度 
             {
@@ -338,7 +354,7 @@ namespace ElveLor.Core.Controllers
             catch (IOException ioEx)
             {
                 Trace.Warning("download ioEx. Overwrite current downloaded length~~~~~~~");
-                DIDic[item.LogicalPath].DownloadedLength -= (long)temlength;
+                DIDic[item.LogicalPath].DownloadedLength = beginPos;
                 long HR = Marshal.GetHRForException(ioEx) & ((1 << 16) - 1);
                 if (HR == 39 || HR == 112)
                 {
@@ -356,7 +372,7 @@ namespace ElveLor.Core.Controllers
             {
                 Trace.Warning("download socketEx. Overwrite current downloaded length~~~~~~~", ex);
 
-                DIDic[item.LogicalPath].DownloadedLength -= (long)temlength;
+                DIDic[item.LogicalPath].DownloadedLength = beginPos;
                 TaskChangedFeedback(item, TaskState.Error_InternetError, ex.Message,false);
                 return;
             }
@@ -400,13 +416,16 @@ namespace ElveLor.Core.Controllers
                     }
                 }
 
-                foreach (SyncFileInfo si in ItemList)
+                lock (ItemList)
                 {
-                    if (String.Compare(si.LogicalPath, item.LogicalPath) == 0)
+                    foreach (SyncFileInfo si in ItemList)
                     {
-                        this.ItemList.Remove(si);
-                        Trace.Information("DownloadController, removed item at {0}", item.LogicalPath);
-                        break;
+                        if (String.Compare(si.LogicalPath, item.LogicalPath) == 0)
+                        {
+                            this.ItemList.Remove(si);
+                            Trace.Information("DownloadController, removed item at {0}", item.LogicalPath);
+                            break;
+                        }
                     }
                 }
             }
@@ -512,22 +531,29 @@ namespace ElveLor.Core.Controllers
                     catch (IOException ex)
                     {
                         Trace.Error("MoveDownloadedFile failed at {0}, {1}", item.LogicalPath, ex);
+                        TaskChangedFeedback(item, TaskState.Failed, ex.Message, true);
                     }
                     catch (UnauthorizedAccessException ex)
                     {
                         Trace.Error("MoveDownloadedFile failed at {0}, UnauthorizedAccessException {1}", item.LogicalPath, ex);
+                        TaskChangedFeedback(item, TaskState.Failed, ex.Message, true);
                     }
                 }
             }
             else
             {
                 DIDic[item.LogicalPath].StreamClose();
+                // Its temp file is deleted, so the item starts afresh when the timer brings it back.
+                DIDic.Remove(item.LogicalPath);
 
                 Trace.Information("Failed--MoveDownloadedFile at {0}", item.LogicalPath);
                 File.Delete(DownloadFilePath);
                 item.downloadTimes = 0;
-                ItemList.Remove(item);
-                FailedList.Add(item);
+                lock (ItemList)
+                {
+                    ItemList.Remove(item);
+                    FailedList.Add(item);
+                }
                 return;//如果10次下载都不能成功则结束
             }
         }
