@@ -193,6 +193,22 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void UploadsGoOnWhenStartedRightAfterAStop()
+        {
+            string server = Standin.Files(Standin.LinkNewAccount());
+            using (RunningSync sync = new RunningSync())
+            {
+                Assert.True(Standin.WaitFor(() => sync.Completed > 0));
+                // A resume soon after a pause reaches the controller while its worker still runs.
+                ElveLor.Core.Controllers.IController upload = Ui.Get<ElveLor.Core.Controllers.IController>(sync.Manager, "m_uploadController");
+                upload.Stop();
+                upload.Start();
+                File.WriteAllText(RunningSync.Local("late.txt"), "late");
+                Assert.True(Standin.WaitFor(() => HasText(Path.Combine(server, "late.txt"), "late")));
+            }
+        }
+
+        [Fact]
         public void StopDuringStopThenResumeLeavesOneSync()
         {
             string server = Standin.Files(Standin.LinkNewAccount());

@@ -179,6 +179,9 @@ namespace ElveLor.Core.Controllers
 		private bool isUploadContinue = true;
 		public void Start()
 		{
+			// Set here, not in the worker, so a Stop right after Start is kept and a worker still
+			// finishing after a Stop goes on.
+			isUploadContinue = true;
 			// if the thread is not running, start it
 			if (!ThreadWorker.IsBusy)
 				ThreadWorker.RunWorkerAsync();
@@ -220,9 +223,6 @@ namespace ElveLor.Core.Controllers
 			if (System.Threading.Thread.CurrentThread.Name == null)
 				System.Threading.Thread.CurrentThread.Name = "UploadThread";
 
-			// Reset here so a Start after Stop runs again.
-			isUploadContinue = true;
-
 			int currentProcessItemIndex = 0;
 
 			// Each pass handles one chunk of one file or one cancel. The index moves through the
@@ -235,15 +235,21 @@ namespace ElveLor.Core.Controllers
                     // queued later.
                     if (CancelQueue.Count > 0)//if the  CancelQueue  still exist a sync file that should cancle.
                     {
-                        while (CancelQueue.Count > 0)
+                        lock (CancelQueue)
                         {
-                            SyncFileInfo cancelItem = CancelQueue.Dequeue();
-                            foreach (SyncFileInfo syncFile in m_itemList)
+                            lock (m_itemList)
                             {
-                                if (string.Compare(syncFile.LogicalPath, cancelItem.LogicalPath) == 0)
+                                while (CancelQueue.Count > 0)
                                 {
-                                    m_itemList.Remove(syncFile);
-                                    break;
+                                    SyncFileInfo cancelItem = CancelQueue.Dequeue();
+                                    foreach (SyncFileInfo syncFile in m_itemList)
+                                    {
+                                        if (string.Compare(syncFile.LogicalPath, cancelItem.LogicalPath) == 0)
+                                        {
+                                            m_itemList.Remove(syncFile);
+                                            break;
+                                        }
+                                    }
                                 }
                             }
                         }
@@ -278,13 +284,20 @@ namespace ElveLor.Core.Controllers
                 {
                     // A pending cancel takes priority: this pass uploads nothing and handles one
                     // cancel.
-                    SyncFileInfo cancelItem = CancelQueue.Dequeue();
-                    foreach (SyncFileInfo syncFile in m_itemList)
+                    SyncFileInfo cancelItem;
+                    lock (CancelQueue)
                     {
-                        if (string.Compare(syncFile.LogicalPath, cancelItem.LogicalPath) == 0)
+                        cancelItem = CancelQueue.Dequeue();
+                    }
+                    lock (m_itemList)
+                    {
+                        foreach (SyncFileInfo syncFile in m_itemList)
                         {
-                            m_itemList.Remove(syncFile);
-                            break;
+                            if (string.Compare(syncFile.LogicalPath, cancelItem.LogicalPath) == 0)
+                            {
+                                m_itemList.Remove(syncFile);
+                                break;
+                            }
                         }
                     }
                     // Dropping the error mark keeps the count comparison above in step with the
@@ -316,9 +329,15 @@ namespace ElveLor.Core.Controllers
 				}
             }
             //(2)clear List And Queue
-            m_itemList.Clear();
+            lock (m_itemList)
+            {
+                m_itemList.Clear();
+            }
             m_ioErrorFileList.Clear();
-			CancelQueue.Clear();
+            lock (CancelQueue)
+            {
+                CancelQueue.Clear();
+            }
 
 			// State changes before the event so handlers already see Stopped.
 			m_state = ControllerState.Stopped;
@@ -542,12 +561,15 @@ namespace ElveLor.Core.Controllers
 				// handlers see the item gone.
 				if (UploadInfoDictionary.ContainsKey(item.LogicalPath))
 					UploadInfoDictionary.Remove(item.LogicalPath);
-                foreach (SyncFileInfo syncFile in m_itemList)
+                lock (m_itemList)
                 {
-                    if (string.Compare(syncFile.LogicalPath, item.LogicalPath) == 0)
+                    foreach (SyncFileInfo syncFile in m_itemList)
                     {
-                        m_itemList.Remove(syncFile);
-                        break;
+                        if (string.Compare(syncFile.LogicalPath, item.LogicalPath) == 0)
+                        {
+                            m_itemList.Remove(syncFile);
+                            break;
+                        }
                     }
                 }
                 if (m_ioErrorFileList.Contains(item.LogicalPath))
