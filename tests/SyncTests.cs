@@ -190,6 +190,12 @@ namespace CloudStorage.Tests
             string part = Path.Combine(UserSettings.TempFolderPath, EncryptString.GetStringMD5("/SPACE/CLOUD/big.bin"));
             using (RunningSync sync = new RunningSync())
                 Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("small.txt"), "small") && File.Exists(part) && new FileInfo(part).Length > 0));
+
+            // Cut short by a stop, the download goes on at the next start; its empty file stays here.
+            long cut = new FileInfo(part).Length;
+            using (RunningSync sync = new RunningSync())
+                Assert.True(Standin.WaitFor(() => File.Exists(part) && new FileInfo(part).Length > cut));
+            Assert.Equal(5L << 29, new FileInfo(Path.Combine(server, "big.bin")).Length);
         }
 
         [Fact]

@@ -166,6 +166,15 @@ namespace ElveLor.Core.Hierachy
             if (File.Exists(localPath))
             {
                 string localMD5 = GetLocalMD5(node, localPath);
+                // An empty file beside the part of an unfinished download is that download's own,
+                // made when it began: the download goes on, also when the server's list of changes
+                // no longer carries the item.
+                bool downloading = new FileInfo(localPath).Length == 0
+                    && File.Exists(Path.Combine(Settings.UserSettings.TempFolderPath, EncryptString.GetStringMD5(path)));
+                if (downloading && serverItem == null && !deletedOnServer)
+                {
+                    serverItem = ServerUtil.GetServerFileInfo(path);
+                }
                 if (serverItem != null)
                 {
                     if (localMD5 == serverItem.MD5Hash)
@@ -173,7 +182,7 @@ namespace ElveLor.Core.Hierachy
                         Complete(adapter, node, CreateInfo(path, localPath, MediaType.File), serverItem.Version);
                         return SyncAction.Unknown;
                     }
-                    if (last != null && last == localMD5 && last != serverItem.MD5Hash)
+                    if (last != null && last == localMD5 && last != serverItem.MD5Hash || downloading)
                     {
                         return Download(adapter, node, path, localPath, serverItem, actions);
                     }
