@@ -16,7 +16,7 @@ namespace CloudStorage.Tests
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Assert.False(UserSettings.IsSettingsFileExists(dir));
-            SettingInfo info = new SettingInfo { ComputerName = "pc", DriveLetter = "E:\\", LocalDrivePath = "/tmp/x", Proxy = SettingInfo.ProxyType.Manual, Port = 3128, IsStartup = false };
+            SettingInfo info = new SettingInfo { ComputerName = "pc", DriveLetter = "E:\\", LocalDrivePath = "/tmp/x", Proxy = SettingInfo.ProxyType.Manual, Port = 3128, IsStartup = false, ProxyPassword = "pw" };
             UserSettings.Save(info);
             Standin.NoSettings();
 
@@ -26,6 +26,11 @@ namespace CloudStorage.Tests
             Assert.Equal(SettingInfo.ProxyType.Manual, loaded.Proxy);
             Assert.Equal(3128, loaded.Port);
             Assert.Same(loaded, UserSettings.CurrentSettingInfo);
+            // The proxy password is kept out of the file's clear text; a file that holds it so is still read.
+            Assert.Equal("pw", loaded.ProxyPassword);
+            Assert.DoesNotContain(">pw<", File.ReadAllText(UserSettings.SettingXmlPath));
+            File.WriteAllText(UserSettings.SettingXmlPath, "<SettingInfo><ProxyPassword>old</ProxyPassword></SettingInfo>");
+            Assert.Equal("old", UserSettings.Load().ProxyPassword);
         }
 
         [Fact]

@@ -60,8 +60,17 @@ namespace ElveLor.Settings
         //UserName that has connected with the proxy server.
         public string ProxyUserName { get; set; }
 
-        //Password that has connected with the proxy server.
+        //Password that has connected with the proxy server. The settings file keeps it encrypted, as
+        //EncryptedProxyPassword; a file that holds it in clear text under this name is still read.
         public string ProxyPassword { get; set; }
+        public bool ShouldSerializeProxyPassword() { return false; }
+
+        //ProxyPassword as the settings file keeps it.
+        public string EncryptedProxyPassword
+        {
+            get { return ElveLor.Core.EncryptString.EncryptDESString(ProxyPassword); }
+            set { ProxyPassword = ElveLor.Core.EncryptString.DecryptDESString(value); }
+        }
 
         //DriveLetter represents drive letter that currently connected and drive letter that has been select by user on Option form.
         public string DriveLetter { get; set; }

@@ -136,6 +136,7 @@ namespace ElveLor.Settings
             catch { }
             finally
             {
+                rk.Close();
                 localMachine.Close();
             }
         }
