@@ -145,6 +145,18 @@ namespace CloudStorage.Tests
                 Assert.Equal(SettingInfo.ProxyType.Manual, saved.Proxy);
                 Assert.Equal(8888, saved.Port);
             }
+            // A port emptied before another proxy type is chosen is not read; the saved one stays.
+            using (Ui ui = OpenConsole())
+            {
+                ui.Do(() =>
+                {
+                    Control<TextBox>(ui.Form, "textBox_ProxyPort").Text = string.Empty;
+                    Control<RadioButton>(ui.Form, "radioButton_NoProxy").Checked = true;
+                    Control<Button>(ui.Form, "button_OK").PerformClick();
+                });
+                Assert.Equal(SettingInfo.ProxyType.NoProxy, Saved().Proxy);
+                Assert.Equal(8888, Saved().Port);
+            }
             Standin.NoSettings();
         }
 

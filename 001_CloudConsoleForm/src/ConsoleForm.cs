@@ -297,6 +297,14 @@ namespace CloudConsoleForm
                 newProxyType = radioButton_Manual.Tag.ToString();
             }
 
+            // The port box is checked only for a manual proxy; with another type an empty port
+            // keeps the stored one.
+            int newPort;
+            if (!int.TryParse(textBox_ProxyPort.Text.Trim(), out newPort))
+            {
+                newPort = UserSettings.CurrentSettingInfo.Port;
+            }
+
             bool isProxyChanged = false;
             if (UserSettings.CurrentSettingInfo.Proxy.ToString() != newProxyType)
             {
@@ -308,7 +316,7 @@ namespace CloudConsoleForm
             {
                 isProxyChanged = true;
             }
-            if (UserSettings.CurrentSettingInfo.Port != Convert.ToInt32(textBox_ProxyPort.Text.Trim()))
+            if (UserSettings.CurrentSettingInfo.Port != newPort)
             {
                 isProxyChanged = true;
             }
@@ -328,7 +336,7 @@ namespace CloudConsoleForm
             UserSettings.CurrentSettingInfo.Proxy
                 = (SettingInfo.ProxyType)Enum.Parse(typeof(SettingInfo.ProxyType), newProxyType);
             UserSettings.CurrentSettingInfo.Server = textBox_ProxyServer.Text.Trim();
-            UserSettings.CurrentSettingInfo.Port = Convert.ToInt32(textBox_ProxyPort.Text.Trim());
+            UserSettings.CurrentSettingInfo.Port = newPort;
             UserSettings.CurrentSettingInfo.IsProxyRequirePassword = checkBox_ProxyUserInfo.Checked;
             UserSettings.CurrentSettingInfo.ProxyUserName = textBox_ProxyUserName.Text.Trim();
             UserSettings.CurrentSettingInfo.ProxyPassword = textBox_ProxyPassword.Text.Trim();
@@ -609,7 +617,7 @@ namespace CloudConsoleForm
         /// </summary>
         private void button_StoragePathBrowse_Click(object sender, EventArgs e)
         {
-            FolderBrowserDialog f = new FolderBrowserDialog();
+            using FolderBrowserDialog f = new FolderBrowserDialog();
             // The dialog starts at the current storage path, not the pending LocalDrivePathNew.
             f.SelectedPath = UserSettings.CurrentSettingInfo.LocalDrivePath;
             // 移到時不可以有已經Mapped 的資料夾
@@ -782,11 +790,13 @@ namespace CloudConsoleForm
         private void button_EditComputerName_Click(object sender, EventArgs e)
         {
             // The name is saved as soon as the dialog returns OK, independent of Apply and Cancel.
-            ComputerNameEditForm editform = new ComputerNameEditForm();
-            if (editform.ShowDialog() == DialogResult.OK)
+            using (ComputerNameEditForm editform = new ComputerNameEditForm())
             {
-                UserSettings.Save(UserSettings.CurrentSettingInfo);
-                textBox_ComputerName.Text = UserSettings.CurrentSettingInfo.ComputerName;
+                if (editform.ShowDialog() == DialogResult.OK)
+                {
+                    UserSettings.Save(UserSettings.CurrentSettingInfo);
+                    textBox_ComputerName.Text = UserSettings.CurrentSettingInfo.ComputerName;
+                }
             }
         }
 
