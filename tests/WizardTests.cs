@@ -84,6 +84,8 @@ namespace CloudStorage.Tests
             string code;
             StorageOwner.Current.CreateDeviceID("taken", out code);
             Standin.NoSettings();
+            // A first run reports the install, which the unreachable server does not get.
+            Utils.SaveLocalSettingToRegistry("FirstInstall", "1");
             using (Ui ui = new Ui(() => new SettingWizard()))
             {
                 Form wizard = ui.Form;
@@ -102,6 +104,7 @@ namespace CloudStorage.Tests
                 ui.Do(() => Ui.Get<Button>(wizard, "button_ReconnectNow").PerformClick());
                 Assert.True(Standin.WaitFor(() => Page(wizard) == "tabPage_Login"));
                 Assert.Equal(SettingInfo.ProxyType.Manual, UserSettings.CurrentSettingInfo.Proxy);
+                Assert.Equal("0", Utils.GetLocalStringSettingFromRegistry("FirstInstall"));
 
                 Next(wizard);
                 Assert.True(Standin.WaitFor(() => Ui.Said(Strings.MSG_LoginContextNull)));

@@ -93,9 +93,14 @@ namespace CloudSettingWizard
                     break;
                 case 4:
                     //Finish.
+                    // Settings that cannot be saved keep the wizard on this page, with nothing
+                    // linked.
+                    if (!SaveSetting())
+                    {
+                        break;
+                    }
                     StorageOwner.Current.Link(textBox_UserName.Text.Trim(), textBox_Password.Text, textBox_ComputerName.Text.Trim());
                     
-                    SaveSetting();
                     // With the form shown modally, this closes it with OK.
                     DialogResult = DialogResult.OK;
                     break;
@@ -352,18 +357,27 @@ namespace CloudSettingWizard
             SaveProxySetting();
             // 首次安装的时候统计安装量
             string firstInstall = Utils.GetLocalStringSettingFromRegistry("FirstInstall");
-            // The install event is reported only while the registry flag is "1". It is then set to
-            // "0", so it is sent on the first run only.
+            // The install event is reported only while the registry flag is "1". Once it is sent
+            // the flag is set to "0", so it is sent on the first run only.
             if (firstInstall.Equals("1"))
             {
                 string uuid = Utils.GetLocalStringSettingFromRegistry("uuid");
                 string url = "https://storage.cloudprovider.example/cloud/xml?channel=bbipc&act=eventlog&uuid=" + uuid + "&event=INSTALLATION-COMPLETE";
 
-                var webRequest = WebRequest.Create(url) as HttpWebRequest;
-                var httpWebResponse = webRequest.GetResponse() as HttpWebResponse;
+                try
+                {
+                    var webRequest = WebRequest.Create(url) as HttpWebRequest;
+                    using (var httpWebResponse = webRequest.GetResponse() as HttpWebResponse)
+                    {
+                    }
 
-                Utils.SaveLocalSettingToRegistry("FirstInstall", "0");
-
+                    Utils.SaveLocalSettingToRegistry("FirstInstall", "0");
+                }
+                catch (WebException)
+                {
+                    // An unreachable server or proxy leaves the flag set; the connection attempt
+                    // below finds the same fault and offers the Connection page.
+                }
             }
 
             button_Previous.Enabled = false;
@@ -673,7 +687,7 @@ namespace CloudSettingWizard
             }
         }
 
-        private void SaveSetting()
+        private bool SaveSetting()
         {
             try
             {
@@ -711,11 +725,13 @@ namespace CloudSettingWizard
                 ElveLor.Settings.UserSettings.CurrentSettingInfo.UsedStorageOnServer = m_usedStorageOnServer;
 
                 ElveLor.Settings.UserSettings.Save(ElveLor.Settings.UserSettings.CurrentSettingInfo);
+                return true;
             }
             catch (Exception ex)
             {
-                // The full exception text is shown, and the wizard still continues to close.
+                // The full exception text is shown, and the wizard stays open.
                 MessageBox.Show(ex.ToString());
+                return false;
             }
         }
 
