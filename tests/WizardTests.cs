@@ -57,7 +57,8 @@ namespace CloudStorage.Tests
                 Assert.True(Standin.WaitFor(() => Page(wizard) == "tabPage_Login"));
                 Fill(wizard, "textBox_UserName", account);
                 Fill(wizard, "textBox_Password", Standin.Password);
-                Fill(wizard, "textBox_ComputerName", "desk");
+                // The name is saved as it is registered, trimmed, so that an unlink finds it.
+                Fill(wizard, "textBox_ComputerName", "desk ");
                 Next(wizard);
                 Assert.True(Standin.WaitFor(() => Page(wizard) == "tabPage_MappedFolderPath"));
                 Fill(wizard, "textBox_MappedFolderPath", folder);

@@ -695,7 +695,7 @@ namespace CloudSettingWizard
                 // Save.
                 ElveLor.Settings.UserSettings.SettingXmlPath = Path.Combine(ElveLor.Core.StorageOwner.GetApplicationSettingsDirectoryByName(textBox_UserName.Text.Trim()), "Setting.xml");
 
-                ElveLor.Settings.UserSettings.CurrentSettingInfo.ComputerName = textBox_ComputerName.Text;
+                ElveLor.Settings.UserSettings.CurrentSettingInfo.ComputerName = textBox_ComputerName.Text.Trim();
 
                 //保存语言设置
                 ElveLor.Settings.UserSettings.CurrentSettingInfo.Language = ResourceCulture.Language;
