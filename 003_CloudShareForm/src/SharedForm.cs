@@ -71,6 +71,13 @@ namespace CloudShareForm
 
         private void backgroundWorker_ShareInfo_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A removal or fetch that failed leaves the list as it was.
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, Langs.String.FormTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
             listView_SharedUser.Items.Clear();
 
             foreach(ShareInfo shareInfo in shareInfoList)
@@ -102,6 +109,12 @@ namespace CloudShareForm
                 {
                     ItemID = serverFileInfo.ID;
                     this.backgroundWorker_ShareInfo.RunWorkerAsync();
+                }
+                else
+                {
+                    // Not on the server (yet), so there is no item to share.
+                    MessageBox.Show("The item is not on the server yet.", Langs.String.FormTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    button_AddUser.Enabled = false;
                 }
             }
             catch (Exception)

@@ -32,12 +32,13 @@ namespace CloudShareForm
             if (backgroundWorker_AddShare.IsBusy)
                 return;
 
-            if (string.IsNullOrEmpty(richTextBox_To.Text))
+            if (string.IsNullOrWhiteSpace(richTextBox_To.Text))
                 return;
 
             string emailText = richTextBox_To.Text;
-            // RichTextBox separates lines with '\n', so each line is read as one address.
-            var emailList = emailText.Split('\n');
+            // RichTextBox separates lines with '\n', so each line is read as one address; empty
+            // lines are skipped.
+            var emailList = emailText.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
             // All lines are checked before any is queued; one failing line returns with no message
             // and nothing sent.
@@ -78,6 +79,10 @@ namespace CloudShareForm
         /// </summary>
         private void backgroundWorker_AddShare_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // As with a share the server refused, the error is shown and the owner's reload shows
+            // what was shared.
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, Langs.String.FormTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
             if (this.MessageFormClosed != null)
                 this.MessageFormClosed();
             this.Close();
