@@ -204,6 +204,11 @@ namespace ElveLor.UI
                     // the wizard left StorageOwner logged in.
                     InitTray(true);
                     CreateDrive();
+                    // A drive that could not be made has closed the program; nothing more starts.
+                    if (m_followSyncAction == FollowActions.Quit)
+                    {
+                        return;
+                    }
                     ShowSharedForm();
                     if (UserSettings.CurrentSettingInfo.IsFileSynchronization)
                     {
@@ -228,6 +233,10 @@ namespace ElveLor.UI
               
                 InitTray(false);
                 CreateDrive();
+                if (m_followSyncAction == FollowActions.Quit)
+                {
+                    return;
+                }
                 if (UserSettings.CurrentSettingInfo.IsFileSynchronization)
                 {
                     // Sync starts only when login succeeds. A network failure leaves the retry
@@ -277,7 +286,7 @@ namespace ElveLor.UI
             // an update thread is marshalled.
             if (this.InvokeRequired)
             {
-                this.Invoke(new NoArgumentDelegate(InitEverything));
+                this.Invoke(new NoArgumentDelegate(InitEverythingAfterSoftwareUpgrade));
             }
             else
             {
@@ -554,11 +563,16 @@ namespace ElveLor.UI
         }
 
         /// <summary>
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread.
+        /// System.Timers.Timer raises Elapsed on a thread-pool thread, not the UI thread, so the
+        /// retry is passed to the form's thread, where login shows its message boxes and window.
         /// </summary>
         private void LoginTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            if (!StorageOwner.Current.IsLogined)
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new System.Timers.ElapsedEventHandler(LoginTimer_Elapsed), sender, e);
+            }
+            else if (!StorageOwner.Current.IsLogined)
             {
                 if (Login(false))
                 {
