@@ -76,6 +76,34 @@ namespace CloudStorage.Tests
         }
 
         [Fact]
+        public void OfflineStartRetriesAndAsksForThePasswordInTheProgramsWindows()
+        {
+            string account = Standin.LinkNewAccount();
+            StorageOwner.Current.Link(account, "changed elsewhere", "pc");
+            // Not logged in, as at the program's start.
+            typeof(StorageOwner).GetField("<SessionID>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(StorageOwner.Current, null);
+            Ui ui = null;
+            Standin.Offline(() =>
+            {
+                ui = new Ui(() => new MainForm(string.Empty));
+                Assert.True(Standin.WaitFor(() => Ui.Said(Strings.MSG_LoginNetworkError)));
+            });
+            using (ui)
+            {
+                Assert.True(Standin.WaitFor(() => Ui.Open("LoginForm") != null));
+                Form login = Ui.Open("LoginForm");
+                // The retry's login window belongs to the thread of the program's other windows.
+                Assert.False(ui.Do(() => login.InvokeRequired));
+                login.Invoke(new Action(() =>
+                {
+                    Ui.Get<TextBox>(login, "textBox_Password").Text = Standin.Password;
+                    Ui.Get<Button>(login, "button_OK").PerformClick();
+                }));
+                Assert.True(Standin.WaitFor(() => Ui.Get<SyncManager>(ui.Form, "m_manager") != null));
+            }
+        }
+
+        [Fact]
         public void CloudDriveShowsTheLocalFolder()
         {
             Standin.LinkNewAccount();
