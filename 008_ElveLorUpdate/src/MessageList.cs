@@ -18,25 +18,7 @@ namespace ElveLor.Update
 
         private string SendRequest(string url, int timeout, string username, string password)
         {
-            System.Net.HttpWebResponse response = Request.SendHttpWebRequest(url, timeout, username, password);
-            string result;
-
-            // the response is closed also when reading it fails, so its connection is let go.
-            using (response)
-            {
-                Stream responseStream = response.GetResponseStream();
-                StreamReader reader = new StreamReader(responseStream, Encoding.UTF8);
-
-                result = reader.ReadToEnd();
-
-                reader.Close();
-                responseStream.Close();
-                response.Close();
-            }
-
-            result = HttpUtility.UrlDecode(result);
-
-            return result;
+            return Request.SendRequest(url, timeout, username, password);
         }
 
         /// <summary>

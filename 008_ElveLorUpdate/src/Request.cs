@@ -37,7 +37,7 @@ namespace ElveLor.Update
             return response;
         }
 
-        private static string SendRequest(string url, int timeout, string username, string password)
+        internal static string SendRequest(string url, int timeout, string username, string password)
         {
             HttpWebResponse response = SendHttpWebRequest(url, timeout, username, password);
             string result;
