@@ -95,7 +95,11 @@ namespace CloudStorage.Tests
             File.WriteAllText(limit, "100");
             System.Collections.Generic.List<NotificationCode> notices = new System.Collections.Generic.List<NotificationCode>();
             NotificationCenter.NotificationHandler handler = n => { lock (notices) notices.Add(n.Code); };
+            // Every listener hears a notice, not only a single one.
+            bool heardToo = false;
+            NotificationCenter.NotificationHandler also = n => heardToo = true;
             NotificationCenter.DefaultCenter.NotificationReceived += handler;
+            NotificationCenter.DefaultCenter.NotificationReceived += also;
             try
             {
                 Standin.LinkNewAccount(150);
@@ -105,12 +109,13 @@ namespace CloudStorage.Tests
                     File.WriteAllText(RunningSync.Local("big.bin"), new string('x', 120));
                     File.WriteAllText(RunningSync.Local("a.bin"), new string('x', 90));
                     File.WriteAllText(RunningSync.Local("b.bin"), new string('x', 90));
-                    Assert.True(Standin.WaitFor(() => { lock (notices) return notices.Contains(NotificationCode.FileSizeExcceedMaxServerLimit) && notices.Contains(NotificationCode.TotalFileExceedQuota); }));
+                    Assert.True(Standin.WaitFor(() => { lock (notices) return notices.Contains(NotificationCode.FileSizeExcceedMaxServerLimit) && notices.Contains(NotificationCode.TotalFileExceedQuota) && heardToo; }));
                 }
             }
             finally
             {
                 NotificationCenter.DefaultCenter.NotificationReceived -= handler;
+                NotificationCenter.DefaultCenter.NotificationReceived -= also;
                 File.Delete(limit);
             }
         }
@@ -275,8 +280,6 @@ namespace CloudStorage.Tests
             }
         }
 
-        // ---- the drive and the notices ----
-
         [Fact]
         public void DriveIsMadeOnceItsPlaceIsFree()
         {
@@ -291,34 +294,6 @@ namespace CloudStorage.Tests
             drive.CreateDrive();
             Assert.True(HasText(Path.Combine(link, "seen.txt"), "seen"));
             drive.Quit();
-        }
-
-        [Fact]
-        public void EveryListenerHearsANotice()
-        {
-            string limit = Path.Combine(Standin.Data, "uploadlimit.txt");
-            File.WriteAllText(limit, "100");
-            int heard = 0;
-            NotificationCenter.NotificationHandler first = n => { if (n.Code == NotificationCode.FileSizeExcceedMaxServerLimit) System.Threading.Interlocked.Increment(ref heard); };
-            NotificationCenter.NotificationHandler second = n => first(n);
-            NotificationCenter.DefaultCenter.NotificationReceived += first;
-            NotificationCenter.DefaultCenter.NotificationReceived += second;
-            try
-            {
-                Standin.LinkNewAccount();
-                using (RunningSync sync = new RunningSync())
-                {
-                    Assert.True(Standin.WaitFor(() => sync.Completed > 0));
-                    File.WriteAllText(RunningSync.Local("big.bin"), new string('x', 120));
-                    Assert.True(Standin.WaitFor(() => heard == 2));
-                }
-            }
-            finally
-            {
-                NotificationCenter.DefaultCenter.NotificationReceived -= first;
-                NotificationCenter.DefaultCenter.NotificationReceived -= second;
-                File.Delete(limit);
-            }
         }
     }
 }
