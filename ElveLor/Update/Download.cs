@@ -191,10 +191,9 @@ namespace ElveLor.Update
 
                 if (this.m_setConnectionLimit)
                 {
-                    HttpWebRequest webRequest = httpRequest;
-                    if (webRequest != null && webRequest.ServicePoint != null)
+                    if (httpRequest.ServicePoint != null)
                     {
-                        webRequest.ServicePoint.ConnectionLimit = 30;
+                        httpRequest.ServicePoint.ConnectionLimit = 30;
                     }
                 }
 
@@ -290,11 +289,11 @@ namespace ElveLor.Update
                         requestState.ReceviedBytes += bytesRead;
 
                         // calculate the rate
-                        TimeSpan timeLeft = DateTime.Now - requestState.StartTime;
+                        TimeSpan elapsed = DateTime.Now - requestState.StartTime;
                         double rate = 0;
-                        if (timeLeft.TotalSeconds > 2)
+                        if (elapsed.TotalSeconds > 2)
                         {
-                            rate = (Convert.ToDouble(requestState.ReceviedBytes) / 1024) / timeLeft.TotalSeconds;
+                            rate = (Convert.ToDouble(requestState.ReceviedBytes) / 1024) / elapsed.TotalSeconds;
                         }
                         
                         if (requestState.ReceviedBytes == requestState.TotalBytesToDownload)

@@ -24,17 +24,14 @@ namespace ElveLor.Update
                 return hostUrl;
             }
 
-            hostUrl = SOFTWAREURL;
-            return hostUrl;
+            return SOFTWAREURL;
         }
 
         internal static HttpWebResponse SendHttpWebRequest(string url, int timeout, string username, string password)
         {
             HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
             request.Timeout = timeout;
-            HttpWebResponse response = request.GetResponse() as HttpWebResponse;
-
-            return response;
+            return request.GetResponse() as HttpWebResponse;
         }
 
         internal static string SendRequest(string url, int timeout, string username, string password)
@@ -55,22 +52,20 @@ namespace ElveLor.Update
                 response.Close();
             }
 
-            result = HttpUtility.UrlDecode(result);
-
-            return result;
+            return HttpUtility.UrlDecode(result);
         }
 
         internal static UpdateResponse SendSoftwareUpdateRequest(PortableExecutableKinds p, string username, string password, bool isUAT)
         {
-            string jre64 = "x86";
+            string arch = "x86";
 
             if ((p & PortableExecutableKinds.PE32Plus) == PortableExecutableKinds.PE32Plus)
             {
-                jre64 = "x64";
+                arch = "x64";
             }
             else
             {
-                jre64 = "x86";
+                arch = "x86";
             }
 
             string softwareUrl = SOFTWAREURL;
@@ -79,7 +74,7 @@ namespace ElveLor.Update
                 softwareUrl = SOFTWAREURLPROD;
             }
 
-            string url = string.Format("{0}&arch={1}", softwareUrl, jre64);
+            string url = string.Format("{0}&arch={1}", softwareUrl, arch);
 
             // checking Software Update configured to exist on download Urls.
             string result = SendRequest(url, 8000, username, password);

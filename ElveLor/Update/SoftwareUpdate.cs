@@ -116,10 +116,7 @@ namespace ElveLor.Update
         {
             get
             {
-                string path = this.UpdatePath;
-                path = Path.Combine(path, "LatestUpdate.txt");
-
-                return path;
+                return Path.Combine(this.UpdatePath, "LatestUpdate.txt");
             }
         }
 
@@ -204,7 +201,7 @@ namespace ElveLor.Update
                 {
                     if (this.softwareUpdateEvent != null)
                     {
-                        this.softwareUpdateEvent((object)this, SoftwareUpdateState.NoUpdate, null);
+                        this.softwareUpdateEvent(this, SoftwareUpdateState.NoUpdate, null);
                     }
 
                     return;
@@ -341,12 +338,12 @@ namespace ElveLor.Update
                     }
                 }
             }
-            catch (Exception webex)
+            catch (Exception ex)
             {
-                Tracing.Trace.Error("Error when check software update 2..", webex);
+                Tracing.Trace.Error("Error when check software update 2..", ex);
                 if (this.softwareUpdateEvent != null)
                 {
-                    this.softwareUpdateEvent(this, SoftwareUpdateState.NoInternet, webex);
+                    this.softwareUpdateEvent(this, SoftwareUpdateState.NoInternet, ex);
                 }
             }
         }
@@ -475,12 +472,12 @@ namespace ElveLor.Update
         /// <summary>
         /// start download file.
         /// </summary>
-        /// <param name="responseObject"></param>
-        private void DownloadFile(object responseObject)
+        /// <param name="parameterObject"></param>
+        private void DownloadFile(object parameterObject)
         {
-            DownloadParameter parameter = (DownloadParameter)responseObject;
-            UpdateResponse UpdateResponse = parameter.Response;
-            string filename = GetFilename(UpdateResponse.Url);
+            DownloadParameter parameter = (DownloadParameter)parameterObject;
+            UpdateResponse response = parameter.Response;
+            string filename = GetFilename(response.Url);
 
             // the file is kept in the update folder: a name such as ".." would leave it.
             if (!string.IsNullOrEmpty(filename) && Path.GetDirectoryName(Path.GetFullPath(Path.Combine(UpdatePath, filename))) == Path.GetFullPath(UpdatePath))
@@ -493,7 +490,7 @@ namespace ElveLor.Update
                     File.Delete(newFilePath);
                 }
 
-                m_downloader = new Download(UpdateResponse.Url, newFilePath, false, parameter.WebFileSize, parameter.LocalFileSize);
+                m_downloader = new Download(response.Url, newFilePath, false, parameter.WebFileSize, parameter.LocalFileSize);
 
                 // register the download events
                 m_downloader.DownloadProgress += this.DownloadProgress;
@@ -507,7 +504,7 @@ namespace ElveLor.Update
                 m_downloadState = DownloadState.Error;
                 if (this.softwareUpdateEvent != null)
                 {
-                    this.softwareUpdateEvent(this, SoftwareUpdateState.DownloadFailed, new WebException("No file name for the software update at " + UpdateResponse.Url));
+                    this.softwareUpdateEvent(this, SoftwareUpdateState.DownloadFailed, new WebException("No file name for the software update at " + response.Url));
                 }
             }
         }
@@ -526,7 +523,7 @@ namespace ElveLor.Update
                 httpRequest.ProtocolVersion = HttpVersion.Version10;
                 httpRequest.Timeout = 5000; // 5 seconds
                 httpRequest.Method = "GET";
-                httpRequest.UserAgent = "Mozilla/5.0 (compatible; MSIE 9.0; Windows NT 6.1; WOW64; Trident/5.0)";
+                httpRequest.UserAgent = Download.UserAgent;
 
                 using (WebResponse httpResponse = httpRequest.GetResponse())
                 {
@@ -616,7 +613,7 @@ namespace ElveLor.Update
             httpRequest.ProtocolVersion = HttpVersion.Version10;
             httpRequest.Timeout = 5000; // 5 seconds
             httpRequest.Method = "GET";
-            httpRequest.UserAgent = "Mozilla/5.0 (compatible; MSIE 9.0; Windows NT 6.1; WOW64; Trident/5.0)";
+            httpRequest.UserAgent = Download.UserAgent;
 
             int retryCount = 3;
 

@@ -27,7 +27,7 @@ namespace ElveLor.Update
         /// <returns></returns>
         public static UpdateResponse Parse(string response)
         {
-            UpdateResponse UpdateResponse = null;
+            UpdateResponse result = null;
             using (StringReader sr = new StringReader(response))
             {
                 XPathDocument xp = new XPathDocument(sr);
@@ -40,23 +40,23 @@ namespace ElveLor.Update
                     throw new ArgumentException("Missing result code in response xml");
                 }
 
-                UpdateResponse = new UpdateResponse();
-                UpdateResponse.ResultCode = node.Value;
-                if (UpdateResponse.ResultCode != "0")
+                result = new UpdateResponse();
+                result.ResultCode = node.Value;
+                if (result.ResultCode != "0")
                 {
-                    return UpdateResponse;
+                    return result;
                 }
 
                 // check the client version now, use clientversion API call.
                 node = nav.SelectSingleNode("/spaceapi/clientversion");
                 if (node != null)
                 {
-                    UpdateResponse.Version = XPathUtil.SafeGetStringFromSingleNode(node, "version");
-                    UpdateResponse.Url = XPathUtil.SafeGetStringFromSingleNode(node, "url");
-                    UpdateResponse.Effective = GetBoolValue(XPathUtil.SafeGetStringFromSingleNode(node, "effective"));
-                    UpdateResponse.IsForceUpgrade = GetBoolValue(XPathUtil.SafeGetStringFromSingleNode(node, "forceupgrade"));
-                    UpdateResponse.MD5Hash = XPathUtil.SafeGetStringFromSingleNode(node, "md5");
-                    UpdateResponse.IntervalInSecond = GetIntervalInt32Value(XPathUtil.SafeGetStringFromSingleNode(node, "interval"));
+                    result.Version = XPathUtil.SafeGetStringFromSingleNode(node, "version");
+                    result.Url = XPathUtil.SafeGetStringFromSingleNode(node, "url");
+                    result.Effective = GetBoolValue(XPathUtil.SafeGetStringFromSingleNode(node, "effective"));
+                    result.IsForceUpgrade = GetBoolValue(XPathUtil.SafeGetStringFromSingleNode(node, "forceupgrade"));
+                    result.MD5Hash = XPathUtil.SafeGetStringFromSingleNode(node, "md5");
+                    result.IntervalInSecond = GetIntervalInt32Value(XPathUtil.SafeGetStringFromSingleNode(node, "interval"));
                 }
                 else
                 {
@@ -64,7 +64,7 @@ namespace ElveLor.Update
                 }
             }
 
-            return UpdateResponse;
+            return result;
         }
 
         private static bool GetBoolValue(string v)
