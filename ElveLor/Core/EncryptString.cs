@@ -8,7 +8,7 @@ namespace ElveLor.Core
 {
     class EncryptString
     {
-        public static string EncryptDESString(string originalText)
+        public static string Encrypt(string originalText)
         {
             if (string.IsNullOrEmpty(originalText))
             {
@@ -18,7 +18,7 @@ namespace ElveLor.Core
             return AesPrefix + EncryptAES(originalText, "CRYPTO_KEY_PLACEHOLDER");
 
         }
-        public static string DecryptDESString(string ciphertext)
+        public static string Decrypt(string ciphertext)
         {
             if (string.IsNullOrEmpty(ciphertext))
             {
@@ -90,13 +90,13 @@ namespace ElveLor.Core
         public static string GetStringMD5(string str)
         {
             UnicodeEncoding ue = new UnicodeEncoding();
-            byte[] hashBytes = ue.GetBytes(str);
+            byte[] inputBytes = ue.GetBytes(str);
             System.Security.Cryptography.MD5 md5 = new MD5CryptoServiceProvider();
-            byte[] retVal = md5.ComputeHash(hashBytes);
+            byte[] hash = md5.ComputeHash(inputBytes);
             StringBuilder sb = new StringBuilder();
-            for (int i = 0; i < retVal.Length; i++)
+            for (int i = 0; i < hash.Length; i++)
             {
-                sb.AppendFormat("{0:x2}", retVal[i]);
+                sb.AppendFormat("{0:x2}", hash[i]);
             }
             return sb.ToString().ToLower();
         }
@@ -111,7 +111,7 @@ namespace ElveLor.Core
             try
             {
                 byte[] rgbKey = Encoding.UTF8.GetBytes(encryptKey.Substring(0, 8));
-                byte[] rgbIV = Keys;
+                byte[] rgbIV = DesIV;
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(encryptString);
                 DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
                 MemoryStream mStream = new MemoryStream();
@@ -136,7 +136,7 @@ namespace ElveLor.Core
             try
             {
                 byte[] rgbKey = Encoding.UTF8.GetBytes(decryptKey.Substring(0, 8));
-                byte[] rgbIV = Keys;
+                byte[] rgbIV = DesIV;
                 byte[] inputByteArray = Convert.FromBase64String(decryptString);
                 DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
                 MemoryStream mStream = new MemoryStream();
@@ -151,7 +151,7 @@ namespace ElveLor.Core
             }
         }
 
-        private static byte[] Keys = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        private static byte[] DesIV = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
         private const string AesPrefix = "AES:";
 

@@ -9,8 +9,8 @@ namespace ElveLor.Core
 
         public NotificationCode Code { get; private set; }
         public string ErrorCode { get; set; }
-        public string Arg1 { get; set; }
-        public bool BoolValue { get; set; }
+        public string LocalFullPath { get; set; }
+        public bool IsConnectionLost { get; set; }
     }
 
     public class NotificationCenter
@@ -47,7 +47,7 @@ namespace ElveLor.Core
         /// <summary>
         /// Runs the listeners synchronously on the caller's thread.
         /// </summary>
-        public void Register(Notification notification)
+        public void Post(Notification notification)
         {
             if (this.NotificationReceived != null)
             {
@@ -58,11 +58,11 @@ namespace ElveLor.Core
         /// <summary>
         /// Runs the listeners on a thread pool thread.
         /// </summary>
-        public void RegisterAsync(Notification notification)
+        public void PostAsync(Notification notification)
         {
             if (this.NotificationReceived != null)
             {
-                System.Threading.ThreadPool.QueueUserWorkItem(state => Register(notification));
+                System.Threading.ThreadPool.QueueUserWorkItem(state => Post(notification));
             }
         }
 

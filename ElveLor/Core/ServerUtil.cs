@@ -126,9 +126,9 @@ namespace ElveLor.Core
             try
             {
 
-                using (StringReader xmlTextReader = new StringReader(strXML))
+                using (StringReader reader = new StringReader(strXML))
                 {
-                    XPathDocument xdoc = new XPathDocument(new XmlTextReader(xmlTextReader) { XmlResolver = null });
+                    XPathDocument xdoc = new XPathDocument(new XmlTextReader(reader) { XmlResolver = null });
                     XPathNavigator nav = xdoc.CreateNavigator();
                     XPathNavigator resultPath = nav.SelectSingleNode("//actionresult/resultcode");
                     if (resultPath == null)
@@ -166,9 +166,9 @@ namespace ElveLor.Core
 
             try 
             {                
-                using (StringReader xmlTextReader = new StringReader(strXML))
+                using (StringReader reader = new StringReader(strXML))
                 {
-                    XPathDocument xdoc = new XPathDocument(new XmlTextReader(xmlTextReader) { XmlResolver = null });
+                    XPathDocument xdoc = new XPathDocument(new XmlTextReader(reader) { XmlResolver = null });
                     XPathNavigator nav = xdoc.CreateNavigator();
                     XPathNavigator resultPath = nav.SelectSingleNode("//actionresult/resultcode");
                     if (resultPath == null)
@@ -197,13 +197,12 @@ namespace ElveLor.Core
                                 info.ID = ID;
                                 info.LogicalPath = logicalPath;
                                 XPathNavigator md5Nav = fileInfoPathNav.SelectSingleNode("md5code");
-                                // Version is set only when a non-empty md5 is present. In that
+                                // Version is set only when a non-empty md5 is present. Otherwise
                                 // case MD5Hash returns an empty string.
                                 if (md5Nav != null && !string.IsNullOrEmpty(md5Nav.Value))
                                 {
-                                    SyncVersion version = new SyncVersion(md5Nav.Value,
+                                    info.Version = new SyncVersion(md5Nav.Value,
                                    fileInfoPathNav.SelectSingleNode("updatedate").Value);
-                                    info.Version = version;
                                 }
 
                                 if (string.Compare(structuraltype, "FOLDER", true) == 0)

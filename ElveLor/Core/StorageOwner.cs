@@ -73,7 +73,7 @@ namespace ElveLor.Core
         /// </summary>
         public string Login()
         {
-            return Login(AccountName, EncryptString.DecryptDESString(Utils.GetLocalStringSettingFromRegistry(PasswordValue)));
+            return Login(AccountName, EncryptString.Decrypt(Utils.GetLocalStringSettingFromRegistry(PasswordValue)));
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace ElveLor.Core
                 AccountName = user;
                 if (string.Equals(Utils.GetLocalStringSettingFromRegistry(AccountValue), user))
                 {
-                    Utils.SaveLocalSettingToRegistry(PasswordValue, EncryptString.EncryptDESString(pwd));
+                    Utils.SaveLocalSettingToRegistry(PasswordValue, EncryptString.Encrypt(pwd));
                 }
                 ReadStorage(doc);
                 GetUploadItemFileSizeMax();
@@ -115,7 +115,7 @@ namespace ElveLor.Core
         public void Link(string user, string pwd, string computerName)
         {
             Utils.SaveLocalSettingToRegistry(AccountValue, user);
-            Utils.SaveLocalSettingToRegistry(PasswordValue, EncryptString.EncryptDESString(pwd));
+            Utils.SaveLocalSettingToRegistry(PasswordValue, EncryptString.Encrypt(pwd));
             AccountName = user;
             Trace.Information("Linked {0} as {1}", user, computerName);
         }

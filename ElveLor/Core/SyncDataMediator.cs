@@ -13,7 +13,7 @@ using System.Security;
 
 namespace ElveLor.Core
 {
-  internal delegate void NoArgumentDelegate(Object sender);
+  internal delegate void NoUpdateFoundHandler(Object sender);
 
         public delegate void SyncFreeSpaceNotEnoughHandler();
         public delegate void SyncHandler(SyncEventArgs args);

@@ -46,7 +46,7 @@ namespace ElveLor.Core
         public SyncManager(int checkInterval)
         {
             m_syncTree = new SyncTree(checkInterval);
-            m_syncTree.NoUpdateFound += new NoArgumentDelegate(SyncTree_NoUpdateFound);
+            m_syncTree.NoUpdateFound += new NoUpdateFoundHandler(SyncTree_NoUpdateFound);
             m_syncTree.CompleteChanged += new SyncTree.TreeCompleteChangedHandler(SyncTree_CompleteChanged);
 
             m_controllers = new List<IController>();
@@ -337,13 +337,13 @@ namespace ElveLor.Core
                     m_syncTree.MarkSyncCompleteForDownload(args.Data.LogicalPath, args.Data.LocalFullPath);
                     break;
                 case TaskState.Error_DiskIsFull:
-                    NotificationCenter.DefaultCenter.Register(new Notification(NotificationCode.SyncDiskFreeSpaceNotEnough));
+                    NotificationCenter.DefaultCenter.Post(new Notification(NotificationCode.SyncDiskFreeSpaceNotEnough));
                     break;
             }
 
             // The tree is updated first, so the TaskCompleted subscribers run against the updated
             // tree.
-            ManageFilesTasksDict(args.Data, args.State, true);
+            ReportCompletedTask(args.Data, args.State, true);
             SyncTreeStatus newStatus = m_syncTree.Status;
             CompareStates(oldStatus, newStatus);
         }
@@ -380,7 +380,7 @@ namespace ElveLor.Core
                     }
                     break;
                 case TaskState.Error_DiskIsFull:
-                    NotificationCenter.DefaultCenter.Register(new Notification(NotificationCode.SyncDiskFreeSpaceNotEnough));
+                    NotificationCenter.DefaultCenter.Post(new Notification(NotificationCode.SyncDiskFreeSpaceNotEnough));
                     break;
                 // Every other upload state, including failures, is written to the tree with its
                 // state.
@@ -390,7 +390,7 @@ namespace ElveLor.Core
                     break;
             }
 
-            ManageFilesTasksDict(args.Data, args.State, true);
+            ReportCompletedTask(args.Data, args.State, true);
             SyncTreeStatus newStatus = m_syncTree.Status;
             CompareStates(oldStatus, newStatus);
         }
@@ -407,7 +407,7 @@ namespace ElveLor.Core
 
             // Unlike the download and upload handlers, completion is reported before the tree is
             // updated and before oldStatus is read.
-            ManageFilesTasksDict(args.Data, args.State, true);
+            ReportCompletedTask(args.Data, args.State, true);
             SyncTreeStatus oldStatus = m_syncTree.Status;
             if (args.State == TaskState.SyncCompleted)
             {
@@ -436,7 +436,7 @@ namespace ElveLor.Core
             }
             Trace.Information(message.ToString());
 
-            ManageFilesTasksDict(args.Data, args.State, true);
+            ReportCompletedTask(args.Data, args.State, true);
             SyncTreeStatus oldStatus = m_syncTree.Status;
             // On completion, the action decides how the tree changes. Failures other than a
             // network error are recorded with the reported action. Network errors leave the tree
@@ -476,14 +476,14 @@ namespace ElveLor.Core
         /// Maps a tree status transition to a SyncState. Nothing is raised when the status did not
         /// change, or when the manager is already in the target state. Other statuses are ignored.
         /// </summary>
-        private void CompareStates(SyncTreeStatus completed1, SyncTreeStatus completed2)
+        private void CompareStates(SyncTreeStatus oldStatus, SyncTreeStatus newStatus)
         {
-            if (completed1 == completed2)
+            if (oldStatus == newStatus)
             {
                 return;
             }
 
-            switch (completed2)
+            switch (newStatus)
             {
                 case SyncTreeStatus.SyncInProgress:
                     if (m_state != SyncState.Synchronizing)
@@ -511,7 +511,7 @@ namespace ElveLor.Core
         /// and also raises StorageSizeChanged when updateSize is set. Every call site here passes
         /// true.
         /// </summary>
-        private void ManageFilesTasksDict(SyncFileInfo data, TaskState state, bool updateSize)
+        private void ReportCompletedTask(SyncFileInfo data, TaskState state, bool updateSize)
         {
             string logicalPath = data.LogicalPath;
             if (state == TaskState.SyncCompleted)

@@ -68,8 +68,8 @@ namespace ElveLor.Settings
         //ProxyPassword as the settings file keeps it.
         public string EncryptedProxyPassword
         {
-            get { return ElveLor.Core.EncryptString.EncryptDESString(ProxyPassword); }
-            set { ProxyPassword = ElveLor.Core.EncryptString.DecryptDESString(value); }
+            get { return ElveLor.Core.EncryptString.Encrypt(ProxyPassword); }
+            set { ProxyPassword = ElveLor.Core.EncryptString.Decrypt(value); }
         }
 
         //DriveLetter represents drive letter that currently connected and drive letter that has been select by user on Option form.

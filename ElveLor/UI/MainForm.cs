@@ -776,8 +776,7 @@ namespace ElveLor.UI
                     }
                     break;
                 case NotificationCode.ServerConnectionLost:
-                    // BoolValue true means the connection was lost, and false means it came back.
-                    if (notification.BoolValue)
+                    if (notification.IsConnectionLost)
                     {
                         if (m_trayIcon != null)
                         {

@@ -364,8 +364,8 @@ namespace ElveLor.Core.Controllers
                     {
                         TaskChangedFeedback(item, TaskState.UploadSingleFileSize, "the file size exceeded the max limit", true);
 						Notification n = new Notification(NotificationCode.FileSizeExcceedMaxServerLimit);
-						n.Arg1 = item.LocalFullPath;
-						NotificationCenter.DefaultCenter.RegisterAsync(n);
+						n.LocalFullPath = item.LocalFullPath;
+						NotificationCenter.DefaultCenter.PostAsync(n);
 						return;
 					}
 					UploadInfo uploadInfo = new UploadInfo(item);
@@ -427,8 +427,8 @@ namespace ElveLor.Core.Controllers
                                 string errorCode = adr.ResultCode;
 								TaskChangedFeedback(item, TaskState.UploadTotalFileSize, errorCode, true);
 								Notification n = new Notification(NotificationCode.TotalFileExceedQuota);
-								n.Arg1 = item.LocalFullPath;
-								NotificationCenter.DefaultCenter.RegisterAsync(n);
+								n.LocalFullPath = item.LocalFullPath;
+								NotificationCenter.DefaultCenter.PostAsync(n);
 							}
 							else
 							{

@@ -205,14 +205,14 @@ namespace ElveLor.Core.Hierachy
 
                                     ElveLor.Settings.UserSettings.CurrentSettingInfo.ComputerName = string.Empty;
 
-                                    NotificationCenter.DefaultCenter.Register(new Notification(NotificationCode.DeviceIDNotExistsDuringSyncCheck));
+                                    NotificationCenter.DefaultCenter.Post(new Notification(NotificationCode.DeviceIDNotExistsDuringSyncCheck));
                                     break;
                                 case "50021": // session not found
                                     // Polling stops here too, but the settings are left as they
                                     // are.
                                     Stop();
 
-                                    NotificationCenter.DefaultCenter.Register(new Notification(NotificationCode.SessionNotFound));
+                                    NotificationCenter.DefaultCenter.Post(new Notification(NotificationCode.SessionNotFound));
                                     break;
                                 default:
                                     Trace.Warning("ServerFileMonitor, error get update folders {0}", resultNavi.Value);

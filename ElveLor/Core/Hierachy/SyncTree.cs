@@ -16,7 +16,7 @@ namespace ElveLor.Core.Hierachy
     internal class SyncTree
     {
         public delegate void TreeCompleteChangedHandler(object o, SyncTreeStatus oldValue, SyncTreeStatus newValue);
-        public event NoArgumentDelegate NoUpdateFound;
+        public event NoUpdateFoundHandler NoUpdateFound;
         public event TreeCompleteChangedHandler CompleteChanged;
 
         private string m_rootPath;
@@ -89,9 +89,9 @@ namespace ElveLor.Core.Hierachy
         void SELRENEXRequest_ConnectionStatusChanged(bool isConnectionLost)
         {
             Notification notify = new Notification( NotificationCode.ServerConnectionLost);
-            notify.BoolValue = isConnectionLost;
+            notify.IsConnectionLost = isConnectionLost;
             Tracing.Trace.Warning("-------------------connection status changed...");
-            NotificationCenter.DefaultCenter.Register(notify);
+            NotificationCenter.DefaultCenter.Post(notify);
         }
 
         private void Work()
