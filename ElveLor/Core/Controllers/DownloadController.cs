@@ -23,7 +23,7 @@ namespace ElveLor.Core.Controllers
         private List<SyncFileInfo> ItemList = new List<SyncFileInfo>();
         private BackgroundWorker ThreadWorker = new BackgroundWorker();
         private bool isDownloadContinue=true;
-        private Dictionary<string,DownloadInfo> DIDic=new Dictionary<string,DownloadInfo>();
+        private Dictionary<string,DownloadInfo> DownloadInfoDictionary=new Dictionary<string,DownloadInfo>();
         private List<SyncFileInfo> FailedList = new List<SyncFileInfo>();
         private System.Timers.Timer download_timer;
 
@@ -229,7 +229,7 @@ namespace ElveLor.Core.Controllers
             {
                 CancelQueue.Clear();
             }
-            DIDic.Clear();
+            DownloadInfoDictionary.Clear();
             Trace.Information("DownloadController stopped.");
             this.m_state = ControllerState.Stopped;
 
@@ -244,9 +244,9 @@ namespace ElveLor.Core.Controllers
         {
             try
             {
-                if (!DIDic.ContainsKey(item.LogicalPath))
+                if (!DownloadInfoDictionary.ContainsKey(item.LogicalPath))
                 {
-                    DIDic.Add(item.LogicalPath, new DownloadInfo(item));
+                    DownloadInfoDictionary.Add(item.LogicalPath, new DownloadInfo(item));
                     TaskChangedFeedback(item, TaskState.Started, "Start download!",false);
                 }
             }
@@ -278,9 +278,9 @@ namespace ElveLor.Core.Controllers
         
         private void DownloadStart(SyncFileInfo item)
         {
-            int temlength = GetRangeLength(DIDic[item.LogicalPath].PatchSize);
-            long beginPos = DIDic[item.LogicalPath].DownloadedLength;
-            long endPos = Math.Min(beginPos + temlength - 1, item.FileTotalLength);
+            int rangeLength = GetRangeLength(DownloadInfoDictionary[item.LogicalPath].PatchSize);
+            long beginPos = DownloadInfoDictionary[item.LogicalPath].DownloadedLength;
+            long endPos = Math.Min(beginPos + rangeLength - 1, item.FileTotalLength);
 
             if (beginPos >= item.FileTotalLength)//通过比较文件已经下载的长度和总长度 
             {
@@ -293,8 +293,8 @@ namespace ElveLor.Core.Controllers
                 return;//如果10次下载都不能成功则结束
             }
 
-            string logicalPath = HttpUtility.UrlEncode(item.LogicalPath);
-            string downloadQueryURL = CreateDownloadQuery(logicalPath);
+            string encodedPath = HttpUtility.UrlEncode(item.LogicalPath);
+            string downloadQueryURL = CreateDownloadQuery(encodedPath);
 
             Uri downloadURI = ElveLor.WebEngine.SELRENEXRequest.CreateDownloadURL(downloadQueryURL);
             HttpWebRequest webRequest = null;
@@ -313,18 +313,18 @@ namespace ElveLor.Core.Controllers
                 webResponse = webRequest.GetResponse() as HttpWebResponse;
 
                 webStream = webResponse.GetResponseStream();
-                readByteArray = new byte[DIDic[item.LogicalPath].PatchSize];
+                readByteArray = new byte[DownloadInfoDictionary[item.LogicalPath].PatchSize];
                 readByteLength = 0;
 
-                while ((readByteLength = webStream.Read(readByteArray, 0, DIDic[item.LogicalPath].PatchSize)) > 0)
+                while ((readByteLength = webStream.Read(readByteArray, 0, DownloadInfoDictionary[item.LogicalPath].PatchSize)) > 0)
                 {
                     item.downloadTimes = 0;
-                    DIDic[item.LogicalPath].DownloadStream.Position = DIDic[item.LogicalPath].DownloadedLength;
-                    DIDic[item.LogicalPath].DownloadStream.Write(readByteArray, 0, readByteLength);
-                    DIDic[item.LogicalPath].DownloadedLength += readByteLength;
+                    DownloadInfoDictionary[item.LogicalPath].DownloadStream.Position = DownloadInfoDictionary[item.LogicalPath].DownloadedLength;
+                    DownloadInfoDictionary[item.LogicalPath].DownloadStream.Write(readByteArray, 0, readByteLength);
+                    DownloadInfoDictionary[item.LogicalPath].DownloadedLength += readByteLength;
                 }
 
-                if (DIDic[item.LogicalPath].DownloadedLength >= item.FileTotalLength)
+                if (DownloadInfoDictionary[item.LogicalPath].DownloadedLength >= item.FileTotalLength)
                 {
                     TaskChangedFeedback(item, TaskState.DownloadCompleted, "",false);
                     MoveDownloadedFile(item);
@@ -354,7 +354,7 @@ namespace ElveLor.Core.Controllers
             catch (IOException ioEx)
             {
                 Trace.Warning("download ioEx. Overwrite current downloaded length~~~~~~~");
-                DIDic[item.LogicalPath].DownloadedLength = beginPos;
+                DownloadInfoDictionary[item.LogicalPath].DownloadedLength = beginPos;
                 long HR = Marshal.GetHRForException(ioEx) & ((1 << 16) - 1);
                 if (HR == 39 || HR == 112)
                 {
@@ -372,7 +372,7 @@ namespace ElveLor.Core.Controllers
             {
                 Trace.Warning("download socketEx. Overwrite current downloaded length~~~~~~~", ex);
 
-                DIDic[item.LogicalPath].DownloadedLength = beginPos;
+                DownloadInfoDictionary[item.LogicalPath].DownloadedLength = beginPos;
                 TaskChangedFeedback(item, TaskState.Error_InternetError, ex.Message,false);
                 return;
             }
@@ -395,12 +395,12 @@ namespace ElveLor.Core.Controllers
         {
             if (isRemoveItem)
             {
-                if (DIDic.ContainsKey(item.LogicalPath))
+                if (DownloadInfoDictionary.ContainsKey(item.LogicalPath))
                 {
                     DownloadInfo di=null;
                     try
                     {
-                        di = DIDic[item.LogicalPath];
+                        di = DownloadInfoDictionary[item.LogicalPath];
                         di.StreamClose();
 
                         if (state == TaskState.Cancel && File.Exists(di.TempPath))
@@ -408,7 +408,7 @@ namespace ElveLor.Core.Controllers
                             File.Delete(di.TempPath);
                         }
 
-                        DIDic.Remove(item.LogicalPath);
+                        DownloadInfoDictionary.Remove(item.LogicalPath);
                     }
                     catch (Exception ex)
                     {
@@ -464,9 +464,7 @@ namespace ElveLor.Core.Controllers
             queryString.Append("&path=");
             queryString.Append(LogicalPath); 
 
-            string result = queryString.ToString();
-
-            return result;
+            return queryString.ToString();
         }
 
         //6.0:文件下载完后要做的操作
@@ -475,8 +473,8 @@ namespace ElveLor.Core.Controllers
             string DownloadTempPath = ElveLor.Settings.UserSettings.TempFolderPath;
             string DownloadFilePath = Path.Combine(DownloadTempPath, EncryptString.GetStringMD5(item.LogicalPath));
 
-            string logicalPath = Utils.GetLocalFullPathFromLogicalPath(item.LogicalPath);
-            Trace.Information("MoveDownloadedFile, get virtual path: {0}", logicalPath);
+            string localFullPath = Utils.GetLocalFullPathFromLogicalPath(item.LogicalPath);
+            Trace.Information("MoveDownloadedFile, get virtual path: {0}", localFullPath);
 
             if (item.downloadTimes < 10)
             {
@@ -495,7 +493,7 @@ namespace ElveLor.Core.Controllers
                     Trace.Warning("MoveDownloadedFile, file does not exist at {0} for {1}", DownloadFilePath, item.LogicalPath);
                 }
 
-                DIDic[item.LogicalPath].StreamClose();
+                DownloadInfoDictionary[item.LogicalPath].StreamClose();
 
                 string localFileMD5 = EncryptString.GetFileMD5(DownloadFilePath);
                 if (!String.IsNullOrEmpty(localFileMD5))
@@ -504,28 +502,28 @@ namespace ElveLor.Core.Controllers
                     {
                         Trace.Warning("{0} download error,start over!!!!!!!!!!", item.LogicalPath);
                         File.Delete(DownloadFilePath);
-                        DIDic[item.LogicalPath].DownloadedLength = 0;
-                        DIDic[item.LogicalPath].StreamRestart();
+                        DownloadInfoDictionary[item.LogicalPath].DownloadedLength = 0;
+                        DownloadInfoDictionary[item.LogicalPath].StreamRestart();
                         TaskChangedFeedback(item, TaskState.Started, "", false);
                         return;//如果文件不一样则重新下载
                     }
 
                     try
                     {
-                        Trace.Information("MoveDownloadedFile, trying to move from {0} to {1}", DownloadFilePath, logicalPath);
+                        Trace.Information("MoveDownloadedFile, trying to move from {0} to {1}", DownloadFilePath, localFullPath);
 
-                        string folder = Path.GetDirectoryName(logicalPath);
+                        string folder = Path.GetDirectoryName(localFullPath);
                         if (!Directory.Exists(folder))
                         {
                             Directory.CreateDirectory(folder);
                         }
 
-                        if (File.Exists(logicalPath))
+                        if (File.Exists(localFullPath))
                         {
-                            File.Delete(logicalPath);
+                            File.Delete(localFullPath);
                         }
 
-                        File.Move(DownloadFilePath, logicalPath);
+                        File.Move(DownloadFilePath, localFullPath);
                         TaskChangedFeedback(item, TaskState.SyncCompleted, "", true);
                     }
                     catch (IOException ex)
@@ -542,9 +540,9 @@ namespace ElveLor.Core.Controllers
             }
             else
             {
-                DIDic[item.LogicalPath].StreamClose();
+                DownloadInfoDictionary[item.LogicalPath].StreamClose();
                 // Its temp file is deleted, so the item starts afresh when the timer brings it back.
-                DIDic.Remove(item.LogicalPath);
+                DownloadInfoDictionary.Remove(item.LogicalPath);
 
                 Trace.Information("Failed--MoveDownloadedFile at {0}", item.LogicalPath);
                 File.Delete(DownloadFilePath);

@@ -15,11 +15,11 @@ namespace ElveLor.Core.Controllers
             public SyncAction Action;
             public string NewFullPath;
 
-            internal SimpleLocalTask(SyncFileInfo data, SyncAction action, string newName)
+            internal SimpleLocalTask(SyncFileInfo data, SyncAction action, string newFullPath)
             {
                 this.Data = data;
                 this.Action = action;
-                NewFullPath = newName;
+                NewFullPath = newFullPath;
             }
         }
 

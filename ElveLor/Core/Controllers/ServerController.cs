@@ -35,7 +35,7 @@ namespace ElveLor.Core.Controllers
         /// </summary>
         public override void Initialize() 
         {
-            if ((object)UserSettings.CurrentSettingInfo == null || string.IsNullOrEmpty(UserSettings.CurrentSettingInfo.DriveLetter))
+            if (UserSettings.CurrentSettingInfo == null || string.IsNullOrEmpty(UserSettings.CurrentSettingInfo.DriveLetter))
             {
                 return;
             }
@@ -44,7 +44,7 @@ namespace ElveLor.Core.Controllers
             if (!Directory.Exists(UserSettings.CurrentSettingInfo.DriveLetter))
             {
                 UserSettings.Load();
-                if ((object)UserSettings.CurrentSettingInfo == null || string.IsNullOrEmpty(UserSettings.CurrentSettingInfo.DriveLetter))
+                if (UserSettings.CurrentSettingInfo == null || string.IsNullOrEmpty(UserSettings.CurrentSettingInfo.DriveLetter))
                 {
                     return;
                 }
@@ -378,7 +378,7 @@ namespace ElveLor.Core.Controllers
         /// </summary>
         private static bool IsInsideSyncDrive(string localFullPath)
         {
-            if ((object)UserSettings.CurrentSettingInfo == null || string.IsNullOrEmpty(UserSettings.CurrentSettingInfo.DriveLetter) || string.IsNullOrEmpty(localFullPath))
+            if (UserSettings.CurrentSettingInfo == null || string.IsNullOrEmpty(UserSettings.CurrentSettingInfo.DriveLetter) || string.IsNullOrEmpty(localFullPath))
             {
                 return false;
             }
@@ -465,12 +465,12 @@ namespace ElveLor.Core.Controllers
                                 }
                                 else if (File.Exists(localFullPath) || Directory.Exists(localFullPath))
                                 {
-                                    DateTime localLastAccessTime = LocalFileUtil.Get_LastWriteTime_UTC(localFullPath);
-                                    Trace.Information("LocalFileUtil.Get_LastWriteTime_UTC: " + localLastAccessTime.ToString() + "DateTime.UtcNow: " + DateTime.UtcNow.ToString());
-                                    Trace.Information("the minute between:" + localLastAccessTime.Subtract(DateTime.UtcNow).TotalMinutes.ToString());
+                                    DateTime localLastWriteTime = LocalFileUtil.Get_LastWriteTime_UTC(localFullPath);
+                                    Trace.Information("LocalFileUtil.Get_LastWriteTime_UTC: " + localLastWriteTime.ToString() + "DateTime.UtcNow: " + DateTime.UtcNow.ToString());
+                                    Trace.Information("the minute between:" + localLastWriteTime.Subtract(DateTime.UtcNow).TotalMinutes.ToString());
 
                                     // Deleted here only when not changed since the last check.
-                                    if (localLastAccessTime.Subtract(lastCheckTime).TotalMinutes <= 1)
+                                    if (localLastWriteTime.Subtract(lastCheckTime).TotalMinutes <= 1)
                                     {
                                         Trace.Debug(string.Format("ServerController, delete local {0}",
                                             logicalPath));
@@ -617,14 +617,14 @@ namespace ElveLor.Core.Controllers
                                     bool hasSameStageRecord = false;
                                     string md5FromStage = StageRecordHelper.Instance.GetStageMD5FromExistingStageRecord(logicalPath, false, ref hasSameStageRecord);
                                     
-                                    DateTime localLastAccessTime = LocalFileUtil.Get_LastWriteTime_UTC(localFullPath);
-                                    Trace.Information("Local file write time:" + localLastAccessTime.ToString() + "current DateTime.UtcNow: " + DateTime.UtcNow.ToString());
-                                    Trace.Information("the minute between : " + localLastAccessTime.Subtract(DateTime.UtcNow).TotalMinutes.ToString());
+                                    DateTime localLastWriteTime = LocalFileUtil.Get_LastWriteTime_UTC(localFullPath);
+                                    Trace.Information("Local file write time:" + localLastWriteTime.ToString() + "current DateTime.UtcNow: " + DateTime.UtcNow.ToString());
+                                    Trace.Information("the minute between : " + localLastWriteTime.Subtract(DateTime.UtcNow).TotalMinutes.ToString());
                                     // Download when the stage record differs from the server and
                                     // the local file is missing or not changed since the last check.
                                     if ((md5FromStage == null || md5FromStage != serverMD5Hash) && //this is a server side download
                                         (!File.Exists(localFullPath) 
-                                        || (localLastAccessTime.Subtract(lastCheckTime).TotalMinutes <= 1) //no local modification made during stop
+                                        || (localLastWriteTime.Subtract(lastCheckTime).TotalMinutes <= 1) //no local modification made during stop
                                         ))
                                     {
                                         Trace.Information(string.Format("need download below server item: {0}", logicalPath));
@@ -653,7 +653,7 @@ namespace ElveLor.Core.Controllers
 
                                         processedCount++;
 
-										if(localLastAccessTime.Subtract(lastCheckTime).TotalMinutes > 1)
+										if(localLastWriteTime.Subtract(lastCheckTime).TotalMinutes > 1)
 											Trace.Warning("this file is modified when isStop = true, this change is ignored until restart sync");
                                         else
 											Trace.Warning("this file is not changed by MD5 or the server is the same as stage, this change is ignored until restart sync");

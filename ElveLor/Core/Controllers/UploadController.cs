@@ -80,7 +80,7 @@ namespace ElveLor.Core.Controllers
 					fileLogicalFolder = SyncInfo.LogicalPath.Remove(fileNameIndex);
 			}
 		}
-		private ControllerState m_state = new ControllerState();
+		private ControllerState m_state = ControllerState.Stopped;
 
 
 		private TaskEventHandler m_TaskChangedHandler;
@@ -125,8 +125,7 @@ namespace ElveLor.Core.Controllers
                     return 1 * 1024 * 1024;	//default: 1M, so server botched max limit is 2 * 1024 M
 				}
                 int uploadBufferLength = 0;
-                bool isParseOk = int.TryParse(uploadBufferLengthString, out uploadBufferLength);
-                if (isParseOk)
+                if (int.TryParse(uploadBufferLengthString, out uploadBufferLength))
                 {
                     return uploadBufferLength;
                 }
@@ -417,24 +416,18 @@ namespace ElveLor.Core.Controllers
 							// the result code only selects the reported state.
 							if (adr.ResultCode == "50204" || adr.ResultCode == "-1")
 							{
-								string uploadFailed = adr.Message;
-                                string errorCode = adr.ResultCode;
-								TaskChangedFeedback(item, TaskState.Failed, errorCode, true);
+								TaskChangedFeedback(item, TaskState.Failed, adr.ResultCode, true);
 							}
 							else if (adr.ResultCode == "50304")
 							{
-								string quota = adr.Message;
-                                string errorCode = adr.ResultCode;
-								TaskChangedFeedback(item, TaskState.UploadTotalFileSize, errorCode, true);
+								TaskChangedFeedback(item, TaskState.UploadTotalFileSize, adr.ResultCode, true);
 								Notification n = new Notification(NotificationCode.TotalFileExceedQuota);
 								n.LocalFullPath = item.LocalFullPath;
 								NotificationCenter.DefaultCenter.PostAsync(n);
 							}
 							else
 							{
-								string fullTryAgain = adr.Message;
-                                string errorCode = adr.ResultCode;
-								TaskChangedFeedback(item, TaskState.Error_InternetError, errorCode, true);
+								TaskChangedFeedback(item, TaskState.Error_InternetError, adr.ResultCode, true);
 							}
 						}
 						else
@@ -470,9 +463,9 @@ namespace ElveLor.Core.Controllers
                 }
                 TaskChangedFeedback(item, TaskState.Error_InternetError, ioex.Message, false);
             }
-            catch (System.Net.Sockets.SocketException sex)
+            catch (System.Net.Sockets.SocketException socketEx)
             {
-                TaskChangedFeedback(item, TaskState.Error_InternetError, sex.Message, false);
+                TaskChangedFeedback(item, TaskState.Error_InternetError, socketEx.Message, false);
             }
 			catch (Exception ex)
 			{
@@ -495,8 +488,7 @@ namespace ElveLor.Core.Controllers
 				fileStream.Position = UploadInfoDictionary[item.LogicalPath].FileUploadedPart * BUFFER_LENGTH;
 				partLength = fileStream.Read(uploadData, 0, BUFFER_LENGTH);
 				Stream inputStream = new MemoryStream(uploadData, 0, partLength);
-				CloudClient.UploadFile[] files = new CloudClient.UploadFile[] { new CloudClient.UploadFile(inputStream, item.LocalFullPath) };
-				return files;
+				return new CloudClient.UploadFile[] { new CloudClient.UploadFile(inputStream, item.LocalFullPath) };
 			}
 		}
 
@@ -541,8 +533,7 @@ namespace ElveLor.Core.Controllers
 				}
 				else
 				{
-					int timeOut = int.Parse(timeoutString.Trim());
-					m_uploadTimeout = timeOut * 1000;
+					m_uploadTimeout = int.Parse(timeoutString.Trim()) * 1000;
 				}
 				Trace.Information("Upload timeout value is {0} millionsec", m_uploadTimeout);
 			}
