@@ -10,13 +10,13 @@ namespace ElveLor.Core.Hierachy
     /// </summary>
     internal class LocalFileMonitor
     {
-        internal delegate void FileChangedHandler(string fullPath, DateTime time);
-        internal delegate void FileRenamedHandler(string oldFullPath, string newFullPath, DateTime time);
+        internal delegate void FileEventHandler(string fullPath, DateTime time);
+        internal delegate void FileRenameEventHandler(string oldFullPath, string newFullPath, DateTime time);
 
-        public event FileChangedHandler FileCreated;
-        public event FileChangedHandler FileChanged;
-        public event FileChangedHandler FileDeleted;
-        public event FileRenamedHandler FileRenamed;
+        public event FileEventHandler FileCreated;
+        public event FileEventHandler FileChanged;
+        public event FileEventHandler FileDeleted;
+        public event FileRenameEventHandler FileRenamed;
 
         private readonly FileSystemWatcher m_watcher;
 
@@ -48,7 +48,7 @@ namespace ElveLor.Core.Hierachy
             m_watcher.EnableRaisingEvents = false;
         }
 
-        private static void Raise(FileChangedHandler handler, string fullPath)
+        private static void Raise(FileEventHandler handler, string fullPath)
         {
             if (handler != null)
             {

@@ -51,8 +51,7 @@ namespace ElveLor.Core.Hierachy
             {
                 // The interval is in seconds and the timer takes milliseconds, so 60 becomes
                 // 60000.
-                int tintervel = m_checkInterval;
-                m_timer = new System.Timers.Timer(tintervel * 1000);
+                m_timer = new System.Timers.Timer(m_checkInterval * 1000);
                 m_timer.Elapsed += new ElapsedEventHandler(m_timer_Elapsed);
             }
 

@@ -239,35 +239,35 @@ namespace ElveLor.Core.Hierachy
         /// </summary>
         internal SyncNode AddNode(SyncFileInfo info, SyncAction action)
         {
-            bool isFile = (info.MediaType == MediaType.File) ? true : false;
+            bool isFile = info.MediaType == MediaType.File;
 
-            string relativePath = info.LogicalPath;
-            string tempStr = relativePath;
+            string logicalPath = info.LogicalPath;
+            string ancestorPath = logicalPath;
             // A trailing slash is dropped so that a folder's own path is not taken as its parent.
-            if (tempStr.LastIndexOf("/") == (tempStr.Length - 1))
+            if (ancestorPath.LastIndexOf("/") == (ancestorPath.Length - 1))
             {
-                tempStr = tempStr.Remove(tempStr.Length - 1, 1);
+                ancestorPath = ancestorPath.Remove(ancestorPath.Length - 1, 1);
             }
 
             SyncNode parentNode = null;
             while (true)
             {
-                if (this.m_dict.ContainsKey(tempStr))
+                if (this.m_dict.ContainsKey(ancestorPath))
                 {
-                    parentNode = this.m_dict[tempStr];
+                    parentNode = this.m_dict[ancestorPath];
                     break;
                 }
                 else
                 {
                     // The loop has no other exit. If no prefix is in the dictionary and the walk
                     // never reaches "/SPACE/CLOUD", it does not end.
-                    int dashIndex = tempStr.LastIndexOf("/");
-                    if (dashIndex > 0)
+                    int slashIndex = ancestorPath.LastIndexOf("/");
+                    if (slashIndex > 0)
                     {
-                        tempStr = tempStr.Remove(dashIndex);
+                        ancestorPath = ancestorPath.Remove(slashIndex);
                         // Reaching the cloud prefix maps to the root node, even if the root's key
                         // is stored in another form.
-                        if (string.Compare(tempStr, "/SPACE/CLOUD") == 0)
+                        if (string.Compare(ancestorPath, "/SPACE/CLOUD") == 0)
                         {
                             parentNode = this.m_rootNode;
                             break;
@@ -311,7 +311,7 @@ namespace ElveLor.Core.Hierachy
 
                     // The remainder is taken from the full path, not from restPath, so the next
                     // pass starts after the folder just created.
-                    restPath = relativePath.Remove(0, newPath.Length);
+                    restPath = logicalPath.Remove(0, newPath.Length);
                     parentPath = newPath;
                 }
 
@@ -756,35 +756,35 @@ namespace ElveLor.Core.Hierachy
             }
 
             SyncNode node = this.m_dict[rawLogicalPath];
-            string localPath = rawLogicalPath;
-            localPath = localPath.Remove(0, logicalPath.Length);
-            localPath = localPath.Insert(0, newLogicalPath);
+            string renamedPath = rawLogicalPath;
+            renamedPath = renamedPath.Remove(0, logicalPath.Length);
+            renamedPath = renamedPath.Insert(0, newLogicalPath);
 
             // Another node already at the new path is replaced, as the rename replaced its item.
-            if (localPath != rawLogicalPath)
+            if (renamedPath != rawLogicalPath)
             {
-                DeleteNode(localPath);
+                DeleteNode(renamedPath);
             }
 
-            node.Rename(localPath);
+            node.Rename(renamedPath);
 
             this.m_dict.Remove(rawLogicalPath);
-            this.m_dict.Add(localPath, node);
+            this.m_dict.Add(renamedPath, node);
 
             // The counted lists follow the node to its new path.
             if (this.m_uncompletedList.Remove(rawLogicalPath))
             {
-                this.m_uncompletedList.Add(localPath);
+                this.m_uncompletedList.Add(renamedPath);
             }
 
             if (this.m_errorList.Remove(rawLogicalPath))
             {
-                this.m_errorList.Add(localPath);
+                this.m_errorList.Add(renamedPath);
             }
 
             if (this.NodeUpdated != null)
             {
-                this.NodeUpdated(localPath);
+                this.NodeUpdated(renamedPath);
             }
 
             if (node.Children != null)

@@ -462,8 +462,7 @@ namespace ElveLor.Core.Hierachy
         /// <returns>true if operation is handled, false otherwise</returns>
         private bool HandleFileDeleted(FileChange fc)
         {
-            string oldName = fc.OldName;                        
-            Tracing.Trace.Information("SyncTree, HandleFileDeleted at {0}.", oldName);
+            Tracing.Trace.Information("SyncTree, HandleFileDeleted at {0}.", fc.OldName);
             
             IHandler ch = GetHandler(HandlerType.LocalFileDeleted);
             if (ch != null)
@@ -495,9 +494,7 @@ namespace ElveLor.Core.Hierachy
         /// </summary>
         private void HandleFileRenamed(FileChange fc)
         {
-            string oldName = fc.OldName;
-            string newName = fc.NewName;
-            Tracing.Trace.Information("SyncTree, HandleFileRenamed at {0}", oldName);
+            Tracing.Trace.Information("SyncTree, HandleFileRenamed at {0}", fc.OldName);
 
             try
             {
@@ -554,8 +551,7 @@ namespace ElveLor.Core.Hierachy
 
         private HandlerErrorCode HandleFileChanged(FileChange fc)
         {
-            string oldName = fc.OldName;
-            Tracing.Trace.Information("SyncTree, HandleFileChanged at {0}", oldName);
+            Tracing.Trace.Information("SyncTree, HandleFileChanged at {0}", fc.OldName);
 
             IHandler ch = GetHandler(HandlerType.LocalFileChanged);
             if (ch != null)
@@ -738,8 +734,6 @@ namespace ElveLor.Core.Hierachy
             {
                 Tracing.Trace.Information("SyncTree, MarkUploadStarted at {0}, old {1}, new {2}", 
                     data.LogicalPath, data.MD5Hash, data.NewMD5Hash);
-
-                SyncNode node = m_nodeAdapter.GetNode(data.LogicalPath);
 
                 UpdateCompletedStatus(m_nodeAdapter);
             }

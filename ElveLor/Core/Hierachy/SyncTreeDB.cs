@@ -24,13 +24,13 @@ namespace ElveLor.Core.Hierachy
         /// object every instance uses.
         /// </summary>
         private static object m_locker = null;
-        private static object m_locker2 = null;
+        private static object m_fileLocker = null;
 
         internal SyncTreeDB()
         {
             m_filesList = new List<string>();
             m_locker = new object();
-            m_locker2 = new object();
+            m_fileLocker = new object();
         }
 
         internal SyncNode Initialize()
@@ -179,8 +179,8 @@ namespace ElveLor.Core.Hierachy
 
                     // Notifies only paths that changed since the last flush, then clears them so
                     // each path is notified once per batch.
-                    foreach (string node in m_filesList)
-                        NotifyChange(node);
+                    foreach (string logicalPath in m_filesList)
+                        NotifyChange(logicalPath);
 
                     m_filesList.Clear();
 
@@ -208,15 +208,13 @@ namespace ElveLor.Core.Hierachy
         private string GetFileXML()
         {
             string absoluteApplicationSettingDirectory = StorageOwner.Current.ApplicationSettingsDirectory;
-            string fileXml = Path.Combine(absoluteApplicationSettingDirectory, "files.xml");
-            return fileXml;
+            return Path.Combine(absoluteApplicationSettingDirectory, "files.xml");
         }
 
         private string GetFileXML2()
         {
             string absoluteApplicationSettingDirectory = StorageOwner.Current.ApplicationSettingsDirectory;
-            string fileXml = Path.Combine(absoluteApplicationSettingDirectory, "files.xml");
-            return fileXml;
+            return Path.Combine(absoluteApplicationSettingDirectory, "files.xml");
         }
 
         /// <summary>
@@ -226,8 +224,7 @@ namespace ElveLor.Core.Hierachy
         private string GetShellXML()
         {
             string absoluteApplicationSettingDirectory = Configuration.Folders.GetApplicationSettingsDirectory();
-            string fileXml = Path.Combine(absoluteApplicationSettingDirectory, "shell.xml");
-            return fileXml;
+            return Path.Combine(absoluteApplicationSettingDirectory, "shell.xml");
         }
 
         /// <summary>
@@ -299,30 +296,27 @@ namespace ElveLor.Core.Hierachy
             while (it.MoveNext())
             {
                 XPathNavigator currentNode = it.Current;
-                string id = currentNode.GetAttribute("id", string.Empty);
                 string path = currentNode.GetAttribute("Path", string.Empty);
                 bool isFile = bool.Parse(currentNode.GetAttribute("IsFile", string.Empty));
                 SyncNode subSyncNode = new SyncNode(path, isFile, node);
 
                 // state
-                string takeState = currentNode.GetAttribute("State", string.Empty);
+                string stateName = currentNode.GetAttribute("State", string.Empty);
                 // State is required: an empty or unknown name throws and abandons the load.
                 // Matching ignores case.
-                subSyncNode.State = (TaskState)Enum.Parse(typeof(TaskState), takeState, true);
+                subSyncNode.State = (TaskState)Enum.Parse(typeof(TaskState), stateName, true);
 
                 // action
-                string actionState = currentNode.GetAttribute("Action", string.Empty);
-                if (!string.IsNullOrEmpty(actionState))
-                    subSyncNode.Action = (SyncAction)Enum.Parse(typeof(SyncAction), actionState, true);
+                string actionName = currentNode.GetAttribute("Action", string.Empty);
+                if (!string.IsNullOrEmpty(actionName))
+                    subSyncNode.Action = (SyncAction)Enum.Parse(typeof(SyncAction), actionName, true);
 
                 string lastHash = currentNode.GetAttribute("LastHash", string.Empty);
                 string lastModified = currentNode.GetAttribute("LastModified", string.Empty);
-                SyncVersion version;
                 // The last synced version is set only when both hash and time are present.
                 if (!string.IsNullOrEmpty(lastHash) && !string.IsNullOrEmpty(lastModified))
                 {
-                    version = new SyncVersion(lastHash, lastModified);
-                    subSyncNode.LastSyncVersion = version;
+                    subSyncNode.LastSyncVersion = new SyncVersion(lastHash, lastModified);
                 }
 
                 // last local modified time
@@ -356,8 +350,7 @@ namespace ElveLor.Core.Hierachy
                 // The next version needs only a hash; its modified time may be empty.
                 if (!string.IsNullOrEmpty(lastHash))
                 {
-                    SyncVersion version2 = new SyncVersion(lastHash, lastModified);
-                    subSyncNode.NextVersion = version2;
+                    subSyncNode.NextVersion = new SyncVersion(lastHash, lastModified);
                 }
                 
                 node.AddChild(subSyncNode);
@@ -376,7 +369,7 @@ namespace ElveLor.Core.Hierachy
                 XmlNode rootNode = doc.CreateNode(XmlNodeType.Element, "N", string.Empty);
                 XmlNode writingNode = doc.AppendChild(rootNode);
 
-                lock (m_locker2)
+                lock (m_fileLocker)
                 {
                     SyncNode syncNode = m_adapter.RootNode;
 
@@ -434,7 +427,7 @@ namespace ElveLor.Core.Hierachy
 
                 // FileMode.Create truncates files.xml before writing, so a failure mid-write
                 // leaves a partial file that the next load rejects.
-                lock (m_locker2)
+                lock (m_fileLocker)
                 {
                     using (FileStream fileStream = new FileStream(fileXml, FileMode.Create, FileAccess.Write, FileShare.Read))
                     using (XmlWriter xw = XmlWriter.Create(new BufferedStream(fileStream), xwSettings))
