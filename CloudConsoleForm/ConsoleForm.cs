@@ -169,7 +169,7 @@ namespace CloudConsoleForm
         private void GetDrives()
         {
             comboBox_DriveLetter.Items.Clear();
-            List<string> driveList = ResourceCulture.LogicalDrives;
+            List<string> driveList = ResourceCulture.FreeDriveLetters;
             string currentlyDriveLetter = UserSettings.CurrentSettingInfo.DriveLetter;
             string currentlyDriveLetterNew = UserSettings.CurrentSettingInfo.DriveLetterNew;
 

@@ -670,7 +670,7 @@ namespace CloudSettingWizard
         {
             try
             {
-                List<string> driverList = ResourceCulture.LogicalDrives;              
+                List<string> driverList = ResourceCulture.FreeDriveLetters;              
 
                 foreach (string logicalDrive in driverList)
                 {

@@ -223,7 +223,7 @@ namespace CloudStorage.Tests
             Directory.CreateDirectory(Folders.GetWorkingDirectory(old));
             File.WriteAllText(Path.Combine(Folders.GetWorkingDirectory(old), "mine.txt"), "mine");
             UserSettings.CurrentSettingInfo.LocalDrivePathNew = moved;
-            string letter = ResourceCulture.LogicalDrives[1];
+            string letter = ResourceCulture.FreeDriveLetters[1];
             UserSettings.CurrentSettingInfo.DriveLetterNew = letter;
             UserSettings.Save(UserSettings.CurrentSettingInfo);
 

@@ -29,8 +29,8 @@ namespace CloudStorage.Tests
                 UserSettings.CurrentSettingInfo = new SettingInfo
                 {
                     Language = culture == "en-US" ? ElveLor.Configuration.LanguageType.English : ElveLor.Configuration.LanguageType.Chinese,
-                    SelectLanguageIndex = 1, DriveLetter = ElveLor.Configuration.ResourceCulture.LogicalDrives[0],
-                    DriveLetterNew = ElveLor.Configuration.ResourceCulture.LogicalDrives[0], LocalDrivePath = dir, LocalDrivePathNew = dir,
+                    SelectLanguageIndex = 1, DriveLetter = ElveLor.Configuration.ResourceCulture.FreeDriveLetters[0],
+                    DriveLetterNew = ElveLor.Configuration.ResourceCulture.FreeDriveLetters[0], LocalDrivePath = dir, LocalDrivePathNew = dir,
                 };
                 foreach (Type table in StringTables)
                 {

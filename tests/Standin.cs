@@ -98,8 +98,8 @@ namespace CloudStorage.Tests
                 ComputerName = "pc",
                 LocalDrivePath = Path.Combine(home, "local"),
                 LocalDrivePathNew = Path.Combine(home, "local"),
-                DriveLetter = ResourceCulture.LogicalDrives[0],
-                DriveLetterNew = ResourceCulture.LogicalDrives[0],
+                DriveLetter = ResourceCulture.FreeDriveLetters[0],
+                DriveLetterNew = ResourceCulture.FreeDriveLetters[0],
                 IsFileSynchronization = true,
             };
             UserSettings.IsSettingsFileExists(StorageOwner.Current.ApplicationSettingsDirectory);
@@ -113,7 +113,7 @@ namespace CloudStorage.Tests
         /// </summary>
         public static void NoSettings()
         {
-            UserSettings.CurrentSettingInfo = new SettingInfo { DriveLetter = ResourceCulture.LogicalDrives[0] };
+            UserSettings.CurrentSettingInfo = new SettingInfo { DriveLetter = ResourceCulture.FreeDriveLetters[0] };
         }
 
         private static void Assert(string expected, string actual)

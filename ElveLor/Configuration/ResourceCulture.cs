@@ -65,29 +65,29 @@ namespace ElveLor.Configuration
             }
         }
 
-        public static List<string> m_logicalDrives;
+        public static List<string> m_freeDriveLetters;
         static readonly object padlock = new object();
         /// <summary>
         /// Built once under the lock and cached, so drives mounted or removed later are not
         /// reflected. Every caller gets the same list instance.
         /// </summary>
-        public static List<string> LogicalDrives
+        public static List<string> FreeDriveLetters
         {
             get
             {
                 lock (padlock)
                 {
-                    if (m_logicalDrives == null)
-                        m_logicalDrives = GetDrives();
+                    if (m_freeDriveLetters == null)
+                        m_freeDriveLetters = GetFreeDriveLetters();
                 }
-                return m_logicalDrives;
+                return m_freeDriveLetters;
             }
         }
      
-        private static List<string> GetDrives()
+        private static List<string> GetFreeDriveLetters()
         {
             string[] drives = Environment.GetLogicalDrives();
-            List<string> validDrives = new List<string>();
+            List<string> freeDrives = new List<string>();
             string pathdrive;
             // A to C are never offered. Candidates use the "X:\" form that GetLogicalDrives
             // returns, so with C:\ and D:\ in use the first entry is "E:\".
@@ -95,9 +95,9 @@ namespace ElveLor.Configuration
             {
                 pathdrive = string.Format("{0}{1}{2}", drive, Path.VolumeSeparatorChar, Path.DirectorySeparatorChar);
                 if (Array.IndexOf(drives, pathdrive) < 0)
-                    validDrives.Add(pathdrive);
+                    freeDrives.Add(pathdrive);
             }
-            return validDrives;
+            return freeDrives;
 
         }
     }

@@ -5,16 +5,14 @@ namespace ElveLor.Configuration
     public class XPathUtil
     {
         /// <summary>
-        /// attr is an XPath expression evaluated relative to nav; only the first match is read.
+        /// xpath is evaluated relative to nav; only the first match is read.
         /// </summary>
-        public static string SafeGetStringFromSingleNode(XPathNavigator nav, string attr)
+        public static string SafeGetStringFromSingleNode(XPathNavigator nav, string xpath)
         {
-            XPathNavigator node = nav.SelectSingleNode(attr);
+            XPathNavigator node = nav.SelectSingleNode(xpath);
 
             //if node is null, return an empty string
-            string ret = node != null ? node.Value : string.Empty;
-
-            return ret;
+            return node != null ? node.Value : string.Empty;
         }
     }
 }

@@ -32,7 +32,7 @@ namespace ElveLor.Core
             }
 
             string letter = UserSettings.CurrentSettingInfo.DriveLetter;
-            List<string> logicalDriveList = ResourceCulture.LogicalDrives;
+            List<string> logicalDriveList = ResourceCulture.FreeDriveLetters;
             // If the saved letter is no longer offered, fall back to the first listed one and save
             // it; an empty list would throw here, outside the try.
             if (!logicalDriveList.Contains(letter))

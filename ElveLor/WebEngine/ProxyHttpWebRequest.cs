@@ -23,30 +23,30 @@ namespace ElveLor.WebEngine
 
             // Any mode other than the two named below, including "NoProxy", connects directly with
             // no proxy.
-            switch (UserSettings.CurrentSettingInfo.Proxy.ToString())
+            switch (UserSettings.CurrentSettingInfo.Proxy)
             {
-                case "NoProxy":
+                case SettingInfo.ProxyType.NoProxy:
                 default:
                     request.Proxy = null;
                     break;
 
-                case "SystemSetting":
+                case SettingInfo.ProxyType.SystemSetting:
                     // Keeps the system default proxy and signs in to it as the logged-on Windows
                     // user.
                     if (request.Proxy != null)
                         request.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
                     break;
 
-                case "Manual":
+                case SettingInfo.ProxyType.Manual:
                     string proxy_server_ip_address = UserSettings.CurrentSettingInfo.Server;
-                    string proxy_server_port = UserSettings.CurrentSettingInfo.Port.ToString();
+                    int proxy_server_port = UserSettings.CurrentSettingInfo.Port;
                     string proxy_username = UserSettings.CurrentSettingInfo.ProxyUserName;
                     string proxy_password = UserSettings.CurrentSettingInfo.ProxyPassword;
                     // With no server entered, manual mode leaves the request's default proxy in
                     // place.
                     if (!string.IsNullOrEmpty(proxy_server_ip_address))
                     {
-                        WebProxy proxy = new WebProxy(proxy_server_ip_address, Convert.ToInt32(proxy_server_port));
+                        WebProxy proxy = new WebProxy(proxy_server_ip_address, proxy_server_port);
                         if (!string.IsNullOrEmpty(proxy_username))
                         {
                             proxy.Credentials = new NetworkCredential(proxy_username, proxy_password);

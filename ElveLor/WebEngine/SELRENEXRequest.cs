@@ -65,16 +65,16 @@ namespace ElveLor.WebEngine
             }
         }
 
-        private static string ServerURL
+        private static string ServerHost
         {
             get
             {
-                string serverUrl = string.Empty;
+                string serverHost = string.Empty;
                 if (IsUat)
-                    serverUrl = "storageuat.cloudstore.example";
+                    serverHost = "storageuat.cloudstore.example";
                 else
-                    serverUrl = "storage.cloudstore.example";
-                return serverUrl;
+                    serverHost = "storage.cloudstore.example";
+                return serverHost;
             }
         }
 
@@ -97,13 +97,13 @@ namespace ElveLor.WebEngine
         /// <summary>
         /// HttpUtility encodes spaces as '+', not "%20".
         /// </summary>
-        public static string UrlEncode(string logicPath)
+        public static string UrlEncode(string value)
         {
-            return HttpUtility.UrlEncode(logicPath);
+            return HttpUtility.UrlEncode(value);
         }
-        private static string UrlDecode(string logicPath)
+        private static string UrlDecode(string value)
         {
-            return HttpUtility.UrlDecode(logicPath);
+            return HttpUtility.UrlDecode(value);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace ElveLor.WebEngine
         private static UriBuilder CreateUriBuilder()
         {
             UriBuilder builder = new UriBuilder();
-            builder.Host = ServerURL;
+            builder.Host = ServerHost;
             builder.Port = ServerPort;
             builder.Path = "cloud/xml";
             builder.Scheme = ServerScheme;
@@ -133,33 +133,31 @@ namespace ElveLor.WebEngine
 
         public static Uri CreateUploadURL()
         {
-            UriBuilder builder = CreateUriBuilder();
-
-            return builder.Uri;
+            return CreateUriBuilder().Uri;
         }
 
-        private static bool m_iswebException = false;
+        private static bool m_isConnectionLost = false;
         public static bool IsConnectionLost
         {
             get
             {
-                return m_iswebException;
+                return m_isConnectionLost;
             }
             private set
             {
-                bool oldValue = m_iswebException;
-                m_iswebException = value;
+                bool oldValue = m_isConnectionLost;
+                m_isConnectionLost = value;
                 // Fires only on a change, so repeated failures or repeated successes raise a
                 // single event, on the calling thread.
-                if (oldValue != m_iswebException && ConnectionStatusChanged != null)
-                    ConnectionStatusChanged(m_iswebException);
+                if (oldValue != m_isConnectionLost && ConnectionStatusChanged != null)
+                    ConnectionStatusChanged(m_isConnectionLost);
             }
         }
 
         private static UriBuilder CreateUriBuilderForTempSession()
         {
             UriBuilder builder = new UriBuilder();
-            builder.Host = ServerURL;
+            builder.Host = ServerHost;
             builder.Port = ServerPort;
             builder.Path = "cloud/pcclienttoken";
             builder.Scheme = ServerScheme;
@@ -170,7 +168,7 @@ namespace ElveLor.WebEngine
         private static UriBuilder CreateUriBuilderForLaunchCloud()
         {
             UriBuilder builder = new UriBuilder();
-            builder.Host = ServerURL;
+            builder.Host = ServerHost;
             builder.Port = ServerPort;
             builder.Path = "cloud/validatepcclient.jsp";
             builder.Scheme = ServerScheme;
