@@ -111,10 +111,10 @@ namespace ElveLor.UI
 
         #region Event handlers...
 
-        public MainForm(string arg)
+        public MainForm(string fileToShare)
         {
             InitializeComponent();
-            m_fileToShare = arg;
+            m_fileToShare = fileToShare;
             // The form is never meant to be seen. Starting minimized, ShowInTaskbar false and the
             // Hide in OnActivated leave only the tray icon visible.
             this.WindowState = FormWindowState.Minimized;
@@ -280,13 +280,13 @@ namespace ElveLor.UI
         }
 
         private delegate void NoArgumentDelegate();
-        private void InitEverythingAfterSoftwareUpgrade()
+        private void InitEverythingAfterUpdateCheck()
         {
             // The wizard, tray and dialogs have to be created on the form's thread, so a call from
             // an update thread is marshalled.
             if (this.InvokeRequired)
             {
-                this.Invoke(new NoArgumentDelegate(InitEverythingAfterSoftwareUpgrade));
+                this.Invoke(new NoArgumentDelegate(InitEverythingAfterUpdateCheck));
             }
             else
             {
@@ -340,24 +340,23 @@ namespace ElveLor.UI
                         else
                         {
                             // Declining an optional update continues the normal startup.
-                            InitEverythingAfterSoftwareUpgrade();
+                            InitEverythingAfterUpdateCheck();
                         }
                     }
                     break;
                 case SoftwareUpdateState.FoundOnWeb:
                     Tracing.Trace.Information("Software update found in web.");
-                    softUpdate = sender as SoftwareUpdate;
                     softUpdate.DownloadSoftwareUpdate();
                     // The client starts normally while the update downloads.
-                    InitEverythingAfterSoftwareUpgrade();
+                    InitEverythingAfterUpdateCheck();
                     break;
                 case SoftwareUpdateState.NoInternet:
                     Tracing.Trace.Information("No internet connection found.");
-                    InitEverythingAfterSoftwareUpgrade();
+                    InitEverythingAfterUpdateCheck();
                     break;
                 case SoftwareUpdateState.NoUpdate:
                     Tracing.Trace.Information("No software update found.");
-                    InitEverythingAfterSoftwareUpgrade();
+                    InitEverythingAfterUpdateCheck();
                     break;
             }
         }
@@ -511,8 +510,7 @@ namespace ElveLor.UI
                 }
                 else
                 {
-                    string errorStr = String.Format(Strings.MSG_LoginUnknownError, result);
-                    SELRENEXMessageBox.Show(this, errorStr); 
+                    SELRENEXMessageBox.Show(this, String.Format(Strings.MSG_LoginUnknownError, result)); 
                 }
             }
             catch (System.Net.WebException)
@@ -528,8 +526,7 @@ namespace ElveLor.UI
             {
                 StopLoginTimer();
 
-                IXBEFENErrorCode errorCode = pex.ErrorCode;
-                if (errorCode == IXBEFENErrorCode.OperationFail)
+                if (pex.ErrorCode == IXBEFENErrorCode.OperationFail)
                 {
                     SELRENEXMessageBox.ShowError(this, Strings.MSG_LoginFail);
                     Application.Exit();
@@ -727,8 +724,7 @@ namespace ElveLor.UI
             }
             catch (IXBEFENException pex)
             {
-                IXBEFENErrorCode errorCode = pex.ErrorCode;
-                if (errorCode == IXBEFENErrorCode.FailedToCreateVirtualDrive)
+                if (pex.ErrorCode == IXBEFENErrorCode.FailedToCreateVirtualDrive)
                 {
                     SELRENEXMessageBox.Show(this, Strings.MSG_CreateVDFail);
                     Tracing.Trace.Information("Failed to create virtual drive.Exit application.");
@@ -1049,10 +1045,10 @@ namespace ElveLor.UI
             // Application.Exit happens later in Manager_SyncStopped; without one it happens here.
             m_followSyncAction = FollowActions.Quit;
 
-            string launchEventUrl = string.Format("https://files.sync-provider.example/cloud/xml?channel=bbipc&act=eventlog&uuid={0}&event=CLIENT-EXIT", uuid);
+            string exitEventUrl = string.Format("https://files.sync-provider.example/cloud/xml?channel=bbipc&act=eventlog&uuid={0}&event=CLIENT-EXIT", uuid);
             try
             {
-                HttpWebRequest req = WebRequest.Create(launchEventUrl) as HttpWebRequest;
+                HttpWebRequest req = WebRequest.Create(exitEventUrl) as HttpWebRequest;
                 using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
                 {
                 }

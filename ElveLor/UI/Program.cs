@@ -16,7 +16,7 @@ namespace ElveLor.UI
         static void Main(string[] args)
         {
             // A path in the cloud drive, when given, gets its share window once logged in.
-            string fileToReceive = args.Length > 0 ? args[0] : string.Empty;
+            string fileToShare = args.Length > 0 ? args[0] : string.Empty;
             Tracing.Trace.RemoveRedundantLogs();
             Tracing.Trace.Information("Application starts...");
             // Visual styles and text rendering must be set before any window is created, so these
@@ -29,7 +29,7 @@ namespace ElveLor.UI
             Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);            
             try
             {
-                m_mainForm = new MainForm(fileToReceive);                
+                m_mainForm = new MainForm(fileToShare);                
                 SingleApp.SingleApplication.Run(m_mainForm);
             }
             catch (Exception ex)

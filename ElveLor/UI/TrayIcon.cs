@@ -154,9 +154,9 @@ namespace ElveLor.UI
         /// <summary>
         /// Update the tray icon
         /// </summary>
-        /// <param name="e">New status</param>
+        /// <param name="status">New status</param>
         /// <param name="showNotification">Show the notification popup</param>
-        public void UpdateTrayIcon(NotifyIconStatus e, bool showNotification)
+        public void UpdateTrayIcon(NotifyIconStatus status, bool showNotification)
         {
             // Once the state is ConnectionLost, this public path ignores every new status. Only
             // RefreshOnNetworkRecovered leaves that state, because it calls UpdateTrayIconInternal
@@ -169,25 +169,25 @@ namespace ElveLor.UI
 
             if (m_hostForm.InvokeRequired)
             {
-                m_hostForm.Invoke(new UpdateTrayIconDelegate(this.UpdateTrayIconInternal),e,showNotification);
+                m_hostForm.Invoke(new UpdateTrayIconDelegate(this.UpdateTrayIconInternal),status,showNotification);
             }
             else
             {
-                UpdateTrayIconInternal(e, showNotification);
+                UpdateTrayIconInternal(status, showNotification);
             }
         }
 
         /// <summary>
         /// Update Tray Icon Implement
         /// </summary>
-        /// <param name="e"></param>
+        /// <param name="status"></param>
         /// <param name="showNotification"></param>
-        private void UpdateTrayIconInternal(NotifyIconStatus e, bool showNotification)
+        private void UpdateTrayIconInternal(NotifyIconStatus status, bool showNotification)
         {
             Icon icon = null;
-            string text = GetNotifcationText(e);
+            string text = GetNotifcationText(status);
 
-            switch (e)
+            switch (status)
             {
                 case NotifyIconStatus.ConnectionLost:
                     // Saves the status shown before the outage so RefreshOnNetworkRecovered can
@@ -221,7 +221,7 @@ namespace ElveLor.UI
             }
 
             //Change the icon
-            m_notifyIconStatus = e;
+            m_notifyIconStatus = status;
             // A null icon leaves the previous icon in place, but the stored status is still
             // updated above.
             if (m_notifyIcon != null && icon != null)
@@ -247,10 +247,10 @@ namespace ElveLor.UI
         /// <summary>
         /// Get notifcation text
         /// </summary>
-        private string GetNotifcationText(NotifyIconStatus e)
+        private string GetNotifcationText(NotifyIconStatus status)
         {           
             string text = string.Empty;
-            switch (e)
+            switch (status)
             {
                 case NotifyIconStatus.ConnectionLost:
                     text = Langs.Strings.BLN_ConnectionLost;
@@ -357,8 +357,8 @@ namespace ElveLor.UI
             }
             else
             {
-                // Index 2 must exist and must be a drop-down item, or the cast below throws.
-                if (m_contextMenuStrip != null && m_contextMenuStrip.Items.Count > 2)
+                // The recent files item must exist and must be a drop-down item, or the cast below throws.
+                if (m_contextMenuStrip != null && m_contextMenuStrip.Items.Count > (int)ContextMenuType.RecentChangedFiles)
                 {                    
                     // ContextMenuType values double as item positions in the strip, so menu order
                     // must match the enum.
