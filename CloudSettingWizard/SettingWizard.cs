@@ -77,7 +77,7 @@ namespace CloudSettingWizard
                     //Welcome
                     label_WelcomeConnecting.Visible = true;
                     label_WelcomeConnecting.Text = Strings.label_Connecting;
-                    ConnectServer2(0);
+                    ConnectServer(0);
                     break;
                 case 1:
                     //Login
@@ -256,7 +256,7 @@ namespace CloudSettingWizard
                     }
                 }
             }
-            ConnectServer2(1);
+            ConnectServer(1);
         }
 
 
@@ -290,11 +290,11 @@ namespace CloudSettingWizard
             }
 
             // Login finishes asynchronously, and the page only advances later in
-            // GoHandleLoginResultCode.
+            // HandleLoginResultCode.
             try
             {
                 // 连接登录服务器
-                LoginServer2();
+                LoginServer();
             }
             catch (IXBEFENException ex)
             {
@@ -315,7 +315,7 @@ namespace CloudSettingWizard
         //HandleFolderTabNextButton
         void HandleNextClickOnFolderTab()
         {
-            string driver = string.Empty;
+            string drive = string.Empty;
             string path = string.Empty;
 
             {
@@ -333,12 +333,12 @@ namespace CloudSettingWizard
                 }
             }
 
-            // check the driver's free disk is whether enough 
+            // check the drive's free disk is whether enough 
             // 确认磁盘是否有足够空间
-            driver = System.IO.Directory.GetDirectoryRoot(path);
+            drive = System.IO.Directory.GetDirectoryRoot(path);
 
             // There must be room on that drive for the account's current server usage.
-            if (Utils.IsFreeSpaceEnough(driver, StorageOwner.Current.UsedStorage))
+            if (Utils.IsFreeSpaceEnough(drive, StorageOwner.Current.UsedStorage))
             {
                 // Selected by name to jump from Folder straight to Finish. button_Previous_Click
                 // mirrors this skip and restores the Next text.
@@ -351,7 +351,7 @@ namespace CloudSettingWizard
                 return;
             }
         }
-        private void ConnectServer2(int flag)
+        private void ConnectServer(int flag)
         {
             // Save the proxy setting first.
             SaveProxySetting();
@@ -392,14 +392,12 @@ namespace CloudSettingWizard
                 label_ConnectionConnecting.Visible = true;
                 groupBox_ConnectionOptions.Enabled = false;
                 
-                ThreadStart start = new ThreadStart(ConnectServerInBackground);
-                m_connectServerThread = new Thread(start);
+                m_connectServerThread = new Thread(new ThreadStart(ConnectServerInBackground));
                 m_connectServerThread.Start();
             }
             else
             {
-                ThreadStart start = new ThreadStart(ConnectServerInBackgroundFromWelcomePage);
-                m_connectServerThread = new Thread(start);
+                m_connectServerThread = new Thread(new ThreadStart(ConnectServerInBackgroundFromWelcomePage));
                 m_connectServerThread.Start();
             }
         }
@@ -416,11 +414,11 @@ namespace CloudSettingWizard
             if (maxFileSize == 0)
             {
                 // Can not connect server!
-                this.Invoke(new UpdateAfterConnectWelcomeDelegate(UpdateAfterConnectTryAgain), false);
+                this.Invoke(new UpdateAfterConnectDelegate(UpdateAfterConnectTryAgain), false);
                 return;
             }
 
-            this.Invoke(new UpdateAfterConnectWelcomeDelegate(UpdateAfterConnectTryAgain), true);
+            this.Invoke(new UpdateAfterConnectDelegate(UpdateAfterConnectTryAgain), true);
         }
 
         private void ConnectServerInBackgroundFromWelcomePage()
@@ -439,20 +437,20 @@ namespace CloudSettingWizard
                 maxFileSize = StorageOwner.Current.GetUploadItemFileSizeMax();
                 if (maxFileSize == 0)
                 {
-                    this.Invoke(new UpdateAfterConnectWelcomeDelegate(UpdateAfterConnectWelcome), false);
+                    this.Invoke(new UpdateAfterConnectDelegate(UpdateAfterConnectWelcome), false);
                     return;
                 }
                 else
                 {
-                    this.Invoke(new UpdateAfterConnectWelcomeDelegate(UpdateAfterConnectWelcome), true);
+                    this.Invoke(new UpdateAfterConnectDelegate(UpdateAfterConnectWelcome), true);
                     return;
                 }
             }
             Tracing.Trace.Information("Welcome page, succeed");
-            this.Invoke(new UpdateAfterConnectWelcomeDelegate(UpdateAfterConnectWelcome), true);
+            this.Invoke(new UpdateAfterConnectDelegate(UpdateAfterConnectWelcome), true);
         }
 
-        private delegate void UpdateAfterConnectWelcomeDelegate(bool connectResult);
+        private delegate void UpdateAfterConnectDelegate(bool connectResult);
         private void UpdateAfterConnectWelcome(bool connectResult)
         {
             label_WelcomeConnecting.Visible = false;
@@ -503,7 +501,7 @@ namespace CloudSettingWizard
             }
         }
 
-        private void LoginServer2()
+        private void LoginServer()
         {
                 // Control text is read here on the UI thread. The worker thread gets only these
                 // copies, through LoginParams.
@@ -520,9 +518,7 @@ namespace CloudSettingWizard
                 lp.UserName = userName;
                 lp.Password = pwd;
 
-                ParameterizedThreadStart start = new ParameterizedThreadStart(LoginServerInBackground);
-
-                m_loginThread = new Thread(start);
+                m_loginThread = new Thread(new ParameterizedThreadStart(LoginServerInBackground));
                 m_loginThread.Start(lp);
         }
         /// <summary>
@@ -556,8 +552,8 @@ namespace CloudSettingWizard
                     m_totalStorageOnServer = StorageOwner.Current.TotalStorage;
                 }
                 // The result code is passed back in every non-exception case;
-                // GoHandleLoginResultCode decides what it means.
-                this.Invoke(new HandleLoginResultCodeDelegate(GoHandleLoginResultCode), resultCode);
+                // HandleLoginResultCode decides what it means.
+                this.Invoke(new HandleLoginResultCodeDelegate(HandleLoginResultCode), resultCode);
             }
             catch (IXBEFENException ex)
             {
@@ -598,7 +594,7 @@ namespace CloudSettingWizard
             button_Previous.Enabled = button_Next.Enabled = true;
         }
 
-        private void GoHandleLoginResultCode(string resultCode)
+        private void HandleLoginResultCode(string resultCode)
         {
             button_Previous.Enabled = button_Next.Enabled = true;
             label_LoginConnecting.Visible = false;
@@ -612,7 +608,7 @@ namespace CloudSettingWizard
                 string ret = "-1";
                 // Computer registration only happens after a successful login, using the trimmed
                 // name.
-                string pcID = StorageOwner.Current.CreateDeviceID(computerName, out ret);
+                string deviceID = StorageOwner.Current.CreateDeviceID(computerName, out ret);
 
                 switch (ret)
                 {
@@ -622,7 +618,7 @@ namespace CloudSettingWizard
 
                         // 取得到了DeviceID
                         // Get the DeviceID.
-                        ElveLor.Settings.UserSettings.CurrentSettingInfo.DeviceID = pcID;
+                        ElveLor.Settings.UserSettings.CurrentSettingInfo.DeviceID = deviceID;
 
                         WizardTabControl.SelectTab("tabPage_MappedFolderPath");
                         break;
@@ -670,9 +666,9 @@ namespace CloudSettingWizard
         {
             try
             {
-                List<string> driverList = ResourceCulture.FreeDriveLetters;              
+                List<string> driveList = ResourceCulture.FreeDriveLetters;              
 
-                foreach (string logicalDrive in driverList)
+                foreach (string logicalDrive in driveList)
                 {
                     comboBox_VirtualDiskVolumeLabel.Items.Add(logicalDrive);
                 }
@@ -693,7 +689,7 @@ namespace CloudSettingWizard
             {
                 // The settings file lives in a directory per user name and must be set before
                 // Save.
-                ElveLor.Settings.UserSettings.SettingXmlPath = Path.Combine(ElveLor.Core.StorageOwner.GetApplicationSettingsDirectoryByName(textBox_UserName.Text.Trim()), "Setting.xml");
+                ElveLor.Settings.UserSettings.SettingXmlPath = Path.Combine(ElveLor.Core.StorageOwner.GetApplicationSettingsDirectoryByName(textBox_UserName.Text.Trim()), ElveLor.Settings.UserSettings.SETTINGPATH);
 
                 ElveLor.Settings.UserSettings.CurrentSettingInfo.ComputerName = textBox_ComputerName.Text.Trim();
 
@@ -789,11 +785,11 @@ namespace CloudSettingWizard
             Close();
         }
 
-        private void SetControlLanguage(string languageType)
+        private void SetControlLanguage(string cultureName)
         {
             // The culture must be set before any Strings lookup below. Later message texts use
             // this culture too.
-            Langs.Strings.Culture = new System.Globalization.CultureInfo(languageType);
+            Langs.Strings.Culture = new System.Globalization.CultureInfo(cultureName);
 
             this.Text = Langs.Strings.TXT_Title;
 
