@@ -514,13 +514,13 @@ namespace CloudConsoleForm
         {
             // Only English and Chinese change String.Culture. Any other value keeps whatever
             // culture String already had.
-            switch (UserSettings.CurrentSettingInfo.Language.ToString())
+            switch (UserSettings.CurrentSettingInfo.Language)
             {
-                case "English":
+                case LanguageType.English:
                     String.Culture
                         = new System.Globalization.CultureInfo("en-US");
                     break;
-                case "Chinese":
+                case LanguageType.Chinese:
                     String.Culture
                         = new System.Globalization.CultureInfo("zh-HK");
                     break;

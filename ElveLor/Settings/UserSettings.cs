@@ -19,8 +19,7 @@ namespace ElveLor.Settings
         {
             get
             {
-                var spFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                return Folders.GetTempDirectory(spFolder);
+                return Folders.GetTempDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
             }
         }
 
@@ -108,8 +107,8 @@ namespace ElveLor.Settings
         {
             // The Run key is opened under the current user's hive, so launching at login applies
             // only to this Windows account.
-            RegistryKey localMachine = Registry.CurrentUser;
-            RegistryKey rk = localMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
+            RegistryKey currentUser = Registry.CurrentUser;
+            RegistryKey rk = currentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
 
             try
             {
@@ -123,10 +122,9 @@ namespace ElveLor.Settings
                 {
                     // Deleting only after finding the name avoids the exception DeleteValue raises
                     // when the value is missing. A missing entry is simply left as it is.
-                    string[] valueNames = rk.GetValueNames();
-                    foreach (string value in valueNames)
+                    foreach (string valueName in rk.GetValueNames())
                     {
-                        if (value == AUTORUNVALUE)
+                        if (valueName == AUTORUNVALUE)
                         {
                             rk.DeleteValue(AUTORUNVALUE);
                         }
@@ -137,7 +135,7 @@ namespace ElveLor.Settings
             finally
             {
                 rk.Close();
-                localMachine.Close();
+                currentUser.Close();
             }
         }
 
