@@ -259,7 +259,7 @@ namespace CloudConsoleForm
             UserSettings.CurrentSettingInfo.IsCompleteSynchronization = checkBox_TransferNoti.Checked;
             UserSettings.CurrentSettingInfo.IsModifiedSynchronization = checkBox_FileModifiedNoti.Checked;
 
-            bool isFileSyncChanged = (previousFileSync == radioButton_FileSync.Checked) ? false : true;
+            bool isFileSyncChanged = previousFileSync != radioButton_FileSync.Checked;
             // From here on previousFileSync holds the new sync state, and it is passed on as
             // IsSyncEnabled below.
             previousFileSync = UserSettings.CurrentSettingInfo.IsFileSynchronization;
