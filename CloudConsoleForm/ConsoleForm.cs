@@ -834,10 +834,10 @@ namespace CloudConsoleForm
         public class ConsoleSettingsChangedArgs : EventArgs
         {
             public bool IsProxyChanged;
+            public bool IsSyncChanged;
             /// <summary>
             /// IsSyncEnabled carries the new file sync state, not the previous one.
             /// </summary>
-            public bool IsSyncChanged;
             public bool IsSyncEnabled;
         }
 
