@@ -32,13 +32,13 @@ namespace ElveLor.Core
             }
 
             string letter = UserSettings.CurrentSettingInfo.DriveLetter;
-            List<string> logicalDriveList = ResourceCulture.FreeDriveLetters;
+            List<string> freeDriveLetters = ResourceCulture.FreeDriveLetters;
             // If the saved letter is no longer offered, fall back to the first listed one and save
             // it; an empty list would throw here, outside the try.
-            if (!logicalDriveList.Contains(letter))
+            if (!freeDriveLetters.Contains(letter))
             {
                 // no longer in list!
-                letter = logicalDriveList[0];
+                letter = freeDriveLetters[0];
                 UserSettings.CurrentSettingInfo.DriveLetter = letter;
             }
 
