@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using ElveLor.Configuration;
 using ElveLor.Core;
+using ElveLor.Core.Controllers;
+using ElveLor.Core.Hierachy;
 using ElveLor.Settings;
 using Xunit;
 
@@ -125,18 +127,35 @@ namespace CloudStorage.Tests
         {
             string server = Standin.Files(Standin.LinkNewAccount());
             Directory.CreateDirectory(Path.Combine(server, "gone"));
+            Directory.CreateDirectory(Path.Combine(server, "nest", "a"));
             for (int n = 0; n < 12; n++)
                 File.WriteAllText(Path.Combine(server, "f" + n + ".txt"), "f" + n);
 
             using (RunningSync sync = new RunningSync())
             {
-                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("f11.txt"), "f11") && Directory.Exists(RunningSync.Local("gone")) && sync.Completed > 0));
+                Assert.True(Standin.WaitFor(() => HasText(RunningSync.Local("f11.txt"), "f11") && Directory.Exists(RunningSync.Local("gone"))
+                    && Directory.Exists(RunningSync.Local("nest/a")) && sync.Completed > 0));
                 Directory.Delete(RunningSync.Local("gone"));
 
                 // The change check that follows a folder delete saves its time once it ran through.
                 Assert.True(Standin.WaitFor(() => !string.IsNullOrEmpty(UserSettings.CurrentSettingInfo.LastSynchTime)));
                 Assert.False(Directory.Exists(Path.Combine(server, "gone")));
                 Assert.False(Directory.Exists(RunningSync.Local("gone")));
+
+                // A change check that still lists a folder deleted here, whose delete on the server
+                // waits, does not make it again; once the delete is done its nodes leave the tree.
+                SyncTree tree = Ui.Get<SyncTree>(sync.Manager, "m_syncTree");
+                SyncNodeAdapter adapter = Ui.Get<SyncNodeAdapter>(tree, "m_nodeAdapter");
+                Ui.Get<LocalFileMonitor>(tree, "m_localFileMonitor").Stop();
+                Directory.Delete(RunningSync.Local("nest"), true);
+                adapter.PrepareDeleteServer("/SPACE/CLOUD/nest");
+                UserSettings.CurrentSettingInfo.LastSynchTime = DateTime.Now.AddMinutes(-5).ToString("yyyyMMddHHmmssfff");
+                ServerController controller = Ui.Get<ServerController>(sync.Manager, "m_serverController");
+                Ui.Call(controller, "CalculateChanges");
+                Assert.False(Directory.Exists(RunningSync.Local("nest")));
+
+                controller.Add(new SyncFileInfo { LogicalPath = "/SPACE/CLOUD/nest", MediaType = MediaType.Folder }, SyncAction.DeleteServer);
+                Assert.True(Standin.WaitFor(() => !Directory.Exists(Path.Combine(server, "nest")) && adapter.GetNode("/SPACE/CLOUD/nest") == null && adapter.AreAllCompleted));
             }
         }
 

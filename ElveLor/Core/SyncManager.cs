@@ -61,6 +61,7 @@ namespace ElveLor.Core
 
             m_serverController = new ServerController();
             m_serverController.TaskChanged += new TaskEventHandler(ServerController_TaskChanged);
+            m_serverController.IsDeleteServerPending = m_syncTree.IsDeleteServerPending;
             m_controllers.Add(m_serverController);
 
             m_localController = new LocalController();

@@ -29,6 +29,11 @@ namespace ElveLor.Core.Controllers
         }
 
         /// <summary>
+        /// Whether an item waits for its delete on the server. SyncManager points it at its tree.
+        /// </summary>
+        internal Predicate<string> IsDeleteServerPending = logicalPath => false;
+
+        /// <summary>
         /// Does nothing without a configured drive letter. If the drive folder is missing, settings
         /// are reloaded once and checked again before giving up. The change check runs on a pool
         /// thread, so Initialize returns at once.
@@ -169,10 +174,12 @@ namespace ElveLor.Core.Controllers
                     {
                         responseContent = msgSender.SendRequest(strRequest, StorageOwner.Current.Cookies, body, "text/plain");
                         // Deleting a folder triggers a new change calculation, because its
-                        // contents change too. A file delete is queued and reported as succeeded.
+                        // contents change too. A file delete is queued. Both are reported as
+                        // succeeded.
                         if (data.MediaType == MediaType.Folder)
                         {
                             CalculateChanges();
+                            SendTaskSuccessfully(action);
                         }
                         else
                         {
@@ -588,6 +595,11 @@ namespace ElveLor.Core.Controllers
                                         if (File.Exists(localFullPath))
                                         {
                                             Trace.Critical("local and server structure mismatch ");
+                                            processedCount++;
+                                        }
+                                        else if (IsDeleteServerPending(logicalPath))
+                                        {
+                                            // Deleted here, and still to be deleted on the server.
                                             processedCount++;
                                         }
                                         else

@@ -862,6 +862,16 @@ namespace ElveLor.Core.Hierachy
         }
         #endregion
 
+        /// <summary>
+        /// Whether the item is to be deleted on the server: its node keeps that action until the
+        /// delete is done and the node goes.
+        /// </summary>
+        internal bool IsDeleteServerPending(string logicalPath)
+        {
+            SyncNode node = m_nodeAdapter.GetNode(logicalPath);
+            return node != null && node.Action == SyncAction.DeleteServer;
+        }
+
         internal void RefreshStatus()
         {
             UpdateCompletedStatus(m_nodeAdapter);
