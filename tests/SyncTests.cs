@@ -54,6 +54,12 @@ namespace CloudStorage.Tests
             catch (IOException) { return false; }
         }
 
+        static bool Holds(string path, string text)
+        {
+            try { return File.Exists(path) && File.ReadAllText(path).Contains(text); }
+            catch (IOException) { return false; }
+        }
+
         [Fact]
         public void ServerFilesComeDown()
         {
@@ -87,7 +93,18 @@ namespace CloudStorage.Tests
 
                 Assert.True(Standin.WaitFor(() => HasText(Path.Combine(server, "before", "old.txt"), "written while stopped")
                     && HasText(Path.Combine(server, "new", "x.txt"), "x") && HasText(Path.Combine(server, "y.txt"), "y")));
+                // The next start reads the tree as last saved.
+                string saved = (string)Ui.Call(Ui.Get<SyncTreeDB>(Ui.Get<SyncTree>(sync.Manager, "m_syncTree"), "m_db"), "GetFileXML");
+                Assert.True(Standin.WaitFor(() => Holds(saved, "y.txt\" IsFile=\"True\" State=\"SyncCompleted") && Holds(saved, "x.txt\" IsFile=\"True\" State=\"SyncCompleted")));
             }
+
+            // Deletes and a new empty folder made while stopped reach the server at the next start.
+            File.Delete(RunningSync.Local("y.txt"));
+            Directory.Delete(RunningSync.Local("new"), true);
+            Directory.CreateDirectory(RunningSync.Local("emptyoff"));
+            using (RunningSync sync = new RunningSync())
+                Assert.True(Standin.WaitFor(() => !File.Exists(Path.Combine(server, "y.txt")) && !Directory.Exists(Path.Combine(server, "new"))
+                    && Directory.Exists(Path.Combine(server, "emptyoff"))));
         }
 
         [Fact]

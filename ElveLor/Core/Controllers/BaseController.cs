@@ -142,6 +142,8 @@ namespace ElveLor.Core.Controllers
             public SyncAction Action { get; set; }
             public object Args { get; set; }
             public DateTime Due;
+            // Listed when the controller stopped; the merge at the next start hands on again what is still to do.
+            public bool FromBeforeStop;
         }
 
         protected ControllerState m_state = ControllerState.Stopped;
@@ -230,15 +232,18 @@ namespace ElveLor.Core.Controllers
             }
             lock (m_pending)
             {
-                m_pending.Add(new PendingTask { Action = action, Args = args, Due = DateTime.Now + RetryWait });
+                m_pending.Add(new PendingTask { Action = action, Args = args, Due = DateTime.Now + RetryWait, FromBeforeStop = m_state == ControllerState.Stopped });
             }
         }
 
+        /// <summary>
+        /// Drops the tasks left from before a stop, and keeps those handed on since.
+        /// </summary>
         protected void ClearRunningTasks()
         {
             lock (m_pending)
             {
-                m_pending.Clear();
+                m_pending.RemoveAll(t => t.FromBeforeStop);
             }
         }
 
@@ -352,6 +357,13 @@ namespace ElveLor.Core.Controllers
 
         protected void RaiseStateChangedEvent(ControllerState state)
         {
+            if (state == ControllerState.Stopped)
+            {
+                lock (m_pending)
+                {
+                    m_pending.ForEach(t => t.FromBeforeStop = true);
+                }
+            }
             if (state == ControllerState.Stopped && Stopped != null)
             {
                 Stopped(this);
