@@ -363,10 +363,10 @@ namespace ElveLor.Core.Controllers
                 {
                     m_pending.ForEach(t => t.FromBeforeStop = true);
                 }
-            }
-            if (state == ControllerState.Stopped && Stopped != null)
-            {
-                Stopped(this);
+                if (Stopped != null)
+                {
+                    Stopped(this);
+                }
             }
         }
 
